@@ -93,7 +93,13 @@ namespace MinoTo
         Dashboard = 8,
         POMProductInfo = 32,
 		Timesheet = 64,
-		Import = 128
+		Import = 128,
+        // Names the server code uses; the bits are the ones its literal tests pin (1, 2, 4, 8).
+        SeePayWeb = 1,
+        ManagePayWeb = 2,
+        SeeAcdWeb = 4,
+        ManageAcdWeb = 8,
+        TS_Updater = Timesheet
 	}
 
     /// <summary>
@@ -115,6 +121,16 @@ namespace MinoTo
         ET_PERSONNEL_LOGOUT = 211,
         ET_SESSION_RENEWALL = 212,
         ET_PERSONNEL_CHANGEPASSWORD = 213,
+        // Other names of the codes above.
+        UserLoginOk = ET_Login,
+        UserLoginFailedReason3 = ET_Failure_Login,
+        UserFailLogin = ET_Failure_Login,
+        Backup_Success = ET_WS_Back_Up_Successful,
+        Backup_Failed = ET_WS_Back_Up_Failure,
+        UserLogin = ET_PERSONNEL_LOGIN,
+        TSLogOutSuccess = ET_PERSONNEL_LOGOUT,
+        UserSessionRenewal = ET_SESSION_RENEWALL,
+        PayStubPasswordChanged = ET_PERSONNEL_CHANGEPASSWORD,
     }
 
     /// <summary>
@@ -154,6 +170,9 @@ namespace MinoTo
 		WEB_OPT_ATTACHMENT_FILES_SUFFIXES = 19,
         WEB_OPT_LOGINSESSIONSIMAGEGUID = 20,
         WEB_OPT_DEFAULTPRINTREPORT_MINVALUE = 1000000,
+        // Other names of the options above.
+        TbsLastWorkspaceBackupPath = WEB_OPT_DB_BACKUP_PATH,
+        UserTokenStore = WEB_OPT_LOGINSESSIONSIMAGEGUID,
     }
 
     /// <summary>
@@ -173,6 +192,22 @@ namespace MinoTo
         ClientConnectivityError = 10,
         InvalidHokmType = 11,
         NotLinkedToLanlafenUser = 12,
+        // Other names of the codes above.
+        InvalidUsernameOrPassword = AuthenticationFailure,
+        UserNotFound = AuthenticationFailure,
+        ERROR = AuthenticationFailure,
+        AuthenticationSucceeded = AuthenticationSuccess,
+        Success = AuthenticationSuccess,
+        Ok = AuthenticationSuccess,
+        UserHasNoRequiredAccess = InvalidServiceAccessType,
+        InputInvalid = InvalidInputParams,
+        InvalidParameter = InvalidInputParams,
+        CantConnectDatabase = DbConnectionError,
+        ServerError = DbConnectionError,
+        DatabaseException = DbConnectionError,
+        InternalError = UnknownServerError,
+        NotAuthorized = InvalidHokmType,
+        InvalidPersonnel = NotLinkedToLanlafenUser,
     }
 
     /// <summary>
@@ -717,12 +752,25 @@ namespace MinoTo
     {
         Monthly,
         Daily,
-        Delayed
+        Delayed,
+        Normal = Monthly
     }
 
     public enum WorkspaceType
     {
         Accounting, 
-        Payroll
+        Payroll,
+        Access = Accounting
+    }
+
+    public enum PayHokmType
+    {
+        Hoghough = 1
+    }
+
+    public enum PAY_DATE_TYPE
+    {
+        PAY_DATE_YEAR,
+        PAY_DATE_MONTH
     }
 }

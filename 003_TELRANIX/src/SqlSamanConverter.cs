@@ -19,8 +19,8 @@ public class SqlSamanConverter
     {
         SamanConverter cnv = new SamanConverter();
         byte[] raw = cnv.SamanToArabic(samanText.GetNonUnicodeBytes());
-        // LCID 1025 marks the bytes as 1256 Arabic; the bytes are not re-encoded.
-        SqlString arabicText = new SqlString(1025, SqlCompareOptions.None, raw);
+        // LCID 1025 marks the bytes as 1256 Arabic, and they are read as such.
+        SqlString arabicText = new SqlString(1025, SqlCompareOptions.None, raw, false);
         return arabicText;
     }
 
@@ -35,7 +35,7 @@ public class SqlSamanConverter
         SamanConverter cnv = new SamanConverter();
         byte[] raw = cnv.ArabicToSaman(arabicText.GetNonUnicodeBytes());
         // LCID 1033 gives the result the 1252 code page, which carries the Saman bytes unchanged.
-        SqlString samanText = new SqlString(1033, SqlCompareOptions.None, raw);
+        SqlString samanText = new SqlString(1033, SqlCompareOptions.None, raw, false);
         return samanText;
     }
 

@@ -11,7 +11,7 @@ namespace BaseServices
 
         Tuple<TadbirAuthenticationResult, UserServiceLogin> AuthenticateTSUser(LoginViewModel loginModel, string clientIPAddress);
 
-        string GetAuthenticationResultMessage(TadbirAuthenticationResultCode authResult, string langCode);
+        string GetAuthenticationResultMessage(LanlafenAuthenticationResultCode authResult, string langCode);
 
         UserServiceLogin GetUserServiceLogin(int userid);
 
@@ -19,9 +19,9 @@ namespace BaseServices
 
         bool UpdateUserServiceLoginLastWorkspaceInfo(int userid, WorkspaceType lastWokspaceType, string lastWokspace, int lastFPId);
 
-        string GetWebOptionValue(int userid, TadbirWebOption tadbirWebOption, bool samanString);
+        string GetWebOptionValue(int userid, LanlafenWebOption tadbirWebOption, bool samanString);
 
-        bool SetWebOptionValue(int userid, TadbirWebOption tadbirWebOption, string webOptionValue, bool samanString);
+        bool SetWebOptionValue(int userid, LanlafenWebOption tadbirWebOption, string webOptionValue, bool samanString);
 
         TadbirUserSession GetUserSession(int userid, Guid sessionId , out string exceptionStr);
 

@@ -26,7 +26,7 @@ namespace BaseServices
 
         URReportParam[] GetReportParams(int workspaceId, int reportId, int fpId, int userId, out string exceptionStr);
 
-        TadbirColumnMetaInfo[] GetReportColumns(int workspaceId, int reportId, out string exceptionStr);
+        LanlafenColumnMetaInfo[] GetReportColumns(int workspaceId, int reportId, out string exceptionStr);
 
         PaginatedStringArrayData GetReportData(DataRetrievalParams dataRetrievalParams, int userId, out string[] validationErrors, out string exceptionStr);
 
@@ -72,9 +72,9 @@ namespace BaseServices
 
         string[] ExaminParamValidators(int workspaceId, int reportId, ParamValidatorCallPoint callPoint, string[] paramValues, out string exceptionStr);
 
-        string GetOption(int workspaceId, int userId, TadbirOption option, string defValue, out string exceptionStr);
+        string GetOption(int workspaceId, int userId, LanlafenOption option, string defValue, out string exceptionStr);
 
-        bool SetOption(int workspaceId, int userId, TadbirOption option, string value, out string exceptionStr);
+        bool SetOption(int workspaceId, int userId, LanlafenOption option, string value, out string exceptionStr);
 
         bool ImportData(int workspaceId, int userId, int reportId, int commandId, string[][] data, bool rebuildTempTable, out string exceptionStr);
 

@@ -96,8 +96,8 @@ namespace BaseServices
         #region AuthenticateUser related methods
         public Tuple<TadbirAuthenticationResult, UserServiceLogin> AuthenticateUser(LoginViewModel loginModel, string clientIPAddress)
         {
-            if (loginModel.Username == null || loginModel.Password == null || loginModel.ServiceAccessType == TadbirServiceAccesType.None)
-                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.InputInvalid), null);
+            if (loginModel.Username == null || loginModel.Password == null || loginModel.ServiceAccessType == LanlafenServiceAccesType.None)
+                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InputInvalid), null);
             using (SqlConnection connection = SysConnection)
             {
                 try
@@ -106,14 +106,14 @@ namespace BaseServices
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.CantConnectDatabase, ex.Message), null);
+                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.CantConnectDatabase, ex.Message), null);
                 }
                 try
                 {
                     int nWorkSpaceId = GetFirstWorkspaceId(connection);
                     if (nWorkSpaceId == 0)
                     {
-                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.CantConnectDatabase, "No workspace is defined"), null);
+                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.CantConnectDatabase, "No workspace is defined"), null);
                     }
                     string query = "SELECT US.*, ISNULL((SELECT  TOP 1 Id FROM __WorkSpace__ WHERE CHARINDEX( '\\' + US.LastWokspace + '.SPP', __WorkSpace__.MdbPath) > 0), 0) AS LastWorkSpaceId FROM __UserServiceLogin__ AS US INNER JOIN __Enroll__ AS EN ON US.ugId = EN.ugId WHERE EN.ugFlag = 0 AND LogonName = @userName";
 
@@ -162,15 +162,15 @@ namespace BaseServices
                                         LastWorkspaceId = int.Parse(row["LastWorkSpaceId"].ToString())
                                     };
                                     int nServiceAccess = (int)row["ServiceAccess"];
-                                    List<TadbirServiceAccesType> TadbirServiceAccesTypes = new List<TadbirServiceAccesType>();
+                                    List<LanlafenServiceAccesType> TadbirServiceAccesTypes = new List<LanlafenServiceAccesType>();
                                     if ((nServiceAccess | 1) == nServiceAccess)
-                                        TadbirServiceAccesTypes.Add(TadbirServiceAccesType.SeePayWeb);
+                                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.SeePayWeb);
                                     if ((nServiceAccess | 2) == nServiceAccess)
-                                        TadbirServiceAccesTypes.Add(TadbirServiceAccesType.ManagePayWeb);
+                                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.ManagePayWeb);
                                     if ((nServiceAccess | 4) == nServiceAccess)
-                                        TadbirServiceAccesTypes.Add(TadbirServiceAccesType.SeeAcdWeb);
+                                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.SeeAcdWeb);
                                     if ((nServiceAccess | 8) == nServiceAccess)
-                                        TadbirServiceAccesTypes.Add(TadbirServiceAccesType.ManageAcdWeb);
+                                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.ManageAcdWeb);
                                     userServiceLogin.ServiceAccessTypes = TadbirServiceAccesTypes.ToArray();
                                     if (!userServiceLogin.ServiceAccessTypes.Contains(loginModel.ServiceAccessType))
                                     {
@@ -182,7 +182,7 @@ namespace BaseServices
                                             FormId = -1,
                                             ObjId = 0,
                                             ObjNo = "---",
-                                            EventId = TadbirEventLogType.UserLoginFailedReason3,
+                                            EventId = LanlafenEventLogType.UserLoginFailedReason3,
                                             EDesc = $"عدم دسترسی به سرویس برای {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                             EventDate = DateTime.Now,
                                             EventTime = DateTime.Now,
@@ -198,7 +198,7 @@ namespace BaseServices
                                                 _emailSender.SendEmailAsync(admin.EMail, $"تلاش برای ورود غیرمجاز به سیستم تدبیر وب توسط کاربر «{userServiceLogin.RealName}»", message);
                                             }
                                         }
-                                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.UserHasNoRequiredAccess), null);
+                                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UserHasNoRequiredAccess), null);
                                     }
 
                                     string computedUserInfoHash = ComputeUserServiceLoginHash(userServiceLogin.ugId,
@@ -216,7 +216,7 @@ namespace BaseServices
                                             FormId = -1,
                                             ObjId = 0,
                                             ObjNo = "---",
-                                            EventId = TadbirEventLogType.UserLoginOk,
+                                            EventId = LanlafenEventLogType.UserLoginOk,
                                             EDesc = $"ورود به سیستم {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                             EventDate = DateTime.Now,
                                             EventTime = DateTime.Now,
@@ -240,7 +240,7 @@ namespace BaseServices
                                                 _emailSender.SendEmailAsync(userServiceLogin.EMail, $"ورود به سیستم تدبیر وب توسط شما با نام کاربری «{userServiceLogin.RealName}»", message);
                                             }
                                         }
-                                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.AuthenticationSucceeded), userServiceLogin);
+                                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationSucceeded), userServiceLogin);
                                     }
                                     else
                                     {
@@ -252,7 +252,7 @@ namespace BaseServices
                                             FormId = -1,
                                             ObjId = 0,
                                             ObjNo = "---",
-                                            EventId = TadbirEventLogType.UserLoginFailedReason3,
+                                            EventId = LanlafenEventLogType.UserLoginFailedReason3,
                                             EDesc = $"دستکاری احتمالی دیتابیسی اطلاعات {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                             EventDate = DateTime.Now,
                                             EventTime = DateTime.Now,
@@ -280,7 +280,7 @@ namespace BaseServices
                                         FormId = -1,
                                         ObjId = 0,
                                         ObjNo = "---",
-                                        EventId = TadbirEventLogType.UserLoginFailedReason3,
+                                        EventId = LanlafenEventLogType.UserLoginFailedReason3,
                                         EDesc = $"تلاش ناموفق برای ورود به سیستم با کاربر {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                         EventDate = DateTime.Now,
                                         EventTime = DateTime.Now,
@@ -308,7 +308,7 @@ namespace BaseServices
                                     FormId = -1,
                                     ObjId = 0,
                                     ObjNo = "---",
-                                    EventId = TadbirEventLogType.UserLoginFailedReason3,
+                                    EventId = LanlafenEventLogType.UserLoginFailedReason3,
                                     EDesc = $"تلاش برای ورود با کاربر ناشناخته {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                     EventDate = DateTime.Now,
                                     EventTime = DateTime.Now,
@@ -330,15 +330,15 @@ namespace BaseServices
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.InternalError, ex.Message), null);
+                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InternalError, ex.Message), null);
                 }
             }
-            return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.InvalidUsernameOrPassword), null);
+            return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidUsernameOrPassword), null);
         }
         public Tuple<TadbirAuthenticationResult, UserServiceLogin> AuthenticateTSUser(LoginViewModel loginModel, string clientIPAddress)
         {
-            if (loginModel.Username == null || loginModel.Password == null || loginModel.ServiceAccessType == TadbirServiceAccesType.None)
-                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.InputInvalid), null);
+            if (loginModel.Username == null || loginModel.Password == null || loginModel.ServiceAccessType == LanlafenServiceAccesType.None)
+                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InputInvalid), null);
             string exception = "";
             using SqlConnection connection = SysConnection;
             try
@@ -347,7 +347,7 @@ namespace BaseServices
             }
             catch (Exception ex)
             {
-                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.CantConnectDatabase, ex.Message), null);
+                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.CantConnectDatabase, ex.Message), null);
             }
 
             try
@@ -390,7 +390,7 @@ namespace BaseServices
                 int nWorkSpaceId = GetFirstWorkspaceId(connection);
                 if (nWorkSpaceId == 0)
                 {
-                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.CantConnectDatabase, "No workspace is defined"), null);
+                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.CantConnectDatabase, "No workspace is defined"), null);
                 }
 
                 string query = "SELECT \r\n" +
@@ -429,9 +429,9 @@ namespace BaseServices
                                 };
                                 
                                 int nServiceAccess =(int) row["ServiceAccess"];
-                                List<TadbirServiceAccesType> TadbirServiceAccesTypes = new List<TadbirServiceAccesType>();
-                                if ((nServiceAccess | (int)TadbirServiceAccesType.TS_Updater) == nServiceAccess)
-                                    TadbirServiceAccesTypes.Add(TadbirServiceAccesType.TS_Updater);
+                                List<LanlafenServiceAccesType> TadbirServiceAccesTypes = new List<LanlafenServiceAccesType>();
+                                if ((nServiceAccess | (int)LanlafenServiceAccesType.TS_Updater) == nServiceAccess)
+                                    TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.TS_Updater);
                                 userServiceLogin.ServiceAccessTypes = TadbirServiceAccesTypes.ToArray();
                                 if (!userServiceLogin.ServiceAccessTypes.Contains(loginModel.ServiceAccessType))
                                 {
@@ -443,7 +443,7 @@ namespace BaseServices
                                         FormId = -1,
                                         ObjId = 0,
                                         ObjNo = "---",
-                                        EventId = TadbirEventLogType.UserLoginFailedReason3,
+                                        EventId = LanlafenEventLogType.UserLoginFailedReason3,
                                         EDesc = $"عدم دسترسی به سرویس برای {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                         EventDate = DateTime.Now,
                                         EventTime = DateTime.Now,
@@ -459,7 +459,7 @@ namespace BaseServices
                                             _emailSender.SendEmailAsync(admin.EMail, $"تلاش برای ورود غیرمجاز به سیستم تدبیر وب توسط کاربر «{userServiceLogin.RealName}»", message);
                                         }
                                     }
-                                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.UserHasNoRequiredAccess), null);
+                                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UserHasNoRequiredAccess), null);
                                 }
 
                                 string computedUserInfoHash = ComputeUserServiceLoginHash(userServiceLogin.ugId,
@@ -475,7 +475,7 @@ namespace BaseServices
                                     FormId = -1,
                                     ObjId = 0,
                                     ObjNo = "---",
-                                    EventId = TadbirEventLogType.UserLoginOk,
+                                    EventId = LanlafenEventLogType.UserLoginOk,
                                     EDesc = $"ورود به سیستم {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                     EventDate = DateTime.Now,
                                     EventTime = DateTime.Now,
@@ -499,7 +499,7 @@ namespace BaseServices
                                         _emailSender.SendEmailAsync(userServiceLogin.EMail, $"ورود به سیستم تدبیر وب توسط شما با نام کاربری «{userServiceLogin.RealName}»", message);
                                     }
                                 }
-                                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.AuthenticationSucceeded), userServiceLogin);
+                                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationSucceeded), userServiceLogin);
                             }
                             TadbirLogEvent(new EventLog()
                             {
@@ -509,7 +509,7 @@ namespace BaseServices
                                 FormId = -1,
                                 ObjId = 0,
                                 ObjNo = "---",
-                                EventId = TadbirEventLogType.UserLoginFailedReason3,
+                                EventId = LanlafenEventLogType.UserLoginFailedReason3,
                                 EDesc = $"تلاش ناموفق برای ورود به سیستم با کاربر {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                 EventDate = DateTime.Now,
                                 EventTime = DateTime.Now,
@@ -536,7 +536,7 @@ namespace BaseServices
                                 FormId = -1,
                                 ObjId = 0,
                                 ObjNo = "---",
-                                EventId = TadbirEventLogType.UserLoginFailedReason3,
+                                EventId = LanlafenEventLogType.UserLoginFailedReason3,
                                 EDesc = $"تلاش برای ورود با کاربر ناشناخته {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                 EventDate = DateTime.Now,
                                 EventTime = DateTime.Now,
@@ -558,10 +558,10 @@ namespace BaseServices
             }
             catch (Exception ex)
             {
-                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.InternalError, ex.Message), null);
+                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InternalError, ex.Message), null);
             }
 
-            return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(TadbirAuthenticationResultCode.InvalidUsernameOrPassword), null);
+            return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidUsernameOrPassword), null);
         }
 
         private static byte[] EncryptPassword(byte[] samanPass)
@@ -585,12 +585,12 @@ namespace BaseServices
             arrNewPass = converter.Tadbir1256ToSaman(arrNewPass);
             return arrNewPass;
         }
-        public string GetAuthenticationResultMessage(TadbirAuthenticationResultCode authResult, string langCode)
+        public string GetAuthenticationResultMessage(LanlafenAuthenticationResultCode authResult, string langCode)
         {
             langCode = langCode.ToLower();
             switch (authResult)
             {
-                case TadbirAuthenticationResultCode.InvalidUsernameOrPassword:
+                case LanlafenAuthenticationResultCode.InvalidUsernameOrPassword:
                     if (langCode == "fa-ir")
                     {
                         return "نام کاربری یا کلمهٔ عبور اشتباه است.";
@@ -599,7 +599,7 @@ namespace BaseServices
                     {
                         return "Username and password combination did not work!";
                     }
-                case TadbirAuthenticationResultCode.AuthenticationSucceeded:
+                case LanlafenAuthenticationResultCode.AuthenticationSucceeded:
                     if (langCode == "fa-ir")
                     {
                         return "ورود موفقیت آمیز بود.";
@@ -608,7 +608,7 @@ namespace BaseServices
                     {
                         return "Authentication succeeded.";
                     }
-                case TadbirAuthenticationResultCode.CantConnectDatabase:
+                case LanlafenAuthenticationResultCode.CantConnectDatabase:
                     if (langCode == "fa-ir")
                     {
                         return "خطای اتصال سرویس به پایگاه داده‌ها. لطفا بررسی کنید که رشته اتصال ConnectionStrings.SysConnection در appsettings.json رشته صحیحی برگرداند.";
@@ -617,7 +617,7 @@ namespace BaseServices
                     {
                         return "Database connection error. Please make sure ConnectionStrings.SysConnection in appsettings.json points to a valid and online database server.";
                     }
-                case TadbirAuthenticationResultCode.InputInvalid:
+                case LanlafenAuthenticationResultCode.InputInvalid:
                     if (langCode == "fa-ir")
                     {
                         return "خطای برنامه‌نویسی: پارامترهای ورودی متد ناصحیح است.";
@@ -626,7 +626,7 @@ namespace BaseServices
                     {
                         return "Invalid input parameters for api.";
                     }
-                case TadbirAuthenticationResultCode.UserHasNoRequiredAccess:
+                case LanlafenAuthenticationResultCode.UserHasNoRequiredAccess:
                     if (langCode == "fa-ir")
                     {
                         return "کاربر مورد نظر به سرویس درخواست شده دسترسی ندارد.";
@@ -635,7 +635,7 @@ namespace BaseServices
                     {
                         return "User has not required access.";
                     }
-                case TadbirAuthenticationResultCode.InternalError:
+                case LanlafenAuthenticationResultCode.InternalError:
                     if (langCode == "fa-ir")
                     {
                         return "خطای پردازش نشده.";
@@ -685,15 +685,15 @@ namespace BaseServices
                         LastWorkspaceId = int.Parse(row["LastWorkSpaceId"].ToString())
                     };
                     int nServiceAccess = (int)row["ServiceAccess"];
-                    List<TadbirServiceAccesType> TadbirServiceAccesTypes = new List<TadbirServiceAccesType>();
-                    if ((nServiceAccess | (int)TadbirServiceAccesType.SeePayWeb) == nServiceAccess)
-                        TadbirServiceAccesTypes.Add(TadbirServiceAccesType.SeePayWeb);
-                    if ((nServiceAccess | (int)TadbirServiceAccesType.ManagePayWeb) == nServiceAccess)
-                        TadbirServiceAccesTypes.Add(TadbirServiceAccesType.ManagePayWeb);
-                    if ((nServiceAccess | (int)TadbirServiceAccesType.SeeAcdWeb) == nServiceAccess)
-                        TadbirServiceAccesTypes.Add(TadbirServiceAccesType.SeeAcdWeb);
-                    if ((nServiceAccess | (int)TadbirServiceAccesType.ManageAcdWeb) == nServiceAccess)
-                        TadbirServiceAccesTypes.Add(TadbirServiceAccesType.ManageAcdWeb);
+                    List<LanlafenServiceAccesType> TadbirServiceAccesTypes = new List<LanlafenServiceAccesType>();
+                    if ((nServiceAccess | (int)LanlafenServiceAccesType.SeePayWeb) == nServiceAccess)
+                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.SeePayWeb);
+                    if ((nServiceAccess | (int)LanlafenServiceAccesType.ManagePayWeb) == nServiceAccess)
+                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.ManagePayWeb);
+                    if ((nServiceAccess | (int)LanlafenServiceAccesType.SeeAcdWeb) == nServiceAccess)
+                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.SeeAcdWeb);
+                    if ((nServiceAccess | (int)LanlafenServiceAccesType.ManageAcdWeb) == nServiceAccess)
+                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.ManageAcdWeb);
                     userServiceLogin.ServiceAccessTypes = TadbirServiceAccesTypes.ToArray();
                     string computedUserInfoHash = ComputeUserServiceLoginHash(userServiceLogin.ugId,
                         userServiceLogin.LogonName,
@@ -743,7 +743,7 @@ namespace BaseServices
         #endregion Helper methods
 
         #region WebOption related methods
-        public string GetWebOptionValue(int userid, TadbirWebOption tadbirWebOption, bool samanString)
+        public string GetWebOptionValue(int userid, LanlafenWebOption tadbirWebOption, bool samanString)
         {
             string strWebOptionValue = null;
             using SqlConnection connection = SysConnection;
@@ -766,7 +766,7 @@ namespace BaseServices
             return null;
         }
 
-        public bool SetWebOptionValue(int userid, TadbirWebOption tadbirWebOption, string webOptionValue, bool samanString)
+        public bool SetWebOptionValue(int userid, LanlafenWebOption tadbirWebOption, string webOptionValue, bool samanString)
         {
             try
             {
@@ -810,9 +810,9 @@ namespace BaseServices
                 string queryForMax = $"SELECT COALESCE(( SELECT MAX(Id) FROM __WebOption__ WHERE Id > {1000000} ) , {1000000})";
                 int optionId = 1 + idb.QueryFirst<int>(queryForMax);
 
-                if (!SetWebOptionValue(userId, (TadbirWebOption)optionId, optionValue, false))
+                if (!SetWebOptionValue(userId, (LanlafenWebOption)optionId, optionValue, false))
                 {
-                    exceptionStr = "SetWebOptionValue(userId, (TadbirWebOption)nOptionId, webObtionValue, false) == false";
+                    exceptionStr = "SetWebOptionValue(userId, (LanlafenWebOption)nOptionId, webObtionValue, false) == false";
                     return false;
                 }
                 return true;
@@ -837,7 +837,7 @@ namespace BaseServices
                 int nOptionId = idb.QueryFirst<int>(query);
                 if (nOptionId != 0)
                 {
-                    string webOptionValue = GetWebOptionValue(userId, (TadbirWebOption)nOptionId, false);
+                    string webOptionValue = GetWebOptionValue(userId, (LanlafenWebOption)nOptionId, false);
                     string[] parts = webOptionValue.Split('#', StringSplitOptions.RemoveEmptyEntries);
                     if (parts.Length == 3)
                     {
@@ -876,9 +876,9 @@ namespace BaseServices
                 string queryForMax = $"SELECT COALESCE(( SELECT MAX(Id) FROM __WebOption__ WHERE Id > {1000000} ) , {1000000})";
                 int optionId = 1 + idb.QueryFirst<int>(queryForMax);
 
-                if (!SetWebOptionValue(userId, (TadbirWebOption)optionId, keyValue, false))
+                if (!SetWebOptionValue(userId, (LanlafenWebOption)optionId, keyValue, false))
                 {
-                    exceptionStr = "SetWebOptionValue(userId, (TadbirWebOption)nOptionId, webObtionValue, false) == false";
+                    exceptionStr = "SetWebOptionValue(userId, (LanlafenWebOption)nOptionId, webObtionValue, false) == false";
                     return false;
                 }
                 return true;
@@ -907,7 +907,7 @@ namespace BaseServices
                 int nOptionId = idb.QueryFirst<int>(query);
                 if (nOptionId != 0)
                 {
-                    string webOptionValue = GetWebOptionValue(userId, (TadbirWebOption)nOptionId, false);
+                    string webOptionValue = GetWebOptionValue(userId, (LanlafenWebOption)nOptionId, false);
                     string[] parts = webOptionValue.Split('#', StringSplitOptions.RemoveEmptyEntries);
                     if (parts.Length == 2)
                     {
@@ -940,7 +940,7 @@ namespace BaseServices
             exceptionStr = "";
             int storedId = 0;
             Guid storedGuid = Guid.Empty;
-            string imagePair = GetWebOptionValue(userid, TadbirWebOption.UserTokenStore, false);
+            string imagePair = GetWebOptionValue(userid, LanlafenWebOption.UserTokenStore, false);
             if (imagePair != null)
             {
                 string[] imagePairSplit = imagePair.Split('$', StringSplitOptions.RemoveEmptyEntries);
@@ -990,7 +990,7 @@ namespace BaseServices
                 TadbirImage insertedImage = _imgDataAccessService.InsertImage(tadbirImage, out exceptionStr);
                 if (insertedImage != null)
                 {
-                    SetWebOptionValue(userid, TadbirWebOption.UserTokenStore, tadbirImage.Id.ToString() + "$" + tadbirImage.ImageGuid.ToString(), false);
+                    SetWebOptionValue(userid, LanlafenWebOption.UserTokenStore, tadbirImage.Id.ToString() + "$" + tadbirImage.ImageGuid.ToString(), false);
                     return insertedImage;
                 }
                 else
@@ -1501,7 +1501,7 @@ namespace BaseServices
                     tadbirEventLog.FormId = -1;
                     tadbirEventLog.ObjId = 0;
                     tadbirEventLog.ObjNo = "---";
-                    tadbirEventLog.EventId = (string.IsNullOrEmpty(dailyBackup) ? TadbirEventLogType.Backup_Failed : TadbirEventLogType.Backup_Success);
+                    tadbirEventLog.EventId = (string.IsNullOrEmpty(dailyBackup) ? LanlafenEventLogType.Backup_Failed : LanlafenEventLogType.Backup_Success);
                     tadbirEventLog.EDesc = string.IsNullOrEmpty(dailyBackup) ?
                         $"پشتیبان گیری شرکت {tadbirWorkspace.Name} در مسیر {backPath} با خطا مواجه شد." :
                         $"پشتیبان گیری شرکت {tadbirWorkspace.Name} در مسیر {dailyBackup} با موفقیت انجام شد.";
@@ -1513,7 +1513,7 @@ namespace BaseServices
 
                     if (string.IsNullOrEmpty(dailyBackup))
                         return false;
-                    SetWebOptionValue(1, TadbirWebOption.TbsLastWorkspaceBackupPath, backPath, false);
+                    SetWebOptionValue(1, LanlafenWebOption.TbsLastWorkspaceBackupPath, backPath, false);
 
                     SqlConnectionStringBuilder tadbirConnectionStringBuilder2 = new SqlConnectionStringBuilder(connectionString);
                     if (string.IsNullOrEmpty(CreateDBBackup(connection, tadbirConnectionStringBuilder2.InitialCatalog, backPath, false, out exceptionStr)))
@@ -1526,7 +1526,7 @@ namespace BaseServices
                             FormId = -1,
                             ObjId = 0,
                             ObjNo = "---",
-                            EventId = TadbirEventLogType.Backup_Failed,
+                            EventId = LanlafenEventLogType.Backup_Failed,
                             EDesc = exceptionStr,
                             EventDate = DateTime.Now,
                             EventTime = DateTime.Now,
@@ -1544,7 +1544,7 @@ namespace BaseServices
                             FormId = -1,
                             ObjId = 0,
                             ObjNo = "---",
-                            EventId = TadbirEventLogType.Backup_Failed,
+                            EventId = LanlafenEventLogType.Backup_Failed,
                             EDesc = exceptionStr,
                             EventDate = DateTime.Now,
                             EventTime = DateTime.Now,

@@ -81,7 +81,7 @@ namespace PayrollServices
                 {
                     // Names are stored in a legacy code page and must be converted before display.
                     // Each row is converted once here.
-                    r.Name = _codepageService.fromLanlafen(r.Name);
+                    r.Name = _codepageService.fromTadbir(r.Name);
                     details.Add(r);
                 }
                 NameDoubleValueModel[] res = details.ToArray();
@@ -124,7 +124,7 @@ namespace PayrollServices
                     NameDoubleValueModel[] result = db.Query<NameDoubleValueModel>(sqlQuery).ToArray();
                     foreach (var r in result)
                     {
-                        r.Name = _codepageService.fromLanlafen(r.Name);
+                        r.Name = _codepageService.fromTadbir(r.Name);
                         details.Add(r);
                     }
                 }
@@ -300,7 +300,7 @@ namespace PayrollServices
                 {
                     // MType is converted for every row, including those whose MType came from a
                     // permit's MorType column.
-                    r.MType = _codepageService.fromLanlafen(r.MType);
+                    r.MType = _codepageService.fromTadbir(r.MType);
                     vacations.Add(r);
                 }
                 PayVacation[] res = vacations.ToArray();
@@ -388,8 +388,8 @@ namespace PayrollServices
                     {
                         // Conversion happens only for loans that are kept. Each loan passes
                         // exactly one of the two loops, so no name is converted twice.
-                        l.LoanType = _codepageService.fromLanlafen(l.LoanType);
-                        l.LoanNumber = _codepageService.fromLanlafen(l.LoanNumber);
+                        l.LoanType = _codepageService.fromTadbir(l.LoanType);
+                        l.LoanNumber = _codepageService.fromTadbir(l.LoanNumber);
                         loans.Add(l);
                     }
                 }
@@ -405,8 +405,8 @@ namespace PayrollServices
                                 (l.Remaining <= 0)
                         )
                         {
-                            l.LoanType = _codepageService.fromLanlafen(l.LoanType);
-                            l.LoanNumber = _codepageService.fromLanlafen(l.LoanNumber);
+                            l.LoanType = _codepageService.fromTadbir(l.LoanType);
+                            l.LoanNumber = _codepageService.fromTadbir(l.LoanNumber);
                             loans.Add(l);
                         }
 
@@ -521,8 +521,8 @@ namespace PayrollServices
                 List<PayMission> missions = new List<PayMission>();
                 foreach (var r in result)
                 {
-                    r.MamooriatDesc = _codepageService.fromLanlafen(r.MamooriatDesc);
-                    r.MamooriatReason = _codepageService.fromLanlafen(r.MamooriatReason);
+                    r.MamooriatDesc = _codepageService.fromTadbir(r.MamooriatDesc);
+                    r.MamooriatReason = _codepageService.fromTadbir(r.MamooriatReason);
                     
                     // DateTime.Parse throws on a null or unparseable StartTime or EndTime, which
                     // fails the whole list. Only the time of day is kept; for example, a stored
@@ -608,7 +608,7 @@ namespace PayrollServices
         {
             exception = "";
             // Automatic database management is switched off for this lookup.
-            var workSpace = _sysDataAccessLayer.GetWorkspace(wsId, deactivateAutomaticDatabaseManagement: true);
+            var workSpace = _sysDataAccessLayer.GetWorkspace(wsId, true);
             
             // Without a matching workspace, the default payroll database is used. In either case
             // the using block disposes the connection.
@@ -630,7 +630,7 @@ namespace PayrollServices
         public PayTSPersonnelAccessRights GetTSPersonnelRights(int prsId, int wsId, out string exception)
         {
             exception = "";
-            var workSpace = _sysDataAccessLayer.GetWorkspace(wsId, deactivateAutomaticDatabaseManagement: true);
+            var workSpace = _sysDataAccessLayer.GetWorkspace(wsId, true);
             
             using (SqlConnection payConn = workSpace == null ? PayrollConnection : CurrentPayrollConnection(workSpace.MdbPath1))
             {

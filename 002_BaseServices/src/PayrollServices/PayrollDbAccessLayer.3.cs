@@ -1,7 +1,6 @@
 using BaseServices;
 using Dapper;
 using PayrollServices.Services;
-using TELRANIX.Tadbir.CodepageService;
 using System;
 using System.Collections.Generic;
 using System.Data;

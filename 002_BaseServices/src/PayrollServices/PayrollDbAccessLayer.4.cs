@@ -1,16 +1,11 @@
 using System;
 using BaseServices;
-using CodePageServices;
 using Dapper;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Primitives;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PayrollServices.Services;
-using TELRANIX.Tadbir.ConvertHandler;
-using TELRANIX.Tadbir.ConvertHandler.Extensions;
-using TELRANIX.Tadbir.ConvertHandler.Operation;
-using TELRANIX.Tadbir.ConvertHandler.Source;
 using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using System.Linq;
@@ -19,9 +14,6 @@ using System.Dynamic;
 using System.Timers;
 using System.IO.Compression;
 using MinoTo;
-using MinoTo.Administration;
-using MinoTo.Common;
-using static MinoTo.Administration.AdminMenuData;
 using ClosedXML.Excel;
 
 namespace PayrollServices

@@ -6,7 +6,6 @@ using System.Linq;
 using BaseServices;
 using Dapper;
 using Microsoft.Extensions.Configuration;
-using TadbirCodePageServices;
 using MinoTo;
 using static System.String;
 namespace PayrollServices

@@ -8,6 +8,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
+using MinoTo;
 namespace PayrollServices
 {
     public partial class PayrollDbAccessLayer : WSDataAccessLayer, Services.IPayrollDbAccessLayer
@@ -168,7 +169,7 @@ namespace PayrollServices
 
             // WorkspaceId runs its own query on the system connection each time it is read. Here
             // it is read twice.
-            return _printService.PrintReport(1, WorkspaceId, GetCurrentAccessibleFPIdForUser(WorkspaceId, 1), 100, _codepageService.fromLanlafen(report),
+            return _printService.PrintReport(1, WorkspaceId, GetCurrentAccessibleFPIdForUser(WorkspaceId, 1), 100, _codepageService.fromTadbir(report),
                 paramTypes, paramValues, new string[0], new string[0], "",
                 true, variantGroupId, out exceptionStr);
         }
@@ -229,7 +230,7 @@ namespace PayrollServices
             if (!string.IsNullOrEmpty(exceptionStr))
                 return null;
 
-            return _printService.PrintReport(1, WorkspaceId, GetCurrentAccessibleFPIdForUser(WorkspaceId, 1), 100, _codepageService.fromLanlafen(report),
+            return _printService.PrintReport(1, WorkspaceId, GetCurrentAccessibleFPIdForUser(WorkspaceId, 1), 100, _codepageService.fromTadbir(report),
                 paramTypes, paramValues, new string[0], new string[0], "",
                 true, variantGroupId, out exceptionStr);
         }
@@ -293,31 +294,31 @@ namespace PayrollServices
                 // exception text.
                 var personnel = connection.QueryFirst<MinoTo.PersonnelInfo>(querySql);
 
-                personnel.Name = _codepageService.fromLanlafen(personnel.Name);
-                personnel.Family = _codepageService.fromLanlafen(personnel.Family);
-                personnel.FatherName = _codepageService.fromLanlafen(personnel.FatherName);
-                personnel.ShenasnamehNum = _codepageService.fromLanlafen(personnel.ShenasnamehNum);
-                personnel.BirthLocation = _codepageService.fromLanlafen(personnel.BirthLocation);
-                personnel.RegLocation = _codepageService.fromLanlafen(personnel.RegLocation);
-                personnel.Nationality = _codepageService.fromLanlafen(personnel.Nationality);
-                personnel.Degree = _codepageService.fromLanlafen(personnel.Degree);
-                personnel.Gender = _codepageService.fromLanlafen(personnel.Gender);
-                personnel.Religion = _codepageService.fromLanlafen(personnel.Religion);
-                personnel.MarriageStatus = _codepageService.fromLanlafen(personnel.MarriageStatus);
-                personnel.NationalCode = _codepageService.fromLanlafen(personnel.NationalCode);
-                personnel.ShenasnamehSerial = _codepageService.fromLanlafen(personnel.ShenasnamehSerial);
-                personnel.PrsMobileNo = _codepageService.fromLanlafen(personnel.PrsMobileNo);
-                personnel.PhoneNo = _codepageService.fromLanlafen(personnel.PhoneNo);
-                personnel.FaxNo = _codepageService.fromLanlafen(personnel.FaxNo);
-                personnel.PassNum = _codepageService.fromLanlafen(personnel.PassNum);
-                personnel.DrvLicNum = _codepageService.fromLanlafen(personnel.DrvLicNum);
-                personnel.HouseCondition = _codepageService.fromLanlafen(personnel.HouseCondition);
-                personnel.Major = _codepageService.fromLanlafen(personnel.Major);
-                personnel.NezamVazifeh = _codepageService.fromLanlafen(personnel.NezamVazifeh);
-                personnel.PostAddress = _codepageService.fromLanlafen(personnel.PostAddress);
-                personnel.PostCode = _codepageService.fromLanlafen(personnel.PostCode);
-                personnel.PrsCountry = _codepageService.fromLanlafen(personnel.PrsCountry);
-                personnel.CardNo = _codepageService.fromLanlafen(personnel.CardNo);
+                personnel.Name = _codepageService.fromTadbir(personnel.Name);
+                personnel.Family = _codepageService.fromTadbir(personnel.Family);
+                personnel.FatherName = _codepageService.fromTadbir(personnel.FatherName);
+                personnel.ShenasnamehNum = _codepageService.fromTadbir(personnel.ShenasnamehNum);
+                personnel.BirthLocation = _codepageService.fromTadbir(personnel.BirthLocation);
+                personnel.RegLocation = _codepageService.fromTadbir(personnel.RegLocation);
+                personnel.Nationality = _codepageService.fromTadbir(personnel.Nationality);
+                personnel.Degree = _codepageService.fromTadbir(personnel.Degree);
+                personnel.Gender = _codepageService.fromTadbir(personnel.Gender);
+                personnel.Religion = _codepageService.fromTadbir(personnel.Religion);
+                personnel.MarriageStatus = _codepageService.fromTadbir(personnel.MarriageStatus);
+                personnel.NationalCode = _codepageService.fromTadbir(personnel.NationalCode);
+                personnel.ShenasnamehSerial = _codepageService.fromTadbir(personnel.ShenasnamehSerial);
+                personnel.PrsMobileNo = _codepageService.fromTadbir(personnel.PrsMobileNo);
+                personnel.PhoneNo = _codepageService.fromTadbir(personnel.PhoneNo);
+                personnel.FaxNo = _codepageService.fromTadbir(personnel.FaxNo);
+                personnel.PassNum = _codepageService.fromTadbir(personnel.PassNum);
+                personnel.DrvLicNum = _codepageService.fromTadbir(personnel.DrvLicNum);
+                personnel.HouseCondition = _codepageService.fromTadbir(personnel.HouseCondition);
+                personnel.Major = _codepageService.fromTadbir(personnel.Major);
+                personnel.NezamVazifeh = _codepageService.fromTadbir(personnel.NezamVazifeh);
+                personnel.PostAddress = _codepageService.fromTadbir(personnel.PostAddress);
+                personnel.PostCode = _codepageService.fromTadbir(personnel.PostCode);
+                personnel.PrsCountry = _codepageService.fromTadbir(personnel.PrsCountry);
+                personnel.CardNo = _codepageService.fromTadbir(personnel.CardNo);
 
 
                 // Rows with an Id of 0 or less are excluded from every child list.
@@ -325,9 +326,9 @@ namespace PayrollServices
                 var experiences = new List<MinoTo.PrsExperience>(connection.Query<MinoTo.PrsExperience>(querySql));
                 foreach (var experience in experiences)
                 {
-                    experience.JobLocName = _codepageService.fromLanlafen(experience.JobLocName);
-                    experience.LastPost = _codepageService.fromLanlafen(experience.LastPost);
-                    experience.ExpDesc = _codepageService.fromLanlafen(experience.ExpDesc);
+                    experience.JobLocName = _codepageService.fromTadbir(experience.JobLocName);
+                    experience.LastPost = _codepageService.fromTadbir(experience.LastPost);
+                    experience.ExpDesc = _codepageService.fromTadbir(experience.ExpDesc);
                 }
                 personnel.Experiences = experiences.ToArray();
 
@@ -339,11 +340,11 @@ namespace PayrollServices
                 var educations = new List<MinoTo.PrsEducation>(connection.Query<MinoTo.PrsEducation>(querySql));
                 foreach (var education in educations)
                 {
-                    education.CollegeName = _codepageService.fromLanlafen(education.CollegeName);
-                    education.Degree = _codepageService.fromLanlafen(education.Degree);
-                    education.Department = _codepageService.fromLanlafen(education.Department);
-                    education.EduDesc = _codepageService.fromLanlafen(education.EduDesc);
-                    education.Location = _codepageService.fromLanlafen(education.Location);
+                    education.CollegeName = _codepageService.fromTadbir(education.CollegeName);
+                    education.Degree = _codepageService.fromTadbir(education.Degree);
+                    education.Department = _codepageService.fromTadbir(education.Department);
+                    education.EduDesc = _codepageService.fromTadbir(education.EduDesc);
+                    education.Location = _codepageService.fromTadbir(education.Location);
                 }
                 personnel.Educations = educations.ToArray();
 
@@ -355,14 +356,14 @@ namespace PayrollServices
                 var fmilyMembers = new List<MinoTo.PrsFamily>(connection.Query<MinoTo.PrsFamily>(querySql));
                 foreach (var fmilyMember in fmilyMembers)
                 {
-                    fmilyMember.Name = _codepageService.fromLanlafen(fmilyMember.Name);
-                    fmilyMember.Family = _codepageService.fromLanlafen(fmilyMember.Family);
-                    fmilyMember.Relation = _codepageService.fromLanlafen(fmilyMember.Relation);
-                    fmilyMember.Sex = _codepageService.fromLanlafen(fmilyMember.Sex);
-                    fmilyMember.Education = _codepageService.fromLanlafen(fmilyMember.Education);
-                    fmilyMember.FDesc = _codepageService.fromLanlafen(fmilyMember.FDesc);
-                    fmilyMember.Shenasnameh = _codepageService.fromLanlafen(fmilyMember.Shenasnameh);
-                    fmilyMember.NationalCod = _codepageService.fromLanlafen(fmilyMember.NationalCod);
+                    fmilyMember.Name = _codepageService.fromTadbir(fmilyMember.Name);
+                    fmilyMember.Family = _codepageService.fromTadbir(fmilyMember.Family);
+                    fmilyMember.Relation = _codepageService.fromTadbir(fmilyMember.Relation);
+                    fmilyMember.Sex = _codepageService.fromTadbir(fmilyMember.Sex);
+                    fmilyMember.Education = _codepageService.fromTadbir(fmilyMember.Education);
+                    fmilyMember.FDesc = _codepageService.fromTadbir(fmilyMember.FDesc);
+                    fmilyMember.Shenasnameh = _codepageService.fromTadbir(fmilyMember.Shenasnameh);
+                    fmilyMember.NationalCod = _codepageService.fromTadbir(fmilyMember.NationalCod);
                 }
                 personnel.FamilyMembers = fmilyMembers.ToArray();
 
@@ -375,11 +376,11 @@ namespace PayrollServices
                 var courses = new List<MinoTo.PrsCourse>(connection.Query<MinoTo.PrsCourse>(querySql));
                 foreach (var course in courses)
                 {
-                    course.Course = _codepageService.fromLanlafen(course.Course);
-                    course.CourseType = _codepageService.fromLanlafen(course.CourseType);
-                    course.PDesc = _codepageService.fromLanlafen(course.PDesc);
-                    course.Place = _codepageService.fromLanlafen(course.Place);
-                    course.Degree = _codepageService.fromLanlafen(course.Degree);
+                    course.Course = _codepageService.fromTadbir(course.Course);
+                    course.CourseType = _codepageService.fromTadbir(course.CourseType);
+                    course.PDesc = _codepageService.fromTadbir(course.PDesc);
+                    course.Place = _codepageService.fromTadbir(course.Place);
+                    course.Degree = _codepageService.fromTadbir(course.Degree);
                 }
                 personnel.Courses = courses.ToArray();
 
@@ -389,14 +390,14 @@ namespace PayrollServices
                 var body = connection.QueryFirstOrDefault<MinoTo.PrsBody>(querySql);
                 if (body != null)
                 {
-                    body.SkinColor = _codepageService.fromLanlafen(body.SkinColor);
-                    body.EyeColor = _codepageService.fromLanlafen(body.EyeColor);
-                    body.HairColor = _codepageService.fromLanlafen(body.HairColor);
-                    body.BloodGroup = _codepageService.fromLanlafen(body.BloodGroup);
-                    body.ClothSize = _codepageService.fromLanlafen(body.ClothSize);
-                    body.ShoeSize = _codepageService.fromLanlafen(body.ShoeSize);
-                    body.BodyType = _codepageService.fromLanlafen(body.BodyType);
-                    body.PrsBodyDesc = _codepageService.fromLanlafen(body.PrsBodyDesc);
+                    body.SkinColor = _codepageService.fromTadbir(body.SkinColor);
+                    body.EyeColor = _codepageService.fromTadbir(body.EyeColor);
+                    body.HairColor = _codepageService.fromTadbir(body.HairColor);
+                    body.BloodGroup = _codepageService.fromTadbir(body.BloodGroup);
+                    body.ClothSize = _codepageService.fromTadbir(body.ClothSize);
+                    body.ShoeSize = _codepageService.fromTadbir(body.ShoeSize);
+                    body.BodyType = _codepageService.fromTadbir(body.BodyType);
+                    body.PrsBodyDesc = _codepageService.fromTadbir(body.PrsBodyDesc);
                 }
                 personnel.PrsBody = body;
                 return personnel;
@@ -511,8 +512,8 @@ namespace PayrollServices
                 for (int i = startFrom; i < hokms.Length && (pageSize == -1 || (pageSize != -1 && i < startFrom + pageSize)); i++)
                 {
                     var hokm = hokms[i];
-                    hokm.Name = _codepageService.fromLanlafen(hokm.Name);
-                    hokm.PDesc = _codepageService.fromLanlafen(hokm.PDesc);
+                    hokm.Name = _codepageService.fromTadbir(hokm.Name);
+                    hokm.PDesc = _codepageService.fromTadbir(hokm.PDesc);
                     // A failure while loading details aborts the whole page and returns null, not
                     // a partial list. The marker update below is also skipped if the failure
                     // happens on index 0.

@@ -219,7 +219,7 @@ namespace PayrollServices
                 PayTSGroupReportPrjPrs[] groupReports = connection.Query<PayTSGroupReportPrjPrs>(sqlCommand, parameters).ToArray();
                 foreach (var report in groupReports)
                 {
-                    report.PrjName = _codepageService.latinizeNumbers(_codepageService.fromLanlafen(report.PrjName));
+                    report.PrjName = _codepageService.latinizeNumbers(_codepageService.fromTadbir(report.PrjName));
                     if (!string.IsNullOrEmpty(report.PrjPercentHourMin))
                         report.PrjPercentHourMin = Math.Round(decimal.Parse(report.PrjPercentHourMin), 2).ToString();
                 }
@@ -351,7 +351,7 @@ namespace PayrollServices
                 TSIOReport[] tsIOReports = connection.Query<TSIOReport>(sqlCommand, parameters).ToArray();
                 foreach (var report in tsIOReports)
                 {
-                    report.IODesc = _codepageService.latinizeNumbers(_codepageService.fromLanlafen(report.IODesc));
+                    report.IODesc = _codepageService.latinizeNumbers(_codepageService.fromTadbir(report.IODesc));
                     report.IODate = DateTime.Parse(report.IODate).ToString();
                 }
 

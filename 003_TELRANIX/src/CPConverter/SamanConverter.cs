@@ -15,7 +15,7 @@ namespace TELRANIX.CPConverter
     /// </summary>
     [Guid("00BB1F0A-EE79-4246-A331-2D49B7E86C02")]
     [ClassInterface(ClassInterfaceType.None)]
-    public class SamanConverter : ISamanConverter
+    public partial class SamanConverter : ISamanConverter
     {
 
         private SamanShaping _shaping = new SamanShaping();
@@ -24,13 +24,6 @@ namespace TELRANIX.CPConverter
         private Encoding _arabicEncoding = Encoding.GetEncoding(1256);
         private Encoding _latinEncoding = Encoding.GetEncoding(1252);
         private Encoding _samanEncoding = new SamanEncoding();
-
-        /// <summary>
-        /// The native routine fills the caller's buffer, so the StringBuilder capacity must hold
-        /// the whole reordered text.
-        /// </summary>
-        [DllImport("SamanCPConverter.dll", EntryPoint = "ReorderString", CharSet = CharSet.Auto, CallingConvention = CallingConvention.Cdecl)]
-        public static extern int ReorderString(string logical, StringBuilder sbVisual);
 
         #region ByteArray Conversion Functions
 
@@ -66,7 +59,7 @@ namespace TELRANIX.CPConverter
         /// </summary>
         /// <param name="saman">Saman text.</param>
         /// <returns>Returns BytesArray stream of converted Lanlafen1256 text.</returns>
-        public byte[] SamanToLanlafen1256(byte[] saman)
+        public byte[] SamanToTadbir1256(byte[] saman)
         {
             int samanLaCount = GetSamanLaCount(saman);
             // Each Saman La byte grows into the two bytes laam and alef in 1256, so the output
@@ -81,11 +74,11 @@ namespace TELRANIX.CPConverter
         /// </summary>
         /// <param name="lanlafen1256">Farsi TADBIRco #1256 text.</param>
         /// <returns>Raw BytesArray stream of Farsi SAMAN text.</returns>
-        public byte[] Lanlafen1256ToSaman(byte[] lanlafen1256)
+        public byte[] Tadbir1256ToSaman(byte[] lanlafen1256)
         {
             int arabicLaCount = GetArabicLaCount(lanlafen1256);
             // The reverse shrinks by one byte for each laam-alef pair; the counts must match what
-            // the native routine writes, or it overruns or leaves trailing zeros.
+            // ToSaman writes, or the result is cut short or ends in zeros.
             byte[] saman = new byte[lanlafen1256.Length - arabicLaCount];
             ToSaman(lanlafen1256, lanlafen1256.Length, saman);
             return saman;
@@ -102,7 +95,7 @@ namespace TELRANIX.CPConverter
         /// <returns>Unicode string.</returns>
         public string Lanlafen1256ToUnicode(byte[] lanlafen1256)
         {
-            byte[] saman = Lanlafen1256ToSaman(lanlafen1256);
+            byte[] saman = Tadbir1256ToSaman(lanlafen1256);
             return SamanToUnicode(saman);
         }
 
@@ -111,12 +104,12 @@ namespace TELRANIX.CPConverter
         /// </summary>
         /// <param name="unicode">Unicode string to convert.</param>
         /// <returns>Returns corresponding Farsi TADBIRco #1256 text.</returns>
-        public byte[] UnicodeToLanlafen1256(string unicode)
+        public byte[] UnicodeToTadbir1256(string unicode)
         {
             string text = unicode;
             text = ArabicDecoration.RemoveAll(text);
             byte[] saman = UnicodeToSaman(text);
-            return SamanToLanlafen1256(saman);
+            return SamanToTadbir1256(saman);
         }
 
         /// <summary>
@@ -209,7 +202,7 @@ namespace TELRANIX.CPConverter
             if (String.IsNullOrEmpty(unicode)) return String.Empty;
 
             Encoding codePage = (farsi) ? _arabicEncoding : _latinEncoding; ;
-            byte[] buffer = (farsi) ? UnicodeToLanlafen1256(unicode) : UnicodeToSaman(unicode);
+            byte[] buffer = (farsi) ? UnicodeToTadbir1256(unicode) : UnicodeToSaman(unicode);
             // Uses the same code page as FromDbUnicode, so the two calls round-trip the raw bytes.
             string text = new string(codePage.GetChars(buffer));
             return text;
@@ -337,12 +330,6 @@ namespace TELRANIX.CPConverter
             }
             return count;
         }
-
-        [DllImport("SamanCPConverter.dll", EntryPoint = "ToArabic", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void ToLanlafen1256(byte[] saman, int samanSize, byte[] arabic);
-
-        [DllImport("SamanCPConverter.dll", EntryPoint = "ToSaman", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void ToSaman(byte[] arabic, int arabicSize, byte[] saman);
 
         #endregion
 

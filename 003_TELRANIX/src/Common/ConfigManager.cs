@@ -31,8 +31,8 @@ namespace TELRANIX.Common
             // The name is taken from the assembly that called this method, so a helper placed
             // between the caller and this method would change which file is read.
             AssemblyName assemblyName = Assembly.GetCallingAssembly().GetName();
-            // A calling assembly named "Foo" looks for "Foo.dll.config".
-            string fileName = string.Format("{0}.dll.config", assemblyName.Name);
+            // A calling assembly named "Foo" looks for "Foo.dll.config" in the program's folder.
+            string fileName = System.IO.Path.Combine(System.AppContext.BaseDirectory, string.Format("{0}.dll.config", assemblyName.Name));
             return GetLibrarySetting(fileName, key);
         }
 

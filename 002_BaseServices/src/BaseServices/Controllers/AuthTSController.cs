@@ -110,7 +110,7 @@ namespace BaseServices.Controllers
                 if (sessionId == Guid.Empty) return BadRequest("_payrollAccessLayer.GetNextSessionId: error finding a new session id");
 
                 // 10. Add user session
-                LanlafenUserSession userSession = new LanlafenUserSession()
+                TadbirUserSession userSession = new TadbirUserSession()
                 {
                     UserId = usl.ugId,
                     AppName = loginModel.ClientAppName,
@@ -185,7 +185,7 @@ namespace BaseServices.Controllers
 
                 // 1. Get expired user session
                 string exceptionStr = "";
-                LanlafenUserSession userSession = _sysDataAccessLayer.GetUserSession(lanlafenUserSessionModel.UserId, lanlafenUserSessionModel.SessionId, out exceptionStr);
+                TadbirUserSession userSession = _sysDataAccessLayer.GetUserSession(lanlafenUserSessionModel.UserId, lanlafenUserSessionModel.SessionId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
                 if (userSession == null) return BadRequest("userSession == null");
 
@@ -306,7 +306,7 @@ namespace BaseServices.Controllers
                 string remoteIp = _accessor.HttpContext.Connection.RemoteIpAddress.ToString();
                 if (res)
                 {
-                    var codePage = _codepageService.toLanlafen(string.Format("خروج پرسنل از سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}",
+                    var codePage = _codepageService.toTadbir(string.Format("خروج پرسنل از سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}",
                         persInfo.Code, persInfo.Name, persInfo.Family, remoteIp, session.AppName));
                     var evLog = new EventLog()
                     {
@@ -323,7 +323,7 @@ namespace BaseServices.Controllers
                         LVal = 0,
                         DVal = 0
                     };
-                    if (_sysDataAccessLayer.LanlafenLogEvent(evLog))
+                    if (_sysDataAccessLayer.TadbirLogEvent(evLog))
                         return new ObjectResult(true);
                 }
 

@@ -470,7 +470,7 @@ namespace BaseServices.Controllers
             string errMsg = null;
             // This session is looked up by user id and session id only. PersonnelId is then taken
             // from the same token.
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -498,7 +498,7 @@ namespace BaseServices.Controllers
             int lanlafenUserId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -530,7 +530,7 @@ namespace BaseServices.Controllers
             int lanlafenUserId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -563,7 +563,7 @@ namespace BaseServices.Controllers
             int lanlafenUserId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -596,7 +596,7 @@ namespace BaseServices.Controllers
             int lanlafenUserId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -625,7 +625,7 @@ namespace BaseServices.Controllers
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -653,7 +653,7 @@ namespace BaseServices.Controllers
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -683,7 +683,7 @@ namespace BaseServices.Controllers
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -712,7 +712,7 @@ namespace BaseServices.Controllers
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -741,7 +741,7 @@ namespace BaseServices.Controllers
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -773,7 +773,7 @@ namespace BaseServices.Controllers
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -802,7 +802,7 @@ namespace BaseServices.Controllers
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 
@@ -831,7 +831,7 @@ namespace BaseServices.Controllers
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
             string errMsg = null;
-            LanlafenUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
+            TadbirUserSession session = _sysDataAccessLayer.GetUserSession2(lanlafenUserId, sessionId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg) || session == null)
                 return Unauthorized();
 

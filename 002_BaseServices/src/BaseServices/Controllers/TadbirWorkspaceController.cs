@@ -27,7 +27,7 @@ namespace BaseServices.Controllers
         [ProducesResponseType(401)]
         public IActionResult Get(bool payroll = true)
         {
-            var workSpaces = _sysDataAccessLayer.GetUserAccessibleWorkspaces(int.Parse(User.Claims.FirstOrDefault(c => c.Type == "TadbirUserId").Value), payroll, out string exceptionStr);
+            var workSpaces = _sysDataAccessLayer.GetUserAccessibleWorkspaces(int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value), payroll, out string exceptionStr);
 
             if (workSpaces != null)
                 return new ObjectResult(workSpaces);
@@ -46,7 +46,7 @@ namespace BaseServices.Controllers
         {
             try
             {
-                var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "TadbirUserId").Value);
+                var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
 
                 var session = _sysDataAccessLayer.GetUserSession(userId, selwsParams.SessionId, out string s);
 
@@ -133,7 +133,7 @@ namespace BaseServices.Controllers
                     return BadRequest($"نگارش پایگاه داده\u200Cها می\u200Cبایست حداقل {MinDbVersion} باشد. نگارش جاری :{dbVersion}");
                 }
 
-                return new ObjectResult(_wSDataAccessLayer.GetUserAccessibleFiscalPeriods(workspaceId, int.Parse(User.Claims.FirstOrDefault(c => c.Type == "TadbirUserId").Value)));
+                return new ObjectResult(_wSDataAccessLayer.GetUserAccessibleFiscalPeriods(workspaceId, int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value)));
             }
             catch (Exception ex)
             {
@@ -154,7 +154,7 @@ namespace BaseServices.Controllers
             {
                 return new ObjectResult(_wSDataAccessLayer.GetAvailableMenus(
                     workspaceId,
-                    int.Parse(User.Claims.FirstOrDefault(c => c.Type == "TadbirUserId").Value)));
+                    int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value)));
             }
             catch (Exception ex)
             {
@@ -188,7 +188,7 @@ namespace BaseServices.Controllers
         {
             try
             {
-                var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "TadbirUserId").Value);
+                var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
 
                 var session = _sysDataAccessLayer.GetUserSession(userId, sessionId, out string s);
 
@@ -215,7 +215,7 @@ namespace BaseServices.Controllers
         [ProducesResponseType(200, Type = typeof(string))]
         [ProducesResponseType(400, Type = typeof(string))]
         [ProducesResponseType(401)]
-        public IActionResult GetOption(int workspaceId, TadbirOption option, int userId, string defValue)
+        public IActionResult GetOption(int workspaceId, LanlafenOption option, int userId, string defValue)
         {
             var result = _wSDataAccessLayer.GetOption(workspaceId, userId, option, defValue, out string exceptionStr);
             if (result == null)
@@ -230,7 +230,7 @@ namespace BaseServices.Controllers
         [ProducesResponseType(200, Type = typeof(string))]
         [ProducesResponseType(400, Type = typeof(string))]
         [ProducesResponseType(401)]
-        public IActionResult WebOption(int userId, TadbirWebOption option, bool codePageConvertionIsNeeded)
+        public IActionResult WebOption(int userId, LanlafenWebOption option, bool codePageConvertionIsNeeded)
         {
             var result = _sysDataAccessLayer.GetWebOptionValue(userId, option, codePageConvertionIsNeeded);
             if (result == null)
@@ -247,7 +247,7 @@ namespace BaseServices.Controllers
         [ProducesResponseType(401)]
         public IActionResult Backup(int workspaceId, string backPath)
         {
-            var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "TadbirUserId").Value);
+            var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
             var result = _sysDataAccessLayer.Backup(workspaceId, userId, backPath, out string exceptionStr);
             if (!result)
                 return BadRequest(exceptionStr);

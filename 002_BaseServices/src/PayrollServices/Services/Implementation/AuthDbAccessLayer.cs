@@ -57,11 +57,11 @@ namespace PayrollServices.Services.Implementation
             }
         }
 
-        public Tuple<LanlafenAuthenticationResult, PersonnelInfo> AuthenticatePersonnel(LoginViewModel loginModel, string clientIPAddress)
+        public Tuple<TadbirAuthenticationResult, PersonnelInfo> AuthenticatePersonnel(LoginViewModel loginModel, string clientIPAddress)
         {
             if (loginModel.Username == null || loginModel.Password == null)
             {
-                return new Tuple<LanlafenAuthenticationResult, PersonnelInfo>(new LanlafenAuthenticationResult(LanlafenAuthenticationResultCode.InvalidParameter, ""), null);
+                return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidParameter, ""), null);
             }
             using (SqlConnection payrollConnection = PayrollConnection)
             {
@@ -71,7 +71,7 @@ namespace PayrollServices.Services.Implementation
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<LanlafenAuthenticationResult, PersonnelInfo>(new LanlafenAuthenticationResult(LanlafenAuthenticationResultCode.ServerError, ex.Message), null);
+                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.ServerError, ex.Message), null);
                 }
                 try
                 {
@@ -115,12 +115,12 @@ namespace PayrollServices.Services.Implementation
                                 log.ObjId = pInfo.Id;
                                 log.ObjNo = pInfo.Code.ToString();
                                 log.EventId = LanlafenEventLogType.UserLogin;
-                                log.EDesc = _codepageService.toLanlafen(string.Format("ورود پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}", pInfo.Code, pInfo.Name, pInfo.Family, clientIPAddress, loginModel.ClientAppName));
+                                log.EDesc = _codepageService.toTadbir(string.Format("ورود پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}", pInfo.Code, pInfo.Name, pInfo.Family, clientIPAddress, loginModel.ClientAppName));
                                 log.EventDate = DateTime.Now;
                                 log.EventTime = DateTime.Now;
                                 log.LVal = 0;
                                 log.DVal = 0;
-                                LanlafenLogEvent(log);
+                                TadbirLogEvent(log);
 
                                 if (EmailConfigured)
                                 {
@@ -159,10 +159,10 @@ namespace PayrollServices.Services.Implementation
                                 }
                                 if (!IsPersonnelActive(prsId))
                                 {
-                                    return new Tuple<LanlafenAuthenticationResult, PersonnelInfo>(new LanlafenAuthenticationResult(LanlafenAuthenticationResultCode.NotAuthorized, "پرسنل مورد نظر فعال نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."), pInfo);
+                                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.NotAuthorized, "پرسنل مورد نظر فعال نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."), pInfo);
                                 }
                                 pInfo.ShouldChangePassword = payStubPassword.IsChangedPassword == 0;
-                                return new Tuple<LanlafenAuthenticationResult, PersonnelInfo>(new LanlafenAuthenticationResult(LanlafenAuthenticationResultCode.Ok, ""), pInfo);
+                                return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.Ok, ""), pInfo);
                             }
                             EventLog failLog = new EventLog();
                             failLog.UserId = 1;
@@ -172,12 +172,12 @@ namespace PayrollServices.Services.Implementation
                             failLog.ObjId = 0;
                             failLog.ObjNo = loginModel.Username;
                             failLog.EventId = LanlafenEventLogType.UserFailLogin;
-                            failLog.EDesc = _codepageService.toLanlafen("تلاش ناموفق برای ورود به سیستم با شماره پرسنلی " + loginModel.Username + " - نشانی:" + clientIPAddress + " - برنامه: " + loginModel.ClientAppName);
+                            failLog.EDesc = _codepageService.toTadbir("تلاش ناموفق برای ورود به سیستم با شماره پرسنلی " + loginModel.Username + " - نشانی:" + clientIPAddress + " - برنامه: " + loginModel.ClientAppName);
                             failLog.EventDate = DateTime.Now;
                             failLog.EventTime = DateTime.Now;
                             failLog.LVal = 0;
                             failLog.DVal = 0;
-                            LanlafenLogEvent(failLog);
+                            TadbirLogEvent(failLog);
 
                             if (EmailConfigured)
                             {
@@ -210,12 +210,12 @@ namespace PayrollServices.Services.Implementation
                         log.ObjId = 0;
                         log.ObjNo = loginModel.Username;
                         log.EventId = LanlafenEventLogType.UserFailLogin;
-                        log.EDesc = _codepageService.toLanlafen("تلاش برای ورود با شماره پرسنلی ناموجود " + loginModel.Username + " - نشانی:" + clientIPAddress + " - برنامه: " + loginModel.ClientAppName);
+                        log.EDesc = _codepageService.toTadbir("تلاش برای ورود با شماره پرسنلی ناموجود " + loginModel.Username + " - نشانی:" + clientIPAddress + " - برنامه: " + loginModel.ClientAppName);
                         log.EventDate = DateTime.Now;
                         log.EventTime = DateTime.Now;
                         log.LVal = 0;
                         log.DVal = 0;
-                        LanlafenLogEvent(log);
+                        TadbirLogEvent(log);
 
                         if (EmailConfigured)
                         {
@@ -241,10 +241,10 @@ namespace PayrollServices.Services.Implementation
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<LanlafenAuthenticationResult, PersonnelInfo>(new LanlafenAuthenticationResult(LanlafenAuthenticationResultCode.InternalError, ex.Message), null);
+                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InternalError, ex.Message), null);
                 }
             }
-            return new Tuple<LanlafenAuthenticationResult, PersonnelInfo>(new LanlafenAuthenticationResult(LanlafenAuthenticationResultCode.UserNotFound, ""), null);
+            return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UserNotFound, ""), null);
         }
 
         public bool ChangePassword(int prsId, Guid sessionId, string newPassword, string clientIPAddress, out string exceptionStr)
@@ -304,12 +304,12 @@ namespace PayrollServices.Services.Implementation
                     log.ObjId = pInfo.Id;
                     log.ObjNo = pInfo.Code.ToString();
                     log.EventId = LanlafenEventLogType.PayStubPasswordChanged;
-                    log.EDesc = _codepageService.toLanlafen(string.Format("تغییر رمز پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - IP:{3}", pInfo.Code, pInfo.Name, pInfo.Family, clientIPAddress));
+                    log.EDesc = _codepageService.toTadbir(string.Format("تغییر رمز پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - IP:{3}", pInfo.Code, pInfo.Name, pInfo.Family, clientIPAddress));
                     log.EventDate = DateTime.Now;
                     log.EventTime = DateTime.Now;
                     log.LVal = 0;
                     log.DVal = 0;
-                    LanlafenLogEvent(log);
+                    TadbirLogEvent(log);
                     return true;
                 }
             }
@@ -430,12 +430,12 @@ namespace PayrollServices.Services.Implementation
                 log.ObjId = session.PersonnelId;
                 log.ObjNo = personnelCode;
                 log.EventId = LanlafenEventLogType.UserSessionRenewal;
-                log.EDesc = _codepageService.toLanlafen("تمدید جلسه پرسنل شماره " + personnelCode + " - نشانی:" + clientIPAddress + " - برنامه: " + session.AppName);
+                log.EDesc = _codepageService.toTadbir("تمدید جلسه پرسنل شماره " + personnelCode + " - نشانی:" + clientIPAddress + " - برنامه: " + session.AppName);
                 log.EventDate = DateTime.Now;
                 log.EventTime = DateTime.Now;
                 log.LVal = 0;
                 log.DVal = 0;
-                return LanlafenLogEvent(log);
+                return TadbirLogEvent(log);
             }
             catch (Exception ex)
             {

@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A cabinet of a stock room.
+    /// </summary>
+    public class Cabinet
+    {
+    }
+}

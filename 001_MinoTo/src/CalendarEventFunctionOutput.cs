@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// An event-calendar alert.
+    /// </summary>
+    public class CalendarEventFunctionOutput
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A financial-ratio formula.
+    /// </summary>
+    public class FRFormula
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// The value of a financial-ratio formula.
+    /// </summary>
+    public class FRFormulaValue
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A fiscal period of a workspace.
+    /// </summary>
+    public class FiscalPeriod
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// Chart data of a dashboard widget.
+    /// </summary>
+    public class LanlafenDashboardChartData
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A merchandise item.
+    /// </summary>
+    public class Merchandise
+    {
+    }
+}

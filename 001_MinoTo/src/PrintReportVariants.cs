@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A print variant of a report.
+    /// </summary>
+    public class PrintReportVariants
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A stock room.
+    /// </summary>
+    public class StockRoom
+    {
+    }
+}

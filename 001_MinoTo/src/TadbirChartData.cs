@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// Chart data of a report.
+    /// </summary>
+    public class TadbirChartData
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A report book.
+    /// </summary>
+    public class URBook
+    {
+    }
+}

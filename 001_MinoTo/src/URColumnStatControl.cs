@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A report column statistic.
+    /// </summary>
+    public class URColumnStatControl
+    {
+    }
+}

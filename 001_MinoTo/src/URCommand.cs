@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A report command.
+    /// </summary>
+    public class URCommand
+    {
+    }
+}

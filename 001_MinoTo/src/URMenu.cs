@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// A menu of a workspace.
+    /// </summary>
+    public class URMenu
+    {
+    }
+}

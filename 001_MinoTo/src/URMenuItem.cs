@@ -1,0 +1,9 @@
+namespace MinoTo
+{
+    /// <summary>
+    /// An item of a workspace menu.
+    /// </summary>
+    public class URMenuItem
+    {
+    }
+}
