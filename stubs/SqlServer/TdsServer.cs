@@ -89,7 +89,7 @@ sealed class TdsConnection
         socket.NoDelay = true;
         while (true)
         {
-            var (type, status, data) = ReadMessage(); if (Environment.GetEnvironmentVariable("DBG") != null) Console.WriteLine($"MSG {spid} type {type} status {status} len {data.Length}");
+            var (type, status, data) = ReadMessage();
             o.SetLength(0);
             switch (type)
             {
