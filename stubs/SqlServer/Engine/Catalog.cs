@@ -11,7 +11,11 @@ namespace SqlServerStandIn
         internal readonly Dictionary<string, Database> Dbs = new(StringComparer.OrdinalIgnoreCase);
         internal readonly object Gate = new();
 
-        public SqlEngine() => Dbs["master"] = new Database("master");
+        public SqlEngine()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+            Dbs["master"] = new Database("master");
+        }
 
         public void LoadScript(string database, string script)
         {

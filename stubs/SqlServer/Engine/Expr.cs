@@ -67,7 +67,9 @@ partial class Exec
             case MoneyLiteral m: { object o = decimal.Parse(m.Value.TrimStart('$'), Inv); return new CE(_ => o, new DT(SqlType.Money, 0, 19, 4)); }
             case StringLiteral s:
                 {
-                    object o = s.Value;
+                    // A varchar literal is text of the database's code page (1256, Arabic_CI_AS).
+                    var ansi = System.Text.Encoding.GetEncoding(1256);
+                    object o = s.IsNational ? s.Value : ansi.GetString(ansi.GetBytes(s.Value));
                     return new CE(_ => o, s.IsNational ? DT.NVarChar(Math.Max(1, s.Value.Length)) : DT.VarChar(Math.Max(1, s.Value.Length)));
                 }
             case BinaryLiteral b:
