@@ -424,6 +424,8 @@ namespace BaseServices
                                     LogonName = row["LogonName"] is null ? "" : row["LogonName"].ToString(),
                                     RealName = row["RealName"] is null ? "" : _codepageService.fromTadbir(row["RealName"].ToString()),
                                     EMail = row["EMail"] is null ? "" : row["EMail"].ToString(),
+                                    MCheckSum = row["MCheckSum"].ToString(),
+                                    LastFPId = row["LastFPId"] is DBNull ? 0 : (int)row["LastFPId"],
                                     LastWokspace = row["LastWokspace"] is null ? "" : row["LastWokspace"].ToString(),
                                     LastWorkspaceId = row["LastWorkSpaceId"] is null ? 0 : int.Parse(row["LastWorkSpaceId"].ToString())
                                 };

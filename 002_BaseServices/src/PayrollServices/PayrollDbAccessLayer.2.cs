@@ -179,6 +179,8 @@ namespace PayrollServices
                 }
 
                 IDbConnection db = connection;
+                // The Delayed stub list hands out negated codes (-57 for row 57); both name the same row.
+                if (samplePayStubId < 0) samplePayStubId = -samplePayStubId;
                 string sqlQuery = "SELECT [Code], 2 AS [Type], [BackPayCalcDate] AS [PayDate], [JameMazaya], [JameKosoor] " +
                                   $"FROM [__PayEmpBackPay__] WHERE Code = {samplePayStubId}";
                 // QueryFirst throws if samplePayStubId matches no row. Here PayDate holds
@@ -596,7 +598,7 @@ namespace PayrollServices
                 _configService.GetConnectionString("SysConnection")
             );
 
-            payrollConnectionBuilder.InitialCatalog = Path.GetFileNameWithoutExtension(Workspace);
+            payrollConnectionBuilder.InitialCatalog = Path.GetFileNameWithoutExtension(Workspace.Replace('\\', '/'));
 
             var connection = new SqlConnection(payrollConnectionBuilder.ToString());
             return connection;

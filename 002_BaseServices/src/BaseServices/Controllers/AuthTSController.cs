@@ -139,6 +139,16 @@ namespace BaseServices.Controllers
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
                 userSession.Token = token;
 
+                // 14. The same session in __PayrollSession__, where changepassword, logmeout, events and the pay endpoints look
+                _authAccessLayer.AddSession(new PayrollSession() { PersonnelId = personnelInfo.Id, SessionId = userSession.SessionId, IpAddress = remoteIp, AppName = loginModel.ClientAppName,
+                    LoginTime = userSession.LoginTime, LastRenewal = userSession.LastRenewal, ValidUntil = userSession.ValidUntil, Token = token, Language = loginModel.Language }, out exceptionStr);
+                if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
+                // 15. log the personnel's login where the events list reads it, as logmeout logs the logout
+                _sysDataAccessLayer.TadbirLogEvent(new EventLog() { UserId = 1, WSId = _authAccessLayer.WorkspaceId, SubSystem = 100, FormId = -1, ObjId = personnelInfo.Id,
+                    ObjNo = personnelInfo.Code.ToString(), EventId = LanlafenEventLogType.UserLogin, EventDate = DateTime.Now, EventTime = DateTime.Now,
+                    EDesc = _codepageService.toTadbir(string.Format("ورود پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}",
+                        personnelInfo.Code, personnelInfo.Name, personnelInfo.Family, remoteIp, loginModel.ClientAppName)) });
+
                 var model = new PayTSPersonnelLoginResponseModel()
                 {
                     PersonnelId = personnelInfo.Id,

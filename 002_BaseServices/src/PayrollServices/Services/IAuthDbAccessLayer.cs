@@ -14,6 +14,7 @@ namespace PayrollServices.Services
         bool IsPersonnelActive(int prsId);
         Guid GetNextSessionId(int personnelId, out string exceptionStr);
         PayrollSession GetSession(int personnelId, Guid sessionId, out string exceptionStr);
+        PayrollSession AddSession(PayrollSession session, out string exceptionStr);
         bool ChangePassword(int prsId, Guid sessionId, string newPassword, string clientIPAddress, out string exceptionStr);
         bool DeleteSession(PayrollSession session, out string exceptionStr);
         PaystubEventModel[] GetPersonnelEvents(string personnelCode, int nLimit, out string exceptionStr);

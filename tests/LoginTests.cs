@@ -1,0 +1,79 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Xunit;
+
+// Timesheet login and sessions (api/authts) through HTTP against the stand-in.
+public class LoginTests : IClassFixture<ServiceFixture>
+{
+    private readonly ServiceFixture _f;
+
+    public LoginTests(ServiceFixture fixture) => _f = fixture;
+
+    [Fact]
+    public async Task LoginRenewChangePasswordEventsLogout()
+    {
+        _f.AddUser();
+        var login = await _f.PostLogin();
+        string body = await login.Content.ReadAsStringAsync();
+        Assert.True(login.IsSuccessStatusCode, body);
+        var res = JsonDocument.Parse(body).RootElement;
+        Assert.Equal(ServiceFixture.PrsId, res.GetProperty("personnelId").GetInt32());
+        string token = res.GetProperty("token").GetString();
+        var sessionId = res.GetProperty("sessionId").GetGuid();
+
+        var renew = await _f.Client().PutAsJsonAsync("api/authts/newsession", new { UserId = ServiceFixture.UgId, SessionId = sessionId });
+        body = await renew.Content.ReadAsStringAsync();
+        Assert.True(renew.IsSuccessStatusCode, body);
+        string renewed = JsonDocument.Parse(body).RootElement.GetProperty("token").GetString();
+
+        var client = _f.Client(renewed);
+        var change = await client.PutAsJsonAsync("api/authts/changepassword", new { Password = "abcdef12" });
+        Assert.True(change.IsSuccessStatusCode, await change.Content.ReadAsStringAsync());
+        Assert.Equal(ServiceFixture.HashedPayStubPassword(ServiceFixture.PrsId, "abcdef12"),
+            _f.Scalar<string>(ServiceFixture.Workspace, $"SELECT HashedPassword FROM __PrsOtherInfo__ WHERE PrsId = {ServiceFixture.PrsId}"));
+
+        var events = await client.GetAsync("api/authts/events");
+        body = await events.Content.ReadAsStringAsync();
+        Assert.True(events.IsSuccessStatusCode, body);
+        Assert.Contains(JsonDocument.Parse(body).RootElement.EnumerateArray(), e => e.GetProperty("eventDesc").GetString().Contains("ورود پرسنل"));
+
+        var logout = await client.DeleteAsync("api/authts/logmeout");
+        Assert.True(logout.IsSuccessStatusCode, await logout.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/authts/events")).StatusCode);
+    }
+
+    // Branches login rests on: each is refused with 400 and the code (and text) of its step.
+    [Theory]
+    [InlineData(11, "wrongpass", 64, true, true, 1, 0, "")]
+    [InlineData(-12, ServiceFixture.Password, 64, true, true, 1, 0, "")]
+    [InlineData(13, ServiceFixture.Password, 2, true, true, 1, 2, "")]
+    [InlineData(14, ServiceFixture.Password, 64, false, true, 1, 0, "کاربر به هیچ شرکتی دسترسی ندارد.")]
+    [InlineData(15, ServiceFixture.Password, 64, true, false, 1, 12, "به پرسنلی متصل نیست")]
+    [InlineData(16, ServiceFixture.Password, 64, true, true, 5, 12, "فعال نمی باشد")]
+    public async Task LoginRefused(int ugId, string password, int access, bool wsAccess, bool linked, int hType, int code, string info)
+    {
+        // A negative ugId: its user is stored under another name, so the name logged in with is unknown.
+        _f.AddUser(Math.Abs(ugId), Math.Abs(ugId) * 10, "user" + Math.Abs(ugId), serviceAccess: access, workspaceAccess: wsAccess, linked: linked, hType: hType);
+        var response = await _f.PostLogin("user" + ugId, password);
+        var body = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Equal(code, body.GetProperty("code").GetInt32());
+        Assert.Contains(info, body.GetProperty("additionalInformation").GetString() ?? "");
+        if (code == 0 && info == "") Assert.Equal("نام کاربری یا کلمهٔ عبور اشتباه است.", body.GetProperty("lanlafenAuthenticationResult").GetString());
+    }
+
+    // changepassword's rules: at least 6 characters, not the current password, only 123456 in demo mode.
+    [Theory]
+    [InlineData(21, "abc12", null, "طول رمز جدید می‌بایست حداقل ۶ نویسه باشد.")]
+    [InlineData(22, ServiceFixture.PayStubPassword, null, "رمز جدید نمی‌تواند با رمز فعلی یکسان باشد.")]
+    [InlineData(23, "abcdef12", "1", "امکان تغییر گذرواژه در دموی برنامه وجود ندارد.")]
+    public async Task ChangePasswordRefused(int ugId, string password, string demoMode, string message)
+    {
+        _f.AddUser(ugId, ugId * 10, "user" + ugId);
+        var client = _f.Client(await _f.Login("user" + ugId), demoMode == null ? null : new() { ["Payroll:DemoMode"] = demoMode });
+        var response = await client.PutAsJsonAsync("api/authts/changepassword", new { Password = password });
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Equal(message, await response.Content.ReadFromJsonAsync<string>());
+    }
+}
