@@ -1,3 +1,5 @@
+using System;
+
 namespace MinoTo
 {
     /// <summary>
@@ -5,5 +7,9 @@ namespace MinoTo
     /// </summary>
     public class FiscalPeriod
     {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
     }
 }

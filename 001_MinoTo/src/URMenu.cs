@@ -5,5 +5,7 @@ namespace MinoTo
     /// </summary>
     public class URMenu
     {
+        public int Id { get; set; }
+        public string Title { get; set; }
     }
 }

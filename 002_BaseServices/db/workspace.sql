@@ -722,3 +722,161 @@ FROM dbo.__TSTimeSheet__
 WHERE Id > 0 AND TSPrjId > 0 AND FPId = @FPId AND StartDate >= @StartDate AND EndDate <= @EndDate
 GROUP BY PrsId
 GO
+
+-- Workspace jobs (api/workspaces): database version and web cache time stamp (one row), fiscal periods,
+-- menus and their items (ItemType is MenuItemType; a normal item needs right AccessType on SysId/FormId), user options.
+
+CREATE TABLE dbo.__DBInfo__ (
+    DBVersion varchar(20) NOT NULL,
+    WebXmlDateTime datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+
+CREATE TABLE dbo.__FiscalPeriod__ (
+    Id int NOT NULL PRIMARY KEY,
+    Name varchar(100) NULL,
+    StartDate datetime NOT NULL,
+    EndDate datetime NOT NULL
+)
+GO
+
+CREATE TABLE dbo.__URMenu__ (
+    Id int NOT NULL PRIMARY KEY,
+    Title varchar(100) NULL
+)
+GO
+
+CREATE TABLE dbo.__URMenuItem__ (
+    Id int NOT NULL PRIMARY KEY,
+    MenuId int NOT NULL,
+    ParentId int NOT NULL DEFAULT 0,
+    Title varchar(100) NULL,
+    ItemType int NOT NULL DEFAULT 0,
+    ReportId int NOT NULL DEFAULT 0,
+    SysId int NOT NULL DEFAULT 0,
+    FormId int NOT NULL DEFAULT 0,
+    AccessType int NOT NULL DEFAULT 0
+)
+GO
+
+CREATE TABLE dbo.__Option__ (
+    Id int NOT NULL,
+    UserId int NOT NULL,
+    OptionValue varchar(max) NULL
+)
+GO
+
+-- Report prints (the pay stub, back-pay stub and decree PDFs): the reports with the procedure each runs and
+-- their print layouts (columns follow MinoTo's URReport and URPrintReport; names in the database text form).
+CREATE TABLE dbo.__URReport__ (
+    Id int NOT NULL PRIMARY KEY,
+    Name varchar(255) NULL,
+    ProcName varchar(128) NOT NULL,
+    GroupId int NOT NULL,
+    SysId int NOT NULL
+)
+GO
+
+CREATE TABLE dbo.__URPrintReport__ (
+    Id int NOT NULL PRIMARY KEY,
+    ReportId int NOT NULL,
+    Name varchar(255) NOT NULL,
+    DefaultRep int NOT NULL DEFAULT 0
+)
+GO
+
+-- The date of the Persian calendar date @Date ('yyyy/MM/dd'), counted in days from 1 Farvardin 1300 (1921-03-21).
+-- Leap years are years 1, 5, 9, 13, 17, 22, 26 and 30 of the 33-year cycle: (8 * y + 21) / 33 counts those before y.
+CREATE FUNCTION dbo.__ShamsiToDate__(@Date varchar(10))
+RETURNS datetime
+AS
+BEGIN
+    DECLARE @y int, @m int, @d int
+    SET @y = CAST(SUBSTRING(@Date, 1, 4) AS int)
+    SET @m = CAST(SUBSTRING(@Date, 6, 2) AS int)
+    SET @d = CAST(SUBSTRING(@Date, 9, 2) AS int)
+    RETURN DATEADD(day, 365 * (@y - 1300) + (8 * @y + 21) / 33 - (8 * 1300 + 21) / 33
+        + CASE WHEN @m <= 7 THEN (@m - 1) * 31 ELSE 186 + (@m - 7) * 30 END + @d - 1, CAST('1921-03-21' AS datetime))
+END
+GO
+
+-- Report group 2: the lines of person @PrsId's pay stubs of the Persian date @PayDate: the person, the earnings
+-- (FType 1, 7), the deductions (FType 2, 6, 8), then the totals. @BackPay and @BackPayDate are the report's
+-- other positional parameters ('0' and @PayDate here).
+CREATE PROCEDURE dbo.__PrintPayStub__ @PrsId varchar(20), @BackPay varchar(1), @PayDate varchar(10), @BackPayDate varchar(10)
+AS
+BEGIN
+    DECLARE @Date datetime
+    SET @Date = dbo.__ShamsiToDate__(@PayDate)
+    SELECT T.Title, T.Value FROM (
+        SELECT 0 AS Part, 0 AS Line, P.Name + ' ' + P.Family AS Title, P.Code AS Value FROM __Personnel__ P WHERE P.Id = @PrsId
+        UNION ALL
+        SELECT CASE WHEN D.FType IN (1, 7) THEN 1 ELSE 2 END, D.FactorId, (SELECT F.Name FROM __PayFactors__ F WHERE F.Id = D.FactorId), SUM(D.FactorValue)
+        FROM __PayEmpPayDetails__ D
+        WHERE D.FType IN (1, 2, 6, 7, 8) AND D.EmpPayCode IN (SELECT E.Code FROM __PayEmpPay__ E WHERE E.PrsId = @PrsId AND E.PayDate = @Date)
+        GROUP BY D.FType, D.FactorId
+        UNION ALL
+        SELECT 3, 1, 'جمع مزايا', SUM(E.JameMazaya) FROM __PayEmpPay__ E WHERE E.PrsId = @PrsId AND E.PayDate = @Date
+        UNION ALL
+        SELECT 3, 2, 'جمع كسور', SUM(E.JameKosoor) FROM __PayEmpPay__ E WHERE E.PrsId = @PrsId AND E.PayDate = @Date
+        UNION ALL
+        SELECT 3, 3, 'خالص پرداختي', SUM(E.JameMazaya) - SUM(E.JameKosoor) FROM __PayEmpPay__ E WHERE E.PrsId = @PrsId AND E.PayDate = @Date
+    ) T
+    ORDER BY T.Part, T.Line
+END
+GO
+
+-- Report group 28: the same lines for person @PrsId's back-pay stubs calculated on the Persian date @PayDate for the
+-- back-pay date @BackPayDate (equal to @PayDate when the stub is picked by its calculation date alone).
+CREATE PROCEDURE dbo.__PrintBackPayStub__ @PrsId varchar(20), @BackPay varchar(1), @PayDate varchar(10), @BackPayDate varchar(10)
+AS
+BEGIN
+    DECLARE @Date datetime, @BPDate datetime
+    SET @Date = dbo.__ShamsiToDate__(@PayDate)
+    SET @BPDate = dbo.__ShamsiToDate__(@BackPayDate)
+    SELECT T.Title, T.Value FROM (
+        SELECT 0 AS Part, 0 AS Line, P.Name + ' ' + P.Family AS Title, P.Code AS Value FROM __Personnel__ P WHERE P.Id = @PrsId
+        UNION ALL
+        SELECT CASE WHEN D.FType IN (1, 7) THEN 1 ELSE 2 END, D.FactorId, (SELECT F.Name FROM __PayFactors__ F WHERE F.Id = D.FactorId), SUM(D.FactorValue)
+        FROM __PayEmpBackPayDetails__ D
+        WHERE D.FType IN (1, 2, 6, 7, 8) AND D.EmpPayCode IN (SELECT B.Code FROM __PayEmpBackPay__ B
+            WHERE B.PrsId = @PrsId AND B.BackPayCalcDate = @Date AND (B.BackPayDate = @BPDate OR B.BackPayCalcDate = @BPDate))
+        GROUP BY D.FType, D.FactorId
+        UNION ALL
+        SELECT 3, 1, 'جمع مزايا', SUM(B.JameMazaya) FROM __PayEmpBackPay__ B
+        WHERE B.PrsId = @PrsId AND B.BackPayCalcDate = @Date AND (B.BackPayDate = @BPDate OR B.BackPayCalcDate = @BPDate)
+        UNION ALL
+        SELECT 3, 2, 'جمع كسور', SUM(B.JameKosoor) FROM __PayEmpBackPay__ B
+        WHERE B.PrsId = @PrsId AND B.BackPayCalcDate = @Date AND (B.BackPayDate = @BPDate OR B.BackPayCalcDate = @BPDate)
+        UNION ALL
+        SELECT 3, 3, 'خالص پرداختي', SUM(B.JameMazaya) - SUM(B.JameKosoor) FROM __PayEmpBackPay__ B
+        WHERE B.PrsId = @PrsId AND B.BackPayCalcDate = @Date AND (B.BackPayDate = @BPDate OR B.BackPayCalcDate = @BPDate)
+    ) T
+    ORDER BY T.Part, T.Line
+END
+GO
+
+-- Report group 21: the lines of person @PrsId's decree @Code: the person, the decree's title, its factors, then their total.
+CREATE PROCEDURE dbo.__PrintPayHokm__ @PrsId varchar(20), @Code varchar(20)
+AS
+BEGIN
+    SELECT T.Title, T.Value FROM (
+        SELECT 0 AS Part, 0 AS Line, P.Name + ' ' + P.Family AS Title, P.Code AS Value FROM __Personnel__ P WHERE P.Id = @PrsId
+        UNION ALL
+        SELECT 1, 0, H.Name, NULL FROM __PayHokm__ H WHERE H.PrsId = @PrsId AND H.Code = @Code
+        UNION ALL
+        SELECT 2, D.FactorId, (SELECT F.Name FROM __PayFactors__ F WHERE F.Id = D.FactorId), D.FactorValue
+        FROM __PayHokmDetails__ D INNER JOIN __PayHokm__ H ON H.Code = D.HokmCode WHERE H.PrsId = @PrsId AND H.Code = @Code
+        UNION ALL
+        SELECT 3, 0, 'جمع', SUM(D.FactorValue)
+        FROM __PayHokmDetails__ D INNER JOIN __PayHokm__ H ON H.Code = D.HokmCode WHERE H.PrsId = @PrsId AND H.Code = @Code
+    ) T
+    ORDER BY T.Part, T.Line
+END
+GO
+
+-- The payroll reports these procedures print (SysId 100, payroll), each with its default print layout.
+INSERT INTO dbo.__URReport__ (Id, Name, ProcName, GroupId, SysId) VALUES (1, 'فيش حقوق', '__PrintPayStub__', 2, 100),
+    (2, 'فيش حقوق معوقه', '__PrintBackPayStub__', 28, 100), (3, 'حكم حقوق و مزايا', '__PrintPayHokm__', 21, 100)
+INSERT INTO dbo.__URPrintReport__ (Id, ReportId, Name, DefaultRep) VALUES (1, 1, 'فيش حقوق', 1), (2, 2, 'فيش حقوق معوقه', 1), (3, 3, 'حكم حقوق و مزايا', 1)
+GO

@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using Dapper;
 using Microsoft.AspNetCore.Identity.UI.Services;
 using Microsoft.Extensions.Configuration;
 using MinoTo;
@@ -22,17 +26,76 @@ namespace BaseServices
             _printService = lanlafenPrint;
         }
 
-        public bool IsFiscalPeriodAccessibleForUser(int workspaceId, int fpId, int userId) => throw new NotImplementedException();
+        /// <summary>
+        /// Opens the database of the workspace: the file name of its MdbPath1 without the extension,
+        /// on the SysConnection server.
+        /// </summary>
+        private SqlConnection WorkspaceConnection(int workspaceId)
+        {
+            var workspace = GetWorkspace(workspaceId, true) ?? throw new ArgumentException($"اطلاعاتی برای شرکت با شناسه {workspaceId} وجود ندارد.");
+            var builder = new SqlConnectionStringBuilder(_configService.GetConnectionString("SysConnection")) { InitialCatalog = workspace.MdbPath };
+            var connection = new SqlConnection(builder.ToString());
+            connection.Open();
+            return connection;
+        }
 
-        public int GetLastAccessibleFPIdForUser(int workspaceId, int userId) => throw new NotImplementedException();
+        public bool IsFiscalPeriodAccessibleForUser(int workspaceId, int fpId, int userId) => GetUserAccessibleFiscalPeriods(workspaceId, userId).Any(fp => fp.Id == fpId);
 
-        public int GetCurrentAccessibleFPIdForUser(int workspaceId, int userId) => throw new NotImplementedException();
+        public int GetLastAccessibleFPIdForUser(int workspaceId, int userId) => GetUserAccessibleFiscalPeriods(workspaceId, userId).LastOrDefault()?.Id ?? 0;
 
-        public FiscalPeriod[] GetUserAccessibleFiscalPeriods(int workspaceId, int userId) => throw new NotImplementedException();
+        /// <summary>
+        /// The accessible fiscal period that holds today, else the last one; 0 when there is none.
+        /// </summary>
+        public int GetCurrentAccessibleFPIdForUser(int workspaceId, int userId)
+        {
+            var fiscalPeriods = GetUserAccessibleFiscalPeriods(workspaceId, userId);
+            return (fiscalPeriods.FirstOrDefault(fp => fp.StartDate <= DateTime.Today && DateTime.Today <= fp.EndDate) ?? fiscalPeriods.LastOrDefault())?.Id ?? 0;
+        }
 
-        public URMenu[] GetAvailableMenus(int workspaceId, int userId) => throw new NotImplementedException();
+        /// <summary>
+        /// The fiscal periods of the workspace, oldest first, when the user may open the workspace and view the fiscal
+        /// period form; none otherwise.
+        /// </summary>
+        public FiscalPeriod[] GetUserAccessibleFiscalPeriods(int workspaceId, int userId)
+        {
+            using SqlConnection connection = WorkspaceConnection(workspaceId);
+            if (!IsWorkspaceAccessibleForUser(workspaceId, userId) || !SEC_GetRight(SubSystems.FISCAL_SYS, ACC_FORM.AF_FISCALPERIOD, AccessRightPos.VIEW_POS, userId))
+                return new FiscalPeriod[0];
+            IDbConnection idb = connection;
+            var fiscalPeriods = idb.Query<FiscalPeriod>("SELECT Id, Name, StartDate, EndDate FROM __FiscalPeriod__ ORDER BY StartDate").ToArray();
+            foreach (var fp in fiscalPeriods)
+                fp.Name = _codepageService.fromTadbir(fp.Name);
+            return fiscalPeriods;
+        }
 
-        public URMenuItem[] LoadMenu(int workspaceId, int menuId, int userId) => throw new NotImplementedException();
+        /// <summary>
+        /// The menus that hold at least one normal item the user may open.
+        /// </summary>
+        public URMenu[] GetAvailableMenus(int workspaceId, int userId)
+        {
+            using SqlConnection connection = WorkspaceConnection(workspaceId);
+            IDbConnection idb = connection;
+            var menus = idb.Query<URMenu>("SELECT Id, Title FROM __URMenu__ ORDER BY Id").ToArray();
+            foreach (var menu in menus)
+                menu.Title = _codepageService.fromTadbir(menu.Title);
+            return menus.Where(menu => LoadMenu(workspaceId, menu.Id, userId).Any(item => item.ItemType == MenuItemType.URMIT_NORMAL)).ToArray();
+        }
+
+        /// <summary>
+        /// The items of a menu: popups and separators, and the normal items whose right the user holds; none when the
+        /// user may not open the workspace.
+        /// </summary>
+        public URMenuItem[] LoadMenu(int workspaceId, int menuId, int userId)
+        {
+            using SqlConnection connection = WorkspaceConnection(workspaceId);
+            IDbConnection idb = connection;
+            if (!IsWorkspaceAccessibleForUser(workspaceId, userId))
+                return new URMenuItem[0];
+            var items = idb.Query<URMenuItem>("SELECT Id, ParentId, Title, ItemType, ReportId, SysId, FormId, AccessType FROM __URMenuItem__ WHERE MenuId = @menuId ORDER BY Id", new { menuId }).ToArray();
+            foreach (var item in items)
+                item.Title = _codepageService.fromTadbir(item.Title);
+            return items.Where(item => item.ItemType != MenuItemType.URMIT_NORMAL || SEC_GetRight(item.SysId, item.FormId, (int)item.AccessType, userId)).ToArray();
+        }
 
         public URReport GetSysReportInfo(int workspaceId, int sysId, int formId, int subFormId, out string exceptionStr) => throw new NotSupportedException();
 
@@ -86,7 +149,25 @@ namespace BaseServices
 
         public string[] ExaminParamValidators(int workspaceId, int reportId, ParamValidatorCallPoint callPoint, string[] paramValues, out string exceptionStr) => throw new NotSupportedException();
 
-        public string GetOption(int workspaceId, int userId, LanlafenOption option, string defValue, out string exceptionStr) => throw new NotImplementedException();
+        /// <summary>
+        /// The user's value of the option in the workspace, defValue when the user has none; null on error.
+        /// </summary>
+        public string GetOption(int workspaceId, int userId, LanlafenOption option, string defValue, out string exceptionStr)
+        {
+            exceptionStr = "";
+            try
+            {
+                using SqlConnection connection = WorkspaceConnection(workspaceId);
+                IDbConnection idb = connection;
+                var value = idb.QueryFirstOrDefault<string>("SELECT OptionValue FROM __Option__ WHERE Id = @id AND UserId = @userId", new { id = (int)option, userId });
+                return value == null ? defValue ?? "" : _codepageService.fromTadbir(value);
+            }
+            catch (Exception ex)
+            {
+                exceptionStr = ex.ToString();
+                return null;
+            }
+        }
 
         public bool SetOption(int workspaceId, int userId, LanlafenOption option, string value, out string exceptionStr) => throw new NotSupportedException();
 
@@ -114,13 +195,46 @@ namespace BaseServices
 
         public Merchandise[] LookupMerchs(int workspaceId, string searchTerm, int fpId, int userId, bool normalMerch, bool merchGroup, bool merchKit, out string exceptionStr) => throw new NotSupportedException();
 
-        public string GetDatabaseVersion(int workspaceId, out string exceptionStr) => throw new NotImplementedException();
+        public string GetDatabaseVersion(int workspaceId, out string exceptionStr)
+        {
+            exceptionStr = "";
+            try
+            {
+                using SqlConnection connection = WorkspaceConnection(workspaceId);
+                IDbConnection idb = connection;
+                return idb.QueryFirstOrDefault<string>("SELECT DBVersion FROM __DBInfo__");
+            }
+            catch (Exception ex)
+            {
+                exceptionStr = ex.ToString();
+                return null;
+            }
+        }
 
         public string GetWebXmlVersion(int workspaceId, out string exceptionStr) => throw new NotSupportedException();
 
         public DateTime GetWebXmlDateTime(int workspaceId, out string exceptionStr) => throw new NotSupportedException();
 
-        public bool PushWebXMLDateTimeForeward(int workspaceId, out string exceptionStr) => throw new NotImplementedException();
+        /// <summary>
+        /// Moves the workspace's web XML time stamp to now, so that clients reload what they cached before it.
+        /// </summary>
+        public bool PushWebXMLDateTimeForeward(int workspaceId, out string exceptionStr)
+        {
+            exceptionStr = "";
+            try
+            {
+                using SqlConnection connection = WorkspaceConnection(workspaceId);
+                IDbConnection idb = connection;
+                if (idb.Execute("UPDATE __DBInfo__ SET WebXmlDateTime = GETDATE()") > 0)
+                    return true;
+                exceptionStr = "اطلاعات پایگاه داده\u200Cهای شرکت یافت نشد.";
+            }
+            catch (Exception ex)
+            {
+                exceptionStr = ex.ToString();
+            }
+            return false;
+        }
 
         public URWebChangeLog[] GetReportsWebChangeLog(int workspaceId, out string exceptionStr) => throw new NotSupportedException();
 
