@@ -67,7 +67,7 @@ namespace BaseServices.Controllers
             // back to the client.
             string resultFile = _payrollAccessLayer.PrintPayStub(personnelId, payStubParams.Code, payStubParams.BackPay, out errMsg);
             if (resultFile == null)
-                return BadRequest(errMsg);
+                return errMsg == "403" ? StatusCode(403) : BadRequest(errMsg);
 
             // The PDF may still be locked by the process writing it. Opening is tried up to 100
             // times with a 100 ms pause, so the worst case is about 10 seconds before the final
@@ -121,7 +121,7 @@ namespace BaseServices.Controllers
             // Only the session is checked before printing here; there is no active-employee check.
             string resultFile = _payrollAccessLayer.PrintPayHokm(personnelId, paybaseParams.Code, out errMsg);
             if (resultFile == null)
-                return BadRequest(errMsg);
+                return errMsg == "403" ? StatusCode(403) : BadRequest(errMsg);
 
             // This uses the same retry rule as the paystub download: 100 tries, 100 ms apart,
             // about 10 seconds at most.
