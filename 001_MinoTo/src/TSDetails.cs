@@ -22,6 +22,7 @@ namespace MinoTo
         public string PrjName { get; set; }
         public string PrjEngCode { get; set; }
         public string PrjEngName { get; set; }
+        public string PrgEngName { set => PrjEngName = value; } // the column alias the timesheet SQL gives PrjEngName
         public string TaskName { get; set; }
         public string ActivityName { get; set; }
         public string CostCenterName { get; set; }

@@ -1244,7 +1244,7 @@ namespace BaseServices
                             {
                                 Id = wsId,
                                 Name = _codepageService.fromTadbir(row[nameField].ToString()),
-                                MdbPath = Path.GetFileNameWithoutExtension(row[pathField].ToString()),
+                                MdbPath = Path.GetFileNameWithoutExtension(row[pathField].ToString().Replace('\\', '/')),
                                 MdbPath1 = "",
                                 MdbPath2 = "",
                                 MdbPath3 = "",
@@ -1276,7 +1276,7 @@ namespace BaseServices
                     {
                         Id = (int)row["Id"],
                         Name = _codepageService.fromTadbir(row["Name"].ToString()),
-                        MdbPath = Path.GetFileNameWithoutExtension(row["MdbPath"].ToString()),
+                        MdbPath = Path.GetFileNameWithoutExtension(row["MdbPath"].ToString().Replace('\\', '/')),
                         MdbPath1 = row["MdbPath1"].ToString(),
                         MdbPath2 = row["MdbPath2"].ToString(),
                         MdbPath3 = row["MdbPath3"].ToString(),
@@ -1301,7 +1301,7 @@ namespace BaseServices
             if (workspace is not null)
             {
                 workspace.Name = _codepageService.fromTadbir(workspace.Name);
-                workspace.MdbPath = payroll ? Path.GetFileNameWithoutExtension(workspace.MdbPath1) : Path.GetFileNameWithoutExtension(workspace.MdbPath);
+                workspace.MdbPath = payroll ? Path.GetFileNameWithoutExtension(workspace.MdbPath1.Replace('\\', '/')) : Path.GetFileNameWithoutExtension(workspace.MdbPath.Replace('\\', '/'));
             }
             return workspace;
         }
@@ -1314,7 +1314,7 @@ namespace BaseServices
             if (workspace is not null)
             {
                 workspace.Name = _codepageService.fromTadbir(workspace.Name);
-                workspace.MdbPath = payroll ? Path.GetFileNameWithoutExtension(workspace.MdbPath1) : Path.GetFileNameWithoutExtension(workspace.MdbPath);
+                workspace.MdbPath = payroll ? Path.GetFileNameWithoutExtension(workspace.MdbPath1.Replace('\\', '/')) : Path.GetFileNameWithoutExtension(workspace.MdbPath.Replace('\\', '/'));
             }
             return workspace;
         }

@@ -56,7 +56,7 @@ namespace PayrollServices
                 {
                     // خارج
                 }
-                else if (bTmpTimeSpan < fromTimeSetting && eTmpTimeSpan > toTimeSetting)
+                else if (bTmpTimeSpan < fromTimeSetting && eTmpTimeSpan >= toTimeSetting)
                 {
                     lResult = lResult + (int)(toTimeSetting - fromTimeSetting).TotalMinutes;
                 }
@@ -64,7 +64,7 @@ namespace PayrollServices
                 {
                     lResult = lResult + (int)(eTmpTimeSpan - fromTimeSetting).TotalMinutes;
                 }
-                else if (bTmpTimeSpan > fromTimeSetting && eTmpTimeSpan < toTimeSetting)
+                else if (bTmpTimeSpan >= fromTimeSetting && eTmpTimeSpan <= toTimeSetting)
                 {
                     lResult = lResult + (int)(eTmpTimeSpan - bTmpTimeSpan).TotalMinutes;
                 }
@@ -374,8 +374,8 @@ namespace PayrollServices
                     @"DECLARE @pFPId AS INT ={0}  
                                             SELECT MAX(Id) FROM __TSTimeSheet__ WHERE FPId= @pFPId", fpid); 
 
-                int lastId = _connection.QueryFirstOrDefault<int>(
-                    lastIdSql);
+                int lastId = _connection.QueryFirstOrDefault<int?>(
+                    lastIdSql) ?? 0; // MAX(Id) is NULL before the period's first row
                 tsApply.Id = lastId + 1; 
                 #endregion calculating serial in database
 
