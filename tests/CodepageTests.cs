@@ -1,4 +1,4 @@
-using System.Reflection;
+using System.Data.SqlTypes;
 using System.Text;
 using BaseServices;
 using TELRANIX.CPConverter;
@@ -12,8 +12,6 @@ public class CodepageTests
 
     private readonly SamanConverter _converter = new SamanConverter();
     private readonly ICodepageConvertor _codepage = new CodepageConvertor();
-
-    private static string Cp1256(byte[] bytes) => Encoding.GetEncoding(1256).GetString(bytes);
 
     [Fact]
     public void UnicodeToSamanAndBack()
@@ -33,23 +31,30 @@ public class CodepageTests
     }
 
     [Fact]
-    public void LoginUserNameFormIsTheSameForEitherSpelling()
+    public void NumberWithArabicSeparatorsKeepsItsOrder()
     {
-        // As AuthenticateTSUser builds it for __Enroll__.ugName.
-        string Form(string name) => Cp1256(_converter.ToFarsiNumber(_converter.UnicodeToTadbir1256(name)));
-        Assert.Equal("علي\u00B1\u201A", Form("علی۱۲"));
-        Assert.Equal(Form("علی۱۲"), Form("علي12"));
+        // Visual order: the number reads ۱٫۵۰۰ left to right, then the word, last letter first.
+        Assert.Equal(new byte[] { 0xB1, 0xB8, 0x85, 0xB9, 0xB9, 0x20, 0xE6, 0xF3, 0x93, 0xF5 }, _converter.UnicodeToSaman("مبلغ ۱٫۵۰۰"));
+        Assert.Equal("مبلغ ١٫٥٠٠", _converter.SamanToUnicode(_converter.UnicodeToSaman("مبلغ ۱٫۵۰۰")));
+        Assert.Equal("مبلغ ١٫٥٠٠", _codepage.fromTadbir(_codepage.toTadbir("مبلغ ۱٫۵۰۰")));
     }
 
     [Fact]
-    public void LoginPasswordFormWithFarsiNumbersMatchesPersianDigits()
+    public void TadbirCharactersWithoutSamanCodeGiveNoOtherLetter()
     {
-        // As AuthenticateTSUser builds it for __Enroll__.Password1, with its own EncryptPassword.
-        MethodInfo encrypt = typeof(SysDataAccessLayer).GetMethod("EncryptPassword", BindingFlags.NonPublic | BindingFlags.Static);
-        string Form(byte[] saman) => Cp1256(_converter.SamanToTadbir1256((byte[])encrypt.Invoke(null, new object[] { saman })));
-        string typedLatin = Form(_converter.ToFarsiNumber(_converter.UnicodeToSaman("1234")));
-        Assert.Equal("H8(\u001B", typedLatin);
-        Assert.Equal(typedLatin, Form(_converter.UnicodeToSaman("۱۲۳۴")));
+        // ZWNJ (0x9D) and RLM (0xFE) as a varchar column holds them; the encoder cuts them to a control byte.
+        string stored = Encoding.GetEncoding(1256).GetString(new byte[] { 0xCD, 0xD3, 0xED, 0xE4, 0x9D, 0xD2, 0xC7, 0xCF, 0xE5, 0xFE });
+        Assert.Equal("حسينزاده", string.Concat(_codepage.fromTadbir(stored).Where(c => !char.IsControl(c))));
+    }
+
+    [Fact]
+    public void SqlFunctionsRoundTrip()
+    {
+        var text = new SqlString("سلام ١٤٠٢ Ali 12");
+        SqlString saman = SqlSamanConverter.UnicodeToSaman(text);
+        Assert.Equal(text.Value, SqlSamanConverter.SamanToUnicode(saman).Value);
+        Assert.Equal(text.Value, SqlSamanConverter.Lanlafen1256ToUnicode(SqlSamanConverter.UnicodeToLanlafen1256(text)).Value);
+        Assert.Equal(saman.Value, SqlSamanConverter.Lanlafen1256ToSaman(SqlSamanConverter.SamanToLanlafen1256(saman)).Value);
     }
 
     [Fact]

@@ -43,11 +43,11 @@ public class LoginTests : IClassFixture<ServiceFixture>
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/authts/events")).StatusCode);
     }
 
-    // Branches login rests on: each is refused with 400 and the code (and text) of its step.
+    // Branches login rests on: each is refused with 400, the code and message of its step, and its text.
     [Theory]
-    [InlineData(11, "wrongpass", 64, true, true, 1, 0, "")]
-    [InlineData(-12, ServiceFixture.Password, 64, true, true, 1, 0, "")]
-    [InlineData(13, ServiceFixture.Password, 2, true, true, 1, 2, "")]
+    [InlineData(11, "wrongpass", 64, true, true, 1, 0, null)]
+    [InlineData(-12, ServiceFixture.Password, 64, true, true, 1, 0, null)]
+    [InlineData(13, ServiceFixture.Password, 2, true, true, 1, 2, null)]
     [InlineData(14, ServiceFixture.Password, 64, false, true, 1, 0, "کاربر به هیچ شرکتی دسترسی ندارد.")]
     [InlineData(15, ServiceFixture.Password, 64, true, false, 1, 12, "به پرسنلی متصل نیست")]
     [InlineData(16, ServiceFixture.Password, 64, true, true, 5, 12, "فعال نمی باشد")]
@@ -59,8 +59,19 @@ public class LoginTests : IClassFixture<ServiceFixture>
         var body = JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Equal(code, body.GetProperty("code").GetInt32());
-        Assert.Contains(info, body.GetProperty("additionalInformation").GetString() ?? "");
-        if (code == 0 && info == "") Assert.Equal("نام کاربری یا کلمهٔ عبور اشتباه است.", body.GetProperty("lanlafenAuthenticationResult").GetString());
+        Assert.Equal(code == 2 ? "کاربر مورد نظر به سرویس درخواست شده دسترسی ندارد." : "نام کاربری یا کلمهٔ عبور اشتباه است.",
+            body.GetProperty("lanlafenAuthenticationResult").GetString());
+        if (info == null) Assert.Equal(JsonValueKind.Null, body.GetProperty("additionalInformation").ValueKind);
+        else Assert.Contains(info, body.GetProperty("additionalInformation").GetString());
+    }
+
+    // A user name and password typed with Latin or Persian digits log in alike.
+    [Fact]
+    public async Task LoginWithLatinOrPersianDigits()
+    {
+        _f.AddUser(17, 170, "user17", "pass۱۷۱۷");
+        Assert.True((await _f.PostLogin("user17", "pass1717")).IsSuccessStatusCode);
+        Assert.True((await _f.PostLogin("user۱۷", "pass۱۷۱۷")).IsSuccessStatusCode);
     }
 
     // changepassword's rules: at least 6 characters, not the current password, only 123456 in demo mode.

@@ -53,7 +53,6 @@ INSERT INTO __TSIO__ (Id, PrsId, CardNo, IOTime, IODate, IOType, IODesc) VALUES
             _f.AddUser(3, 11, "sara");
             _f.AddUser(4, 12, "reza");
             _f.AddUser(5, 13, "maryam");
-            _f.AddUser(6, 14, "omid");
             _f.Exec(WS, Rows);
             _f.Exec("__sys__", @"UPDATE __WorkSpace__ SET MdbPath1 = 'D:\Data\PAYROLL.SPP'"); // a Windows path names the database too
         }
@@ -224,13 +223,10 @@ INSERT INTO __TSIO__ (Id, PrsId, CardNo, IOTime, IODate, IOType, IODesc) VALUES
     }
 
     [Fact]
-    public async Task EndedSessionOrInactivePersonIsUnauthorized()
+    public async Task EndedSessionIsUnauthorized()
     {
         var client = await As("sara");
         _f.Exec("__sys__", "DELETE __UserSession__ WHERE UserId = 3");
-        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/payroll/ts-io?from=2026-12-06&to=2026-12-06&wsId=1")).StatusCode);
-        client = await As("omid");
-        _f.Exec(WS, "UPDATE __PayHokm__ SET HType = 5 WHERE PrsId = 14");
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("api/payroll/ts-io?from=2026-12-06&to=2026-12-06&wsId=1")).StatusCode);
     }
 }

@@ -91,8 +91,7 @@ namespace TELRANIX.CPConverter
                 int digit = Array.IndexOf(_samanDigits, b);
                 if (digit != -1) logical[i] = (char)(UnicodeLetter.ArabicDigit0 + digit);
                 else if (b == ArabicLetter.FarsiDash) logical[i] = UnicodeLetter.FarsiDash;
-                // A character that has no Saman code keeps its byte.
-                else if (logical[i] < 0x80 || _saman.GetBytes(logical, i, 1)[0] == (byte)logical[i]) logical[i] = (char)b;
+                else if (b == ArabicLetter.FarsiThousandSeparator) logical[i] = UnicodeLetter.FarsiThousandSeparator;
             }
             StringBuilder visual = new StringBuilder(arabicSize);
             ReorderString(new string(logical), visual);
@@ -124,12 +123,18 @@ namespace TELRANIX.CPConverter
 
         private static bool IsRightToLeft(char c)
         {
-            return !Char.IsDigit(c) && ((c >= '\u0590' && c <= '\u08FF') || (c >= '\uFB1D' && c <= '\uFEFC'));
+            return !IsNumber(c) && ((c >= '\u0590' && c <= '\u08FF') || (c >= '\uFB1D' && c <= '\uFEFC'));
         }
 
         private static bool IsLeftToRight(char c)
         {
-            return Char.IsDigit(c) || (Char.IsLetter(c) && !IsRightToLeft(c));
+            return IsNumber(c) || (Char.IsLetter(c) && !IsRightToLeft(c));
+        }
+
+        // Digits and the Arabic decimal and thousands separators (U+066B, U+066C) make up a number.
+        private static bool IsNumber(char c)
+        {
+            return Char.IsDigit(c) || c == '\u066B' || c == '\u066C';
         }
 
     }
