@@ -1,6 +1,10 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Identity.UI.Services;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 // Timesheet login and sessions (api/authts) through HTTP against the stand-in.
@@ -65,6 +69,45 @@ public class LoginTests : IClassFixture<ServiceFixture>
         else Assert.Contains(info, body.GetProperty("additionalInformation").GetString());
     }
 
+    // A wrong password leaves the user's stored last workspace and period as they were.
+    [Fact]
+    public async Task WrongPasswordLeavesTheLastPeriod()
+    {
+        _f.AddUser(18, 180, "user18");
+        await _f.PostLogin("user18", "wrongpass", fpId: 7);
+        Assert.Equal(ServiceFixture.FPId, _f.Scalar<int>("__sys__", "SELECT LastFPId FROM __UserServiceLogin__ WHERE ugId = 18"));
+    }
+
+    // An enrolled user with no service-login row has no service access.
+    [Fact]
+    public async Task UserWithoutServiceLoginHasNoAccess()
+    {
+        _f.AddUser(19, 190, "user19");
+        _f.Exec("__sys__", "DELETE FROM __UserServiceLogin__ WHERE ugId = 19");
+        var response = await _f.PostLogin("user19");
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Equal(2, JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("code").GetInt32());
+    }
+
+    // The mail to the administrator about a failed login shows the client's application name as text.
+    [Fact]
+    public async Task AdminMailShowsTheAppNameAsText()
+    {
+        _f.AddUser(1, 1, "admin", email: "admin@example.test");
+        _f.AddUser(20, 200, "user20");
+        var mails = new Mails();
+        using var factory = _f.Factory.WithWebHostBuilder(b => b
+            .ConfigureAppConfiguration((_, c) => c.AddInMemoryCollection(new Dictionary<string, string> { ["Email:Configured"] = "true", ["Email:NotifyAdminOnLogin"] = "true" }))
+            .ConfigureServices(s => s.AddSingleton<IEmailSender>(mails)));
+        await _f.PostLogin("user20", "wrongpass", factory.CreateClient(), "<b>web</b>");
+        Assert.Contains("برنامه &lt;b&gt;web&lt;/b&gt; و", Assert.Single(mails));
+    }
+
+    private sealed class Mails : List<string>, IEmailSender
+    {
+        public Task SendEmailAsync(string email, string subject, string htmlMessage) { Add(htmlMessage); return Task.CompletedTask; }
+    }
+
     // A user name and password typed with Latin or Persian digits log in alike.
     [Fact]
     public async Task LoginWithLatinOrPersianDigits()
@@ -72,6 +115,20 @@ public class LoginTests : IClassFixture<ServiceFixture>
         _f.AddUser(17, 170, "user17", "pass۱۷۱۷");
         Assert.True((await _f.PostLogin("user17", "pass1717")).IsSuccessStatusCode);
         Assert.True((await _f.PostLogin("user۱۷", "pass۱۷۱۷")).IsSuccessStatusCode);
+    }
+
+    // Two Persian pay-stub passwords are told apart.
+    [Fact]
+    public async Task ChangeToAnotherPersianPassword()
+    {
+        _f.AddUser(24, 240, "user24");
+        var client = _f.Client(await _f.Login("user24"));
+        foreach (string password in new[] { "رمزعبوری", "کلمهگذری" })
+        {
+            var response = await client.PutAsJsonAsync("api/authts/changepassword", new { Password = password });
+            Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
+        }
+        Assert.Equal(ServiceFixture.HashedPayStubPassword(240, "کلمهگذری"), _f.Scalar<string>(ServiceFixture.Workspace, "SELECT HashedPassword FROM __PrsOtherInfo__ WHERE PrsId = 240"));
     }
 
     // changepassword's rules: at least 6 characters, not the current password, only 123456 in demo mode.

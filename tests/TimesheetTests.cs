@@ -100,6 +100,7 @@ INSERT INTO __TSIO__ (Id, PrsId, CardNo, IOTime, IODate, IOType, IODesc) VALUES
         Assert.Equal("101", string.Join(",", data.GetProperty("projects").EnumerateArray().Select(p => p.GetProperty("pCode").GetInt32())));
         Assert.Equal("Overtime", Assert.Single(data.GetProperty("factors").EnumerateArray()).GetProperty("name").GetString());
         Assert.Equal(2, data.GetProperty("tasks").GetArrayLength());
+        Assert.Equal("Drawing", Assert.Single(data.GetProperty("activities").EnumerateArray()).GetProperty("name").GetString());
     }
 
     [Fact]
@@ -122,6 +123,25 @@ INSERT INTO __TSIO__ (Id, PrsId, CardNo, IOTime, IODate, IOType, IODesc) VALUES
         _f.Exec("__sys__", "UPDATE __UserServiceLogin__ SET LastFPId = 2 WHERE ugId = 2");
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsJsonAsync("api/payroll/ts-apply", new { PrsId = 10, StartDate = "2026-11-20", EndDate = "2026-11-20", WorkspacesId = "1" })).StatusCode);
         Assert.Equal(1, _f.Scalar<int>(WS, "SELECT Id FROM __TSTimeSheet__ WHERE FPId = 2"));
+    }
+
+    // A row whose end date is the unset placeholder is listed with no end date.
+    [Fact]
+    public async Task RowWithoutEndDateIsListed()
+    {
+        _f.Exec(WS, "INSERT INTO __TSTimeSheet__ (Id, PrsId, StartDate, EndDate, TRooz, TSPrjId, TSTaskId, TSActivityId, Taeed1, Taeed2, Taeed3, FPId) VALUES (20, 10, '2026-12-10', '1899-12-30', 1, 2, 2, 2, 0, 0, 0, 1)");
+        try
+        {
+            var rows = await Json((await As()).PostAsJsonAsync("api/payroll/timesheet", new
+            { from = "2026-12-10", to = "2026-12-10", TSPrjId = -1, TSTaskId = -1, TSActivityId = -1, Taeed1 = -1, Taeed2 = -1, Taeed3 = -1, WorkspacesId = "1" }));
+            Assert.Equal(JsonValueKind.Null, Assert.Single(rows.EnumerateArray()).GetProperty("toDate").ValueKind);
+            Assert.Equal("20", Ids(await Json((await As("reza")).GetAsync(
+                "api/payroll/ts-confirm?from=2026-12-10&to=2026-12-10&reportStatus=-1&roleType=1&rowOffset=0&pageSize=5&wsId=1"))));
+        }
+        finally
+        {
+            _f.Exec(WS, "DELETE FROM __TSTimeSheet__ WHERE Id = 20");
+        }
     }
 
     [Fact]
@@ -196,20 +216,23 @@ INSERT INTO __TSIO__ (Id, PrsId, CardNo, IOTime, IODate, IOType, IODesc) VALUES
             + @",""RoleType"":1,""UserId"":-1}")));
         Assert.Equal("2,3,8,9", Ids(rows));
         Assert.Equal("Tunnel", rows[0].GetProperty("prjEngName").GetString());
+        // A project manager's role is checked for the caller, for every user.
+        Assert.Equal("1,4", Ids(await Json((await As("sara")).PostAsync("api/payroll/ts-Details", Body("{" + Filters + @",""RoleType"":2,""UserId"":-1}")))));
     }
 
-    // Per project and person: minutes and share of the person's minutes. Role filters take the body's UserId, which also
-    // filters the rows to that person.
+    // Per project and person: minutes and share of the person's minutes. Roles are checked for the caller; the body's
+    // UserId filters the rows to that person.
     [Theory]
-    [InlineData(-1, -1, 0, "1:10:210:28 1:11:60:100 2:10:540:72 2:12:60:100 2:13:120:100")]
-    [InlineData(-1, -1, 1, "1:11:60:100 2:10:540:72")]
-    [InlineData(1, 12, 0, "2:12:60:100")]
-    [InlineData(1, 11, 0, "")]
-    [InlineData(2, 11, 0, "1:11:60:100")]
-    [InlineData(3, 13, 0, "2:13:120:100")]
-    public async Task GroupReportFollowsRoleAndPage(int roleType, int userId, int rowOffset, string expected)
+    [InlineData("ali", -1, -1, 0, "1:10:210:28 1:11:60:100 2:10:540:72 2:12:60:100 2:13:120:100")]
+    [InlineData("ali", -1, -1, 1, "1:11:60:100 2:10:540:72")]
+    [InlineData("reza", 1, -1, 0, "1:10:210:28 1:11:60:100 2:10:540:72 2:12:60:100 2:13:120:100")]
+    [InlineData("reza", 1, 12, 0, "2:12:60:100")]
+    [InlineData("ali", 1, 12, 0, "")]
+    [InlineData("sara", 2, -1, 0, "1:10:210:28 1:11:60:100")]
+    [InlineData("maryam", 3, -1, 0, "1:10:210:28 2:10:540:72 2:13:120:100")]
+    public async Task GroupReportFollowsRoleAndPage(string user, int roleType, int userId, int rowOffset, string expected)
     {
-        var rows = await Json((await As()).PostAsync("api/payroll/ts-GroupReport-prj",
+        var rows = await Json((await As(user)).PostAsync("api/payroll/ts-GroupReport-prj",
             Body("{" + Filters + $@",""RoleType"":{roleType},""UserId"":{userId},""RowOffset"":{rowOffset},""PageSize"":{(rowOffset > 0 ? 2 : 0)}}}")));
         Assert.Equal(expected, string.Join(" ", rows.EnumerateArray().Select(r => string.Join(":", r.GetProperty("tsPrjId").GetString(),
             r.GetProperty("prsId").GetString(), r.GetProperty("sumHourMin").GetInt32(), r.GetProperty("prjPercentHourMin").GetString()))));

@@ -26,7 +26,8 @@ public class WorkspaceTests : IClassFixture<ServiceFixture>
             INSERT INTO __URMenu__ VALUES (1, 'Payroll'), (2, 'Ledger')
             INSERT INTO __URMenuItem__ VALUES (1, 1, 0, 'Stubs', 0, 501, 100, 31, 0), (2, 1, 0, '', 2, 0, 0, 0, 0),
                 (3, 1, 0, 'Changes', 0, 502, 100, 32, 0), (4, 2, 0, 'Ledger', 0, 601, 1, 11, 0)
-            INSERT INTO __Option__ VALUES (748, 2, 'Payroll')");
+            INSERT INTO __Option__ VALUES (748, 2, 'Payroll'), (748, 3, 'Ledger')");
+        _f.Exec("__sys__", "INSERT INTO __WebOption__ VALUES (20, 2, '7$mine'), (20, 3, '8$theirs')");
     }
 
     private async Task<(HttpClient client, Guid sessionId)> Login()
@@ -98,6 +99,15 @@ public class WorkspaceTests : IClassFixture<ServiceFixture>
         Assert.Equal("x", await client.GetFromJsonAsync<string>("api/workspaces/optionvalue?workspaceId=1&option=OPT_BINFILEMAXSIZE&userId=2&defValue=x"));
     }
 
+    // Option values are the caller's own, whatever user the query names.
+    [Fact]
+    public async Task OptionsAreTheCallersOwn()
+    {
+        var (client, _) = await Login();
+        Assert.Equal("Payroll", await client.GetFromJsonAsync<string>("api/workspaces/optionvalue?workspaceId=1&option=CurrentMenu&userId=3&defValue=x"));
+        Assert.Equal("7$mine", await client.GetFromJsonAsync<string>("api/workspaces/weboption?userId=3&option=UserTokenStore&codePageConvertionIsNeeded=false"));
+    }
+
     [Fact]
     public async Task CacheRefreshMovesTimeStamp()
     {
@@ -108,7 +118,7 @@ public class WorkspaceTests : IClassFixture<ServiceFixture>
     }
 
     [Fact]
-    public async Task BackupWritesFilesAndWebOptionGivesPath()
+    public async Task BackupWritesFilesAndStoresPath()
     {
         var (client, _) = await Login();
         string dir = Path.Combine(Path.GetTempPath(), "wsbackup-" + Guid.NewGuid());
@@ -118,7 +128,7 @@ public class WorkspaceTests : IClassFixture<ServiceFixture>
             Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
             Assert.Equal(new[] { "PAYROLL_", "__DATA__.BAK", "__SYS__.BAK" }, Directory.GetFiles(dir).Select(Path.GetFileName).Order(StringComparer.Ordinal).Select(n => n.StartsWith("PAYROLL_") ? "PAYROLL_" : n));
             Assert.Equal(1, _f.Scalar<int>("__sys__", "SELECT COUNT(*) FROM __EventLog__ WHERE EventId = 207"));
-            Assert.Equal(dir, await client.GetFromJsonAsync<string>("api/workspaces/weboption?userId=1&option=TbsLastWorkspaceBackupPath&codePageConvertionIsNeeded=false"));
+            Assert.Equal(dir, _f.Scalar<string>("__sys__", "SELECT OptionValue FROM __WebOption__ WHERE ugId = 1 AND Id = 18"));
         }
         finally
         {

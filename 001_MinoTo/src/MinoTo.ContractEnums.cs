@@ -698,7 +698,7 @@ namespace MinoTo
     {
         IsNewOp = 2,
         NoNewOp = 6,
-        All = 2,
+        All = 8,
     }
 
     public enum ActivityPriority

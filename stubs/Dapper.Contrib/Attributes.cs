@@ -1,5 +1,5 @@
-// Stand-in for the Dapper.Contrib package, which is not served here: only the two attributes that
-// MinoTo's contract classes carry ([Table], [Key]). Nothing in this code base calls Dapper.Contrib's API.
+// Stand-in for the Dapper.Contrib package, which is not served here: only the attributes that
+// MinoTo's contract classes carry ([Table], [Key], [ExplicitKey]). Nothing in this code base calls Dapper.Contrib's API.
 using System;
 
 namespace Dapper.Contrib.Extensions
@@ -16,6 +16,12 @@ namespace Dapper.Contrib.Extensions
     /// <summary>Marks a key property.</summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class KeyAttribute : Attribute
+    {
+    }
+
+    /// <summary>Marks a key property whose value the code sets, not the database.</summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class ExplicitKeyAttribute : Attribute
     {
     }
 }

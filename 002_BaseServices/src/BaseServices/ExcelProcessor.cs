@@ -36,7 +36,7 @@ namespace BaseServices
 
             try
             {
-                var workbook = new XLWorkbook() { RightToLeft = true };
+                using var workbook = new XLWorkbook() { RightToLeft = true };
                 var ws = workbook.Worksheets.Add("Sheet1");
 
                 int r = 2;
@@ -89,7 +89,7 @@ namespace BaseServices
                             filePath = Path.Combine(outputPath, $"{random.Next()}.xlsx");
                             tries++;
                         }
-                        if (tries >= 1000)
+                        if (File.Exists(filePath))
                         {
                             exceptionStr = "File name determination error!";
                             return null;
@@ -136,7 +136,7 @@ namespace BaseServices
 
             try
             {
-                var workbook = new XLWorkbook() { RightToLeft = true };
+                using var workbook = new XLWorkbook() { RightToLeft = true };
                 var ws = workbook.Worksheets.Add("Sheet1");
                 // Hidden fields are dropped by count and column 0 is never written, so report
                 // column c lands in Excel column c-1: column 1 goes to A.
@@ -187,21 +187,23 @@ namespace BaseServices
                 ws.Columns().AdjustToContents(10, 60);
 
                 // Named by report and user, so a rerun by the same user replaces the earlier file.
-                var filePath = Path.Combine(outputPath, $"{report.ReportInfo.Name}-{userId}.xlsx");
+                // Characters that a file name can't hold, path separators among them, become '_'.
+                var reportName = string.Join("_", report.ReportInfo.Name.Split(Path.GetInvalidFileNameChars()));
+                var filePath = Path.Combine(outputPath, $"{reportName}-{userId}.xlsx");
                 if (File.Exists(filePath))
                 {
                     try { File.Delete(filePath); }
                     catch
                     {
                         Random random = new(DateTime.Now.Millisecond);
-                        filePath = Path.Combine(outputPath, $"{report.ReportInfo.Name}-{userId}-{random.Next()}.xlsx");
+                        filePath = Path.Combine(outputPath, $"{reportName}-{userId}-{random.Next()}.xlsx");
                         int tries = 0;
                         while (File.Exists(filePath) && tries < 1000)
                         {
-                            filePath = Path.Combine(outputPath, $"{report.ReportInfo.Name}-{userId}-{random.Next()}.xlsx");
+                            filePath = Path.Combine(outputPath, $"{reportName}-{userId}-{random.Next()}.xlsx");
                             tries++;
                         }
-                        if (tries >= 1000)
+                        if (File.Exists(filePath))
                         {
                             exceptionStr = "File name determination error!";
                             return null;
@@ -269,7 +271,7 @@ namespace BaseServices
                 }
 
 
-                var workBook = new XLWorkbook(fileName);
+                using var workBook = new XLWorkbook(fileName);
                 // Only the first worksheet is read.
                 var worksheet = workBook.Worksheets.ToArray()[0];
 

@@ -7,6 +7,7 @@ using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Text;
@@ -194,7 +195,7 @@ namespace BaseServices
                                             UserServiceLogin admin = GetUserServiceLogin(1);
                                             if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                             {
-                                                string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل عدم دسترسی به سرویس مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                                string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل عدم دسترسی به سرویس مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                                 _emailSender.SendEmailAsync(admin.EMail, $"تلاش برای ورود غیرمجاز به سیستم تدبیر وب توسط کاربر «{userServiceLogin.RealName}»", message);
                                             }
                                         }
@@ -230,13 +231,13 @@ namespace BaseServices
                                                 UserServiceLogin admin = GetUserServiceLogin(1);
                                                 if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                                 {
-                                                    string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم شد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                                    string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم شد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                                     _emailSender.SendEmailAsync(admin.EMail, $"ورود به سیستم تدبیر وب توسط کاربر «{userServiceLogin.RealName}»", message);
                                                 }
                                             }
                                             if (NotifyUserOnLoginByEmail && !string.IsNullOrEmpty(userServiceLogin.EMail))
                                             {
-                                                string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{userServiceLogin.RealName} گرامی!<br/>شما از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم تدبیر شدید.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                                string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{userServiceLogin.RealName} گرامی!<br/>شما از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم تدبیر شدید.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                                 _emailSender.SendEmailAsync(userServiceLogin.EMail, $"ورود به سیستم تدبیر وب توسط شما با نام کاربری «{userServiceLogin.RealName}»", message);
                                             }
                                         }
@@ -264,7 +265,7 @@ namespace BaseServices
                                             UserServiceLogin admin = GetUserServiceLogin(1);
                                             if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                             {
-                                                string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {loginModel.Username} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                                string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                                 _emailSender.SendEmailAsync(admin.EMail, $"تلاش ناموفق برای ورود به سیستم تدبیر وب توسط کاربر «{loginModel.Username}»", message);
                                             }
                                         }
@@ -292,7 +293,7 @@ namespace BaseServices
                                         UserServiceLogin admin = GetUserServiceLogin(1);
                                         if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                         {
-                                            string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {loginModel.Username} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                            string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                             _emailSender.SendEmailAsync(admin.EMail, $"تلاش ناموفق برای ورود به سیستم تدبیر وب توسط کاربر «{loginModel.Username}»", message);
                                         }
                                     }
@@ -320,7 +321,7 @@ namespace BaseServices
                                     UserServiceLogin admin = GetUserServiceLogin(1);
                                     if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                     {
-                                        string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری ناموجود {loginModel.Username} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                        string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری ناموجود {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                         _emailSender.SendEmailAsync(admin.EMail, $"تلاش ناموفق برای ورود به سیستم تدبیر وب توسط کاربر ناموجود «{loginModel.Username}»", message);
                                     }
                                 }
@@ -377,7 +378,7 @@ namespace BaseServices
                     using SqlDataAdapter adapter = new SqlDataAdapter(commands);
                     using DataTable Ttable = new DataTable();
                     adapter.Fill(Ttable);
-                    if (Ttable.Rows.Count == 1)
+                    if (Ttable.Rows.Count == 1 && (psswordencot == Ttable.Rows[0]["Password1"].ToString() || psswordencoNt == Ttable.Rows[0]["Password1"].ToString()))
                     {
                         string userid = Ttable.Rows[0]["ugId"].ToString();
                         WorkSpace worksp=GetWorkspaceInfo(Convert.ToInt32(loginModel.WorkspacesId), out exception);
@@ -421,16 +422,16 @@ namespace BaseServices
                                 UserServiceLogin userServiceLogin = new UserServiceLogin()
                                 {
                                     ugId = (int)row["ugId1"],
-                                    LogonName = row["LogonName"] is null ? "" : row["LogonName"].ToString(),
-                                    RealName = row["RealName"] is null ? "" : _codepageService.fromTadbir(row["RealName"].ToString()),
-                                    EMail = row["EMail"] is null ? "" : row["EMail"].ToString(),
+                                    LogonName = row["LogonName"] is DBNull ? "" : row["LogonName"].ToString(),
+                                    RealName = row["RealName"] is DBNull ? "" : _codepageService.fromTadbir(row["RealName"].ToString()),
+                                    EMail = row["EMail"] is DBNull ? "" : row["EMail"].ToString(),
                                     MCheckSum = row["MCheckSum"].ToString(),
                                     LastFPId = row["LastFPId"] is DBNull ? 0 : (int)row["LastFPId"],
-                                    LastWokspace = row["LastWokspace"] is null ? "" : row["LastWokspace"].ToString(),
-                                    LastWorkspaceId = row["LastWorkSpaceId"] is null ? 0 : int.Parse(row["LastWorkSpaceId"].ToString())
+                                    LastWokspace = row["LastWokspace"] is DBNull ? "" : row["LastWokspace"].ToString(),
+                                    LastWorkspaceId = row["LastWorkSpaceId"] is DBNull ? 0 : int.Parse(row["LastWorkSpaceId"].ToString())
                                 };
                                 
-                                int nServiceAccess =(int) row["ServiceAccess"];
+                                int nServiceAccess = row["ServiceAccess"] is DBNull ? 0 : (int)row["ServiceAccess"];
                                 List<LanlafenServiceAccesType> TadbirServiceAccesTypes = new List<LanlafenServiceAccesType>();
                                 if ((nServiceAccess | (int)LanlafenServiceAccesType.TS_Updater) == nServiceAccess)
                                     TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.TS_Updater);
@@ -457,7 +458,7 @@ namespace BaseServices
                                         UserServiceLogin admin = GetUserServiceLogin(1);
                                         if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                         {
-                                            string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل عدم دسترسی به سرویس مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                            string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل عدم دسترسی به سرویس مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                             _emailSender.SendEmailAsync(admin.EMail, $"تلاش برای ورود غیرمجاز به سیستم تدبیر وب توسط کاربر «{userServiceLogin.RealName}»", message);
                                         }
                                     }
@@ -491,13 +492,13 @@ namespace BaseServices
                                         UserServiceLogin admin = GetUserServiceLogin(1);
                                         if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                         {
-                                            string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم شد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                            string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم شد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                             _emailSender.SendEmailAsync(admin.EMail, $"ورود به سیستم تدبیر وب توسط کاربر «{userServiceLogin.RealName}»", message);
                                         }
                                     }
                                     if (NotifyUserOnLoginByEmail && !string.IsNullOrEmpty(userServiceLogin.EMail))
                                     {
-                                        string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{userServiceLogin.RealName} گرامی!<br/>شما از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم تدبیر شدید.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                        string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{userServiceLogin.RealName} گرامی!<br/>شما از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم تدبیر شدید.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                         _emailSender.SendEmailAsync(userServiceLogin.EMail, $"ورود به سیستم تدبیر وب توسط شما با نام کاربری «{userServiceLogin.RealName}»", message);
                                     }
                                 }
@@ -523,7 +524,7 @@ namespace BaseServices
                                 UserServiceLogin admin = GetUserServiceLogin(1);
                                 if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                 {
-                                    string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {loginModel.Username} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                    string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                     _emailSender.SendEmailAsync(admin.EMail, $"تلاش ناموفق برای ورود به سیستم تدبیر وب توسط کاربر «{loginModel.Username}»", message);
                                 }
                             }
@@ -550,7 +551,7 @@ namespace BaseServices
                                 UserServiceLogin admin = GetUserServiceLogin(1);
                                 if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                 {
-                                    string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری ناموجود {loginModel.Username} از طریق برنامه {loginModel.ClientAppName} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
+                                    string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری ناموجود {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
                                     _emailSender.SendEmailAsync(admin.EMail, $"تلاش ناموفق برای ورود به سیستم تدبیر وب توسط کاربر ناموجود «{loginModel.Username}»", message);
                                 }
                             }
@@ -589,7 +590,7 @@ namespace BaseServices
         }
         public string GetAuthenticationResultMessage(LanlafenAuthenticationResultCode authResult, string langCode)
         {
-            langCode = langCode.ToLower();
+            langCode = langCode?.ToLower();
             switch (authResult)
             {
                 case LanlafenAuthenticationResultCode.InvalidUsernameOrPassword:
@@ -866,7 +867,7 @@ namespace BaseServices
                 byte[] keyReportNameBytes = encoding.GetBytes(keyReportName);
                 string kvn = string.Join('&', keyReportNameBytes);
                 //--delete explicit previous value
-                using (SqlCommand cmdDelete = new SqlCommand($"DELETE FROM __WebOption__ WHERE ugId = {userId} AND OptionValue LIKE '{kvn}%'", connection))
+                using (SqlCommand cmdDelete = new SqlCommand($"DELETE FROM __WebOption__ WHERE ugId = {userId} AND OptionValue LIKE '{kvn}#%'", connection))
                 {
                     cmdDelete.ExecuteNonQuery();
                 }
@@ -904,7 +905,7 @@ namespace BaseServices
                 string tadKeyReportName = _codepageService.toTadbir(keyReportName);
                 byte[] keyReportNameBytes = encoding.GetBytes(tadKeyReportName);
                 string kvn = string.Join('&', keyReportNameBytes);
-                string keyValue = $"{kvn}";
+                string keyValue = $"{kvn}#";
                 string query = $"SELECT COALESCE((SELECT TOP 1 Id FROM __WebOption__ WHERE ugId = {userId} AND OptionValue LIKE '{keyValue}%'), 0)";
                 int nOptionId = idb.QueryFirst<int>(query);
                 if (nOptionId != 0)
@@ -1028,7 +1029,7 @@ namespace BaseServices
             {
                 exceptionStr = exp.ToString();
             }
-            return false;
+            return exceptionStr == "";
         }
         private List<TadbirUserSession> ReadStoredUserSessions(byte[] buffer)
         {
@@ -1691,7 +1692,8 @@ namespace BaseServices
                         filter += "'" + ops[ops.Count - 1] + "')";
                         break;
                     default:
-                        filter = "[" + fieldName + "]" + op + "'" + operand1 + "'";
+                        if (new[] { "=", "<>", "!=", "<", ">", "<=", ">=" }.Contains(op))
+                            filter = "[" + fieldName + "]" + op + "'" + operand1 + "'";
                         break;
                 }
             }

@@ -199,6 +199,7 @@ namespace PayrollServices
                 {
                     PayStub stub = stubs[i];
                     stub.Details = _GetPayStubDetails(connection, PersonnelId, true, stub.Code, out exception);
+                    if (!String.IsNullOrEmpty(exception)) return null;
                     // Worked time is looked up by the stub's BackPayDate, since PayDate holds that
                     // date here.
                     stub.Performance = _GetPayStubKarkardDetails(connection, PersonnelId, stub.PayDate, out exception);

@@ -230,9 +230,9 @@ namespace PayrollServices
                                       a.Id > 0
                                       AND a.FPId = @pFPId
                                      -- AND (a.TSTaskId = @pTSTaskId OR @pTSTaskId = -1)
-                                      AND PrsId = 1
+                                      AND PrsId = {1}
                                       AND p.Status = 1
-                                      ORDER BY ACode", fpid);
+                                      ORDER BY ACode", fpid, personnelId);
 
                 // 2 - Execute Sql Query
                 var activities = _connection.Query<TSActivity>(spQuery).ToArray();

@@ -254,8 +254,8 @@ namespace PayrollServices
                     item.CostCenterName =_codepageService.latinizeNumbers(_codepageService.fromTadbir(item.CostCenterName));
                     item.PrjName = _codepageService.latinizeNumbers(_codepageService.fromTadbir(item.PrjName));
                     item.TaskName =_codepageService.latinizeNumbers(_codepageService.fromTadbir(item.TaskName));
-                    item.FromDate = DateTime.Parse(item.FromDate).ToString();
-                    item.ToDate = DateTime.Parse(item.ToDate).ToString();
+                    item.FromDate = item.FromDate == null ? null : DateTime.Parse(item.FromDate).ToString();
+                    item.ToDate = item.ToDate == null ? null : DateTime.Parse(item.ToDate).ToString();
 
 
                 }
@@ -503,7 +503,7 @@ namespace PayrollServices
           INNER JOIN __TSRole__ T                                           
               ON p.RoleId = T.Id                                            
               AND T.RoleType = 2                                            
-" + $@"         WHERE P.PrsId = {tsDetailsparams.UserId}                                          
+" + $@"         WHERE P.PrsId = {personnelId}                                          
 " + $@"         AND P.FPId = @pFPId))                                             
       AND T.TSPrjId IN (SELECT                                              
           TSPrjId                                                           
@@ -514,7 +514,7 @@ namespace PayrollServices
           INNER JOIN __TSRole__ T                                           
               ON p.RoleId = T.Id                                            
               AND T.RoleType = 2                                            
-" + $@"         WHERE P.PrsId = {tsDetailsparams.UserId}                                           
+" + $@"         WHERE P.PrsId = {personnelId}                                           
 " + $@"         AND P.FPId = @pFPId))                                             
       )                                                                     
       OR (                                                                  
@@ -527,7 +527,7 @@ namespace PayrollServices
           FROM __TSPrsInPrj__ P                                             
           INNER JOIN __TSOrgSupervisor__ s                                  
               ON p.PrsId = s.PrsId                                          
-" + $@"             AND s.PrsId = {tsDetailsparams.UserId}                                         
+" + $@"             AND s.PrsId = {personnelId}                                         
 " + $@"             AND P.FPId = @pFPId                                           
               AND FU.Vahed = s.VahedCode))                                  
       )                                                                     

@@ -305,13 +305,13 @@ namespace PayrollServices
                 {
                     var stub = payStubList[i];
                     stub.Details = _GetPayStubDetails(connection, PersonnelId, type == PayStubType.Delayed, stub.Code, out exception);
+                    if (!IsNullOrEmpty(exception)) return null;
                     // Work records are loaded only for normal stubs; daily and back pay stubs get
                     // an empty array.
                     stub.Performance = stub.Type == PayStubType.Normal
                         ? _GetPayStubKarkardDetails(connection, PersonnelId, stub.PayDate, out exception)
                         : new NameDoubleValueModel[0];
-                    // Either detail call can set exception, but only the value left by the last
-                    // call is checked.
+                    // Either detail call can set exception; each is checked after its call.
                     if (!IsNullOrEmpty(exception))
                     {
                         return null;
@@ -429,8 +429,8 @@ $"FROM[__PayEmpPay__] WHERE PrsId = {PersonnelId} AND EXISTS(SELECT* FROM __PayD
 "ORDER BY PayDate DESC)) AS IsSeenPayStubDaily," +
  
 $" (SELECT COUNT(Value) FROM __PrsAppOption__  WHERE PrsId =  {PersonnelId} AND Name = 'LatestSeenPayStubId'" +
-" AND OpIndex = 2 AND Value<>(Select Top  1 Code FROM __PayEmpBackPay__ " +
-$" WHERE PrsId = {PersonnelId} ORDER BY BackPayDate DESC)) AS IsSeenPayStubDelayed";
+" AND OpIndex = 2 AND Value<>(Select Top  1 -Code FROM __PayEmpBackPay__ " +
+$" WHERE PrsId = {PersonnelId} ORDER BY BackPayCalcDate DESC)) AS IsSeenPayStubDelayed";
 
 
                 var data=connection.Query<PayUnseenData>(query).ToArray();
@@ -522,6 +522,10 @@ $" WHERE PrsId = {PersonnelId} ORDER BY BackPayDate DESC)) AS IsSeenPayStubDelay
                     {
                         query += $"AND EXISTS(SELECT *  FROM __PayDaily__ WHERE [DDate] = [{dateColumn}] ) ";
                     }
+                    else if (type == PayStubType.Normal)
+                    {
+                        query += $"AND NOT EXISTS(SELECT *  FROM __PayDaily__ WHERE [DDate] = [{dateColumn}] ) ";
+                    }
 
                     var lastDate = connection.QueryFirstOrDefault<DateTime?>(query);
                     if (lastDate != null)
@@ -574,6 +578,7 @@ $" WHERE PrsId = {PersonnelId} ORDER BY BackPayDate DESC)) AS IsSeenPayStubDelay
                 {
                     var stub = payStubList[i];
                     stub.Details = _GetPayStubDetails(connection, PersonnelId, type == PayStubType.Delayed, stub.Code, out exception);
+                    if (!IsNullOrEmpty(exception)) return null;
                     stub.Performance = stub.Type == PayStubType.Normal
                         ? _GetPayStubKarkardDetails(connection, PersonnelId, stub.PayDate, out exception)
                         : new NameDoubleValueModel[0];

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using Dapper;
 using PayrollServices.Services;
@@ -227,8 +228,8 @@ namespace PayrollServices
                     row.CostCenterName = _codepageService.latinizeNumbers(_codepageService.fromTadbir(row.CostCenterName ?? ""));
                     row.PrjName = _codepageService.latinizeNumbers(_codepageService.fromTadbir(row.PrjName ?? ""));
                     row.TaskName = _codepageService.latinizeNumbers(_codepageService.fromTadbir(row.TaskName ?? ""));
-                    row.FromDate = DateTime.Parse(row.FromDate).ToString();
-                    row.ToDate = DateTime.Parse(row.ToDate).ToString();
+                    row.FromDate = row.FromDate == null ? null : DateTime.Parse(row.FromDate).ToString();
+                    row.ToDate = row.ToDate == null ? null : DateTime.Parse(row.ToDate).ToString();
                 }
                 return Timesheet;
             }
@@ -380,26 +381,26 @@ namespace PayrollServices
                 //' ورودی و خروج ثبت شده باشند
                 if (myAllHours > 0 && myAllHours >= (myTSHours + mylunchMin))
                 {
-                    myAllhoursF = double.Parse(ConvertToTimeFormat(myAllHours));
-                    mylunchMinF = double.Parse(ConvertToTimeFormat(mylunchMin));
-                    myUsedHoursF = double.Parse(ConvertToTimeFormat(myAllHours - mylunchMin));
-                    myTSHoursF = double.Parse(ConvertToTimeFormat(myTSHours));
-                    myUnUsedHoursF = double.Parse(ConvertToTimeFormat(myAllHours - mylunchMin - myTSHours));
+                    myAllhoursF = double.Parse(ConvertToTimeFormat(myAllHours), CultureInfo.InvariantCulture);
+                    mylunchMinF = double.Parse(ConvertToTimeFormat(mylunchMin), CultureInfo.InvariantCulture);
+                    myUsedHoursF = double.Parse(ConvertToTimeFormat(myAllHours - mylunchMin), CultureInfo.InvariantCulture);
+                    myTSHoursF = double.Parse(ConvertToTimeFormat(myTSHours), CultureInfo.InvariantCulture);
+                    myUnUsedHoursF = double.Parse(ConvertToTimeFormat(myAllHours - mylunchMin - myTSHours), CultureInfo.InvariantCulture);
                     myComment = "";
                 }
                 //' ورودی و خروج ثبت شده باشند و مقدار واقعی مدت استراحت و ساعت وظیفه بزرگتر از مقدار ورود خروج
                 else if (myAllHours > 0 && myAllHours < (myTSHours + mylunchMin))
                 {
-                    myAllhoursF = double.Parse(ConvertToTimeFormat(myAllHours));
-                    myTSHoursF = double.Parse(ConvertToTimeFormat(myTSHours));
+                    myAllhoursF = double.Parse(ConvertToTimeFormat(myAllHours), CultureInfo.InvariantCulture);
+                    myTSHoursF = double.Parse(ConvertToTimeFormat(myTSHours), CultureInfo.InvariantCulture);
 
-                    mylunchMinF = double.Parse(ConvertToTimeFormat(mylunchMin));
+                    mylunchMinF = double.Parse(ConvertToTimeFormat(mylunchMin), CultureInfo.InvariantCulture);
                     myComment = "ساعت اوقات کاری خارج از ساعات ورود و خروج تعریف شده است.";
                 }
                 else if (myAllHours == 0)
                 {
                     //در این حالت فقط ساعت استراحت را صفر بده
-                    myTSHoursF = double.Parse(ConvertToTimeFormat(myTSHours));
+                    myTSHoursF = double.Parse(ConvertToTimeFormat(myTSHours), CultureInfo.InvariantCulture);
                     myComment = "ورود و خروج پرسنل ثبت نشده است.";
                 }
 
@@ -445,15 +446,15 @@ namespace PayrollServices
                     myQuery += "('";
                     myQuery += row.DDate;
                     myQuery += "',";
-                    myQuery += row.AllHours.ToString();
+                    myQuery += row.AllHours.ToString(CultureInfo.InvariantCulture);
                     myQuery += ",";
-                    myQuery += row.UsedHours.ToString();
+                    myQuery += row.UsedHours.ToString(CultureInfo.InvariantCulture);
                     myQuery += ",";
-                    myQuery += row.UnUsedHours.ToString();
+                    myQuery += row.UnUsedHours.ToString(CultureInfo.InvariantCulture);
                     myQuery += ",";
-                    myQuery += row.LunchMin.ToString();
+                    myQuery += row.LunchMin.ToString(CultureInfo.InvariantCulture);
                     myQuery += ", ";
-                    myQuery += row.TSHours.ToString();
+                    myQuery += row.TSHours.ToString(CultureInfo.InvariantCulture);
                     myQuery += ", '";
                     myQuery += row.Comment;
                     myQuery += "' ,";

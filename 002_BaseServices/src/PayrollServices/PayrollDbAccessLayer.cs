@@ -368,16 +368,15 @@ namespace PayrollServices
                 personnel.FamilyMembers = fmilyMembers.ToArray();
 
                 // LRes is shown as a course-type label. Any value other than 1 or 2 falls into the
-                // third label. The labels pass through codepage conversion below along with the
-                // stored fields.
+                // third label. The labels are Unicode already; only the stored fields pass through
+                // codepage conversion below.
                 querySql = "SELECT Id, PrsId, (SELECT Name FROM[__General__] WHERE Code =[__PrsCourse__].[Course]) AS [Course],[Degree],[StartDate],[EndDate],[PDesc]," +
-                    "CASE [LRes] WHEN 1 THEN 'نیمه تخصصی' WHEN 2 THEN 'کارشناسی و مدیریت' ELSE 'عمومی و خدماتی' END AS [CourseType], [DRes] AS [Hours], [TRes] AS [Place] " +
+                    "CASE [LRes] WHEN 1 THEN N'نیمه تخصصی' WHEN 2 THEN N'کارشناسی و مدیریت' ELSE N'عمومی و خدماتی' END AS [CourseType], [DRes] AS [Hours], [TRes] AS [Place] " +
                     $" FROM __PrsCourse__ WHERE Id > 0 AND PrsId = {PersonnelId} ORDER BY EndDate DESC";
                 var courses = new List<MinoTo.PrsCourse>(connection.Query<MinoTo.PrsCourse>(querySql));
                 foreach (var course in courses)
                 {
                     course.Course = _codepageService.fromTadbir(course.Course);
-                    course.CourseType = _codepageService.fromTadbir(course.CourseType);
                     course.PDesc = _codepageService.fromTadbir(course.PDesc);
                     course.Place = _codepageService.fromTadbir(course.Place);
                     course.Degree = _codepageService.fromTadbir(course.Degree);

@@ -113,7 +113,7 @@ namespace PayrollServices
                                   WHERE T.TSPrjId > 0 
                                   AND (
 	                                (@RoleType = 1 
-	                                AND @UserId = (SELECT
+	                                AND @personnelId = (SELECT
 	                                      PrsId
 	                                    FROM [__TSOrgAdmin__]
 	                                    WHERE Id > 0)
@@ -129,7 +129,7 @@ namespace PayrollServices
 	                                            INNER JOIN [__TSRole__] T
 	                                              ON p.RoleId = T.Id
 	                                              AND T.RoleType = 2
-	                                            WHERE P.PrsId = @UserId
+	                                            WHERE P.PrsId = @personnelId
 	                                            AND P.FPId = @pFPId))
 	                                    AND T.TSPrjId IN(SELECT
 	                                          TSPrjId
@@ -140,7 +140,7 @@ namespace PayrollServices
 	                                            INNER JOIN [__TSRole__] T
 	                                              ON p.RoleId = T.Id
 	                                              AND T.RoleType = 2
-	                                           WHERE P.PrsId = @UserId
+	                                           WHERE P.PrsId = @personnelId
 	                                           AND P.FPId = @pFPId))
 	                                  )
 	                                OR(
@@ -153,7 +153,7 @@ namespace PayrollServices
 	                                         FROM [__TSPrsInPrj__] P
 	                                          INNER JOIN [__TSOrgSupervisor__] s
 	                                            ON p.PrsId = s.PrsId
-	                                         AND s.PrsId = @UserId
+	                                         AND s.PrsId = @personnelId
 	                                          AND P.FPId = @pFPId
 	                                           AND FU.Vahed = s.VahedCode))
                                 )
@@ -195,6 +195,7 @@ namespace PayrollServices
                 var parameters = new
                 {
                     pFPId = lastFPId,
+                    personnelId,
                     tsGroupReportPrjPrsParams.StartDate,
                     tsGroupReportPrjPrsParams.EndDate,
                     tsGroupReportPrjPrsParams.RoleType,

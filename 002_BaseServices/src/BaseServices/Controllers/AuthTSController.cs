@@ -176,7 +176,7 @@ namespace BaseServices.Controllers
                 return BadRequest(new FailedLoginResponseModel()
                 {
                     code = LanlafenAuthenticationResultCode.DatabaseException,
-                    lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.DatabaseException, loginModel.Language),
+                    lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.DatabaseException, loginModel?.Language),
                     additionalInformation = exc.ToString()
                 });
             }
@@ -226,6 +226,8 @@ namespace BaseServices.Controllers
                 _sysDataAccessLayer.LogUserSessionRenewal(userServiceLogin, userSession.IpAddress, out exceptionStr);
 
                 int persId = _authAccessLayer.GetPrsIdFromUgId(lanlafenUserSessionModel.UserId, out exceptionStr);
+                if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
+                if (persId == 0) return BadRequest("کاربر تدبیر مورد نظر به پرسنلی متصل نیست. لطفا با واحد اداری تماس حاصل فرمایید.");
 
                 // 7. Get personnel info
                 PersonnelInfo personnelInfo = _payrollAccessLayer.GetPersonnelInfo(persId, out exceptionStr);
@@ -307,11 +309,11 @@ namespace BaseServices.Controllers
 
                 // 3. Delete session
                 bool res = _authAccessLayer.DeleteSession(session, out exceptionStr);
+                if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 
                 // 3. log logout
                 PersonnelInfo persInfo = _payrollAccessLayer.GetPersonnelInfo(session.PersonnelId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest("_payrollAccessLayer.GetPersonnelInfo: " + exceptionStr);
-                if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 
                 string remoteIp = _accessor.HttpContext.Connection.RemoteIpAddress.ToString();
                 if (res)

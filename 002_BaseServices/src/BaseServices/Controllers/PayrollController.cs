@@ -77,10 +77,9 @@ namespace BaseServices.Controllers
             {
                 try
                 {
-                    // With only FileMode.Open, the stream asks for read and write access and
-                    // shares read only. The open therefore fails while another handle still has
-                    // the file open for writing.
-                    FileStream stream = new FileStream(resultFile, FileMode.Open);
+                    // The stream asks for read access and shares read only. The open therefore
+                    // fails while another handle still has the file open for writing.
+                    FileStream stream = new FileStream(resultFile, FileMode.Open, FileAccess.Read);
                     // The file result takes ownership of the stream and disposes it after the
                     // response is written.
                     return File(stream, "application/pdf");
@@ -130,7 +129,7 @@ namespace BaseServices.Controllers
             {
                 try
                 {
-                    FileStream stream = new FileStream(resultFile, FileMode.Open);
+                    FileStream stream = new FileStream(resultFile, FileMode.Open, FileAccess.Read);
                     return File(stream, "application/pdf");
                 }
                 catch (IOException)

@@ -215,8 +215,9 @@ namespace BaseServices.Controllers
         [ProducesResponseType(200, Type = typeof(string))]
         [ProducesResponseType(400, Type = typeof(string))]
         [ProducesResponseType(401)]
-        public IActionResult GetOption(int workspaceId, LanlafenOption option, int userId, string defValue)
+        public IActionResult GetOption(int workspaceId, LanlafenOption option, string defValue)
         {
+            var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
             var result = _wSDataAccessLayer.GetOption(workspaceId, userId, option, defValue, out string exceptionStr);
             if (result == null)
                 return BadRequest(exceptionStr);
@@ -230,8 +231,9 @@ namespace BaseServices.Controllers
         [ProducesResponseType(200, Type = typeof(string))]
         [ProducesResponseType(400, Type = typeof(string))]
         [ProducesResponseType(401)]
-        public IActionResult WebOption(int userId, LanlafenWebOption option, bool codePageConvertionIsNeeded)
+        public IActionResult WebOption(LanlafenWebOption option, bool codePageConvertionIsNeeded)
         {
+            var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
             var result = _sysDataAccessLayer.GetWebOptionValue(userId, option, codePageConvertionIsNeeded);
             if (result == null)
                 result = "";

@@ -8,6 +8,7 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using MinoTo;
@@ -90,7 +91,7 @@ namespace PayrollServices.Services.Implementation
                         var prsId = (int)row["Id"];
 
                         var md5 = MD5.Create();
-                        var hash = md5.ComputeHash(new ASCIIEncoding().GetBytes(string.Format("{0}{1}", prsId, loginModel.Password)));
+                        var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(string.Format("{0}{1}", prsId, loginModel.Password)));
                         string hashedPasswordStr = "";
                         for (int i = 0; i < hash.Length; i++)
                         {
@@ -106,6 +107,10 @@ namespace PayrollServices.Services.Implementation
                                 if (!string.IsNullOrEmpty(exceptionStr))
                                 {
                                     throw new Exception(exceptionStr);
+                                }
+                                if (!IsPersonnelActive(prsId))
+                                {
+                                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.NotAuthorized, "پرسنل مورد نظر فعال نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."), pInfo);
                                 }
                                 EventLog log = new EventLog();
                                 log.UserId = 1;
@@ -133,7 +138,7 @@ namespace PayrollServices.Services.Implementation
                                             string msg =
                                                 "<div dir=\"rtl\" style=\"font-family:Tahoma\">" +
                                                 admin.RealName + " گرامی!<br/>" +
-                                                string.Format(" پرسنل با شماره پرسنلی «{0}» با نام و نام خانودگی {1} {2} از طریق برنامه {3} و از نشانی آی پی <a href=\"https://db-ip.com/{4}\">{5}</a> وارد سیستم شد.<br/>", pInfo.Code, pInfo.Name, pInfo.Family, loginModel.ClientAppName, clientIPAddress, clientIPAddress) +
+                                                string.Format(" پرسنل با شماره پرسنلی «{0}» با نام و نام خانودگی {1} {2} از طریق برنامه {3} و از نشانی آی پی <a href=\"https://db-ip.com/{4}\">{5}</a> وارد سیستم شد.<br/>", pInfo.Code, pInfo.Name, pInfo.Family, WebUtility.HtmlEncode(loginModel.ClientAppName), clientIPAddress, clientIPAddress) +
                                                 "این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است." + "<br/>" +
                                                 "با تشکر!" + "<br/>" +
                                                 "</div>";
@@ -149,17 +154,13 @@ namespace PayrollServices.Services.Implementation
                                             string msg =
                                                 "<div dir=\"rtl\" style=\"font-family:Tahoma\">" +
                                                 pInfo.Name + " " + pInfo.Family + " گرامی!<br/>" +
-                                                "شما از طریق برنامه " + loginModel.ClientAppName + " و از نشانی آی پی " + "<a href=\"https://db-ip.com/" + clientIPAddress + "\">" + clientIPAddress + "</a> وارد سیستم تدبیر شدید." + "<br/>" +
+                                                "شما از طریق برنامه " + WebUtility.HtmlEncode(loginModel.ClientAppName) + " و از نشانی آی پی " + "<a href=\"https://db-ip.com/" + clientIPAddress + "\">" + clientIPAddress + "</a> وارد سیستم تدبیر شدید." + "<br/>" +
                                                 "این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است." + "<br/>" +
                                                 "با تشکر!" + "<br/>" +
                                                 "</div>";
                                             _emailSender.SendEmailAsync(pInfo.Email, subject, msg);
                                         }
                                     }
-                                }
-                                if (!IsPersonnelActive(prsId))
-                                {
-                                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.NotAuthorized, "پرسنل مورد نظر فعال نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."), pInfo);
                                 }
                                 pInfo.ShouldChangePassword = payStubPassword.IsChangedPassword == 0;
                                 return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.Ok, ""), pInfo);
@@ -190,7 +191,7 @@ namespace PayrollServices.Services.Implementation
                                         string msg =
                                             "<div dir=\"rtl\" style=\"font-family:Tahoma\">" +
                                             admin.RealName + " گرامی!<br/>" +
-                                            "شماره پرسنلی " + loginModel.Username + " از طریق برنامه " + loginModel.ClientAppName + " و از نشانی آی پی <a href=\"https://db-ip.com/" + clientIPAddress + "\">" + clientIPAddress + "</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد." + "<br/>" +
+                                            "شماره پرسنلی " + loginModel.Username + " از طریق برنامه " + WebUtility.HtmlEncode(loginModel.ClientAppName) + " و از نشانی آی پی <a href=\"https://db-ip.com/" + clientIPAddress + "\">" + clientIPAddress + "</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد." + "<br/>" +
                                             "این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است." + "<br/>" +
                                             "با تشکر!" + "<br/>" +
                                             "</div>";
@@ -228,7 +229,7 @@ namespace PayrollServices.Services.Implementation
                                     string msg =
                                         "<div dir=\"rtl\" style=\"font-family:Tahoma\">" +
                                         admin.RealName + " گرامی!<br/>" +
-                                        "شماره پرسنلی ناموجود " + loginModel.Username + " از طریق برنامه " + loginModel.ClientAppName + " و از نشانی آی پی <a href=\"https://db-ip.com/" + clientIPAddress + "\">" + clientIPAddress + "</a> تلاش کرد وارد سیستم شود." + "<br/>" +
+                                        "شماره پرسنلی ناموجود " + loginModel.Username + " از طریق برنامه " + WebUtility.HtmlEncode(loginModel.ClientAppName) + " و از نشانی آی پی <a href=\"https://db-ip.com/" + clientIPAddress + "\">" + clientIPAddress + "</a> تلاش کرد وارد سیستم شود." + "<br/>" +
                                         "این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است." + "<br/>" +
                                         "با تشکر!" + "<br/>" +
                                         "</div>";
@@ -281,7 +282,7 @@ namespace PayrollServices.Services.Implementation
                     }
 
                     var md5 = MD5.Create();
-                    var hash = md5.ComputeHash(new ASCIIEncoding().GetBytes(string.Format("{0}{1}", prsId, newPassword)));
+                    var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(string.Format("{0}{1}", prsId, newPassword)));
                     string hashedPasswordStr = "";
                     for (int i = 0; i < hash.Length; i++)
                     {
