@@ -42,9 +42,23 @@ public class CodepageTests
     [Fact]
     public void TadbirCharactersWithoutSamanCodeGiveNoOtherLetter()
     {
-        // ZWNJ (0x9D) and RLM (0xFE) as a varchar column holds them; the encoder cuts them to a control byte.
+        // ZWNJ (0x9D) and RLM (0xFE) as a varchar column holds them; the encoder puts the configured fallback '?' in their place.
         string stored = Encoding.GetEncoding(1256).GetString(new byte[] { 0xCD, 0xD3, 0xED, 0xE4, 0x9D, 0xD2, 0xC7, 0xCF, 0xE5, 0xFE });
-        Assert.Equal("حسينزاده", string.Concat(_codepage.fromTadbir(stored).Where(c => !char.IsControl(c))));
+        Assert.Equal("حسين?زاده?", _codepage.fromTadbir(stored));
+    }
+
+    [Fact]
+    public void LoneLetterStandsIsolated()
+    {
+        // Ein alone takes its isolated form (0xE1), not its initial one (0xE4).
+        Assert.Equal(new byte[] { 0xE1 }, _converter.UnicodeToSaman("ع"));
+    }
+
+    [Fact]
+    public void CharacterWithoutSamanCodeTakesFallback()
+    {
+        // The euro sign has no Saman code: the configured fallback '?' stands in its place, not Saad (0xAC).
+        Assert.Equal(new byte[] { 0x61, 0x3F, 0x62 }, _converter.UnicodeToSaman("a€b"));
     }
 
     [Fact]

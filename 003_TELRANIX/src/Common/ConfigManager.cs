@@ -48,9 +48,8 @@ namespace TELRANIX.Common
             cfgMap.ExeConfigFilename = fileName;
 
             Configuration libConfig = ConfigurationManager.OpenMappedExeConfiguration(cfgMap, ConfigurationUserLevel.None);
-            // A missing key makes the indexer return null, so reading Value throws instead of
-            // returning null.
-            string value = libConfig.AppSettings.Settings[key].Value;
+            // A missing key makes the indexer return null, and then the value is null too.
+            string value = libConfig.AppSettings.Settings[key]?.Value;
 
             return value;
         }

@@ -92,11 +92,14 @@ namespace TELRANIX.CPConverter.Internal
             for (int cIndex = charIndex; cIndex < charIndex + charCount; cIndex++)
             {
                 // Printable ASCII passes through unchanged and control characters go to the map;
-                // characters not in the map are cut to their low byte.
+                // control characters not in the map keep their byte, and any other character not
+                // in the map is replaced as the illegal-character policy says.
                 if (chars[cIndex] >= ' ' && chars[cIndex] <= 127)
                     bytes[index++] = (byte)chars[cIndex];
                 else if (_unicodeToSamanMap.ContainsKey(chars[cIndex]))
                     bytes[index++] = _unicodeToSamanMap[chars[cIndex]];
+                else if (chars[cIndex] > 127)
+                    bytes[index++] = MapIllegalChar((byte)chars[cIndex]);
                 else
                     bytes[index++] = (byte)chars[cIndex];
             }

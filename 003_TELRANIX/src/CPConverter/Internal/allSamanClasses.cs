@@ -629,7 +629,7 @@ namespace TELRANIX.CPConverter.Internal
          // Words are processed in byte order, where the first letter of the run gets the Final
          // form and the last gets the Initial form. The code therefore expects the visual
          // (right-to-left reversed) order that this code page uses. A single-letter run receives
-         // Final, and then Initial overwrites it, because wordBegin == wordEnd.
+         // Final, then Initial, and at last Isolated, because wordBegin == wordEnd.
          int wordBegin = Array.FindIndex (output, _samanCP.IsSamanLetter);
          while (wordBegin != -1)
          {
@@ -647,9 +647,9 @@ namespace TELRANIX.CPConverter.Internal
 
             // Position wordBegin+1 is the letter that precedes the first letter in reading order.
             // If that letter is Final or Isolated it does not join forward, so the first letter
-            // must stand Isolated. The guard wordEnd > wordBegin keeps a one-letter run from
+            // must stand Isolated. A one-letter run joins nothing, so it stands Isolated without
             // reading past it.
-            if (wordEnd > wordBegin && 
+            if (wordEnd == wordBegin || 
                (_samanCP.IsFinal (output[wordBegin + 1]) || 
                _samanCP.IsIsolated (output[wordBegin + 1])))
             {
