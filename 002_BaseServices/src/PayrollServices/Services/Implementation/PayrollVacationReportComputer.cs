@@ -242,7 +242,7 @@ namespace PayrollServices.Services.Implementation
                 DateTime strDay2 = ShamsiToMiladi($"{nYear}-{PersMon}-01");
                 string strETypeCode = GetPrsEType(connection, nPrsId, strDay2);
                 // Months in which the employee has no employment type earn nothing.
-                if (strETypeCode == "")
+                if (strETypeCode == "0")
                 {
                     iSaatePrsNesbat = (iSaatePrsHadde = 0.0);
                 }
@@ -277,7 +277,7 @@ namespace PayrollServices.Services.Implementation
                 {
                     // On this path dRooz is still 0, so the ratio works out to 1 whenever
                     // dMonthRooz is non-zero.
-                    if (dCalcType == 1.0)
+                    if (dCalcType == 1.0 && dMonthRooz > 0.0)
                     {
                         int nSaat = GetFactorIdFromTypeSubType(connection, 3, 4);
                         dYearRatio = (dMonthRooz - dRooz) / dMonthRooz;
@@ -303,7 +303,7 @@ namespace PayrollServices.Services.Implementation
             // quoted.
             string strSql = "SELECT * FROM [__PayCalendar__] WHERE ETypeCode=@pEmpType AND CYear='@pDate'";
             strSql = strSql.Replace("@pEmpType", strEmpType);
-            strSql = strSql.Replace("@pDate", strDate.ToString("yyyy-MM-dd"));
+            strSql = strSql.Replace("@pDate", strDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             using (DataTable dtCalendar = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtCalendar.Rows.Count > 0)
@@ -364,8 +364,8 @@ namespace PayrollServices.Services.Implementation
             string strSql = "SELECT SUM(FLOOR(FactorValue)+ ROUND((((FactorValue - FLOOR(FactorValue))) * 100) / 60, 2) ) FROM __PayEmpKarkardDetails__ WHERE((EmpKarkardCode IN (SELECT Code FROM[__PayEmpKarkard__] WHERE  KarkardDate >= @pSDate AND  KarkardDate <= @pEDate AND PrsId = @pPrsId) ) AND FactorId = @pFactorId )";
             strSql = strSql.Replace("@pPrsId", nPrsId.ToString());
             strSql = strSql.Replace("@pFactorId", nFactorId.ToString());
-            strSql = strSql.Replace("@pSDate", "'" + strSDate.ToString("yyyy-MM-dd") + "'");
-            strSql = strSql.Replace("@pEDate", "'" + strEDate.ToString("yyyy-MM-dd") + "'");
+            strSql = strSql.Replace("@pSDate", "'" + strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
+            strSql = strSql.Replace("@pEDate", "'" + strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
             using (DataTable dtFactorValue = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtFactorValue.Rows.Count > 0 && dtFactorValue.Rows[0][0] != DBNull.Value)
@@ -397,7 +397,7 @@ namespace PayrollServices.Services.Implementation
                 strSDate = ShamsiToMiladi(nCurrYear + "-" + "01" + "-" + "01");
             }
             string strSql = string.Format("SELECT  SUM( TedadRooz ),   SUM( TedadSaat ) FROM\t[__MorMojavvez__]  WHERE\t   PrsId = {0}",
-                                                                                      nPrsId) + " AND  MojavvezDate <= '" + strEDate.ToString("yyyy-MM-dd") + "'" + " AND  MojavvezDate >= '" + strSDate.ToString("yyyy-MM-dd") + "'";
+                                                                                      nPrsId) + " AND  MojavvezDate <= '" + strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'" + " AND  MojavvezDate >= '" + strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'";
             using (DataTable dtData = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtData.Rows.Count > 0)
@@ -447,8 +447,8 @@ namespace PayrollServices.Services.Implementation
             // character.
             string strSql = "SELECT     SUM(TedadSaat)   FROM         __MorMojavvez__    WHERE     (TedadSaat <> 0)  AND (PrsId = @pPrsId ) AND ( MojavvezDate >= @pSDate  ) AND ( MojavvezDate <= @pEDate )   AND ( MorType = 'استحقاقي ساعتي' )  GROUP BY MojavvezDate ";
             strSql = strSql.Replace("@pPrsId", nPrsId.ToString());
-            strSql = strSql.Replace("@pSDate", "'" + strSDate.ToString("yyyy-MM-dd") + "'");
-            strSql = strSql.Replace("@pEDate", "'" + strEDate.ToString("yyyy-MM-dd") + "'");
+            strSql = strSql.Replace("@pSDate", "'" + strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
+            strSql = strSql.Replace("@pEDate", "'" + strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
             return DbUtils.GetQueryResults(connection, strSql);
         }
 
@@ -499,9 +499,8 @@ namespace PayrollServices.Services.Implementation
 
             int nMonth = GetMonthNumber(strDate);
             nMonth -= 1;
-            // Index 1 here is Shamsi month 2, so this applies the leap-year length to month 2, not
-            // month 12.
-            if (nMonth == 1)
+            // Index 11 is Shamsi month 12, the only month whose length depends on the leap year.
+            if (nMonth == 11)
             {
                 return IsLeapYear(strDate) ? 30 : 29;
             }
@@ -515,19 +514,12 @@ namespace PayrollServices.Services.Implementation
         }
 
         /// <summary>
-        /// Uses Gregorian dates; before about 20 March, the previous Gregorian year is the one
-        /// tested.
+        /// Tests the Shamsi year that varDate falls in.
         /// </summary>
         private static bool IsLeapYear(DateTime varDate)
         {
-            int nYear = varDate.Year;
-            int nMonth = varDate.Month;
-            int nDay = varDate.Day;
-            if (nMonth < 3 || (nMonth == 3 && nDay < 20))
-            {
-                nYear--;
-            }
-            return (nYear % 100 != 0) && (nYear % 4 == 0);
+            PersianCalendar objPC = new PersianCalendar();
+            return objPC.IsLeapYear(objPC.GetYear(varDate));
         }
 
         private static int GetMonthNumber(DateTime strDate)
@@ -564,8 +556,8 @@ namespace PayrollServices.Services.Implementation
             }
             strSql = strSql.Replace("@pPrsId", nPrsId.ToString());
             strSql = strSql.Replace("@pFactorId", nFactorId.ToString());
-            strSql = strSql.Replace("@pSDate", strSDate.ToString("yyyy-MM-dd"));
-            strSql = strSql.Replace("@pEDate", strEDate.ToString("yyyy-MM-dd"));
+            strSql = strSql.Replace("@pSDate", strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            strSql = strSql.Replace("@pEDate", strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             using (DataTable dtFactorValue = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtFactorValue.Rows.Count > 0 && dtFactorValue.Rows[0][0] != DBNull.Value)
@@ -630,11 +622,11 @@ namespace PayrollServices.Services.Implementation
 
         private static double GetMorKarkardSum(SqlConnection connection, int nPrsId, DateTime strSDate, DateTime strEDate, double dNesbat)
         {
-            string strSDateArg = strSDate.ToString("yyyy-MM-dd");
-            string strEDateArg = strEDate.ToString("yyyy-MM-dd");
-            // The ratio is formatted with the current culture, so a comma decimal separator would
-            // break the SQL.
-            string strSql = string.Format("SELECT COALESCE( SUM(TedadRooz+TedadSaat/ {0}), 0) {1}", dNesbat, Environment.NewLine) + "FROM [__PayEmpKarkardCardex__] " + Environment.NewLine + string.Format("WHERE  PrsId = {0}  AND (SabtDate >='{1}' {2}", nPrsId, strSDateArg, Environment.NewLine) + "AND  SabtDate <='" + strEDateArg + "')";
+            string strSDateArg = strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string strEDateArg = strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            // The ratio is formatted with the invariant culture, so the SQL always gets a dot
+            // decimal separator.
+            string strSql = string.Format(CultureInfo.InvariantCulture, "SELECT COALESCE( SUM(TedadRooz+TedadSaat/ {0}), 0) {1}", dNesbat, Environment.NewLine) + "FROM [__PayEmpKarkardCardex__] " + Environment.NewLine + string.Format("WHERE  PrsId = {0}  AND (SabtDate >='{1}' {2}", nPrsId, strSDateArg, Environment.NewLine) + "AND  SabtDate <='" + strEDateArg + "')";
             using (DataTable dtResults = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtResults.Rows.Count > 0)
@@ -649,9 +641,9 @@ namespace PayrollServices.Services.Implementation
 
         private static double GetMorMojavvezSum(SqlConnection connection, int nPrsId, DateTime strSDate, DateTime strEDate, double dNesbat)
         {
-            string strSDateArg = strSDate.ToString("yyyy-MM-dd");
-            string strEDateArg = strEDate.ToString("yyyy-MM-dd");
-            string strSql = string.Format("SELECT COALESCE( SUM(TedadRooz+TedadSaat/ {0}), 0) {1}", dNesbat, Environment.NewLine) + "FROM [__MorMojavvez__] " + Environment.NewLine + string.Format("WHERE  PrsId = {0}  AND (MojavvezDate >='{1}' {2}", nPrsId, strSDateArg, Environment.NewLine) + "AND  MojavvezDate <='" + strEDateArg + "')";
+            string strSDateArg = strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string strEDateArg = strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string strSql = string.Format(CultureInfo.InvariantCulture, "SELECT COALESCE( SUM(TedadRooz+TedadSaat/ {0}), 0) {1}", dNesbat, Environment.NewLine) + "FROM [__MorMojavvez__] " + Environment.NewLine + string.Format("WHERE  PrsId = {0}  AND (MojavvezDate >='{1}' {2}", nPrsId, strSDateArg, Environment.NewLine) + "AND  MojavvezDate <='" + strEDateArg + "')";
             using (DataTable dtResults = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtResults.Rows.Count > 0)
@@ -695,7 +687,7 @@ namespace PayrollServices.Services.Implementation
 
         private static DataRow GetPrsOrgInfo(SqlConnection connection, int nPrsId, DateTime lpszDate)
         {
-            string strSqlDate = lpszDate.ToString("yyyy-MM-dd");
+            string strSqlDate = lpszDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             // __PrsEHokmMinQueryI__ selects the record in effect on the given date. EType is
             // column 5.
             string strQuery = "SELECT " + Environment.NewLine + "[__PayEmpHokm__].Vahed, " + Environment.NewLine + "[__PayEmpHokm__].Post, " + Environment.NewLine + "[__PayEmpHokm__].Job, " + Environment.NewLine + "(SELECT Name FROM[__PayEmpLoc__] WHERE Code =[__PayEmpHokm__].EmpLoc), " + Environment.NewLine + "[__PayEmpHokm__].CCenter," + Environment.NewLine + "[__PayEmpHokm__].EType, " + Environment.NewLine + "[__PayEmpHokm__].EShift, " + Environment.NewLine + "[__PayEmpHokm__].BankAcc, " + Environment.NewLine + "(SELECT Name FROM[__PayLoc__] WHERE Code =[__PayEmpHokm__].PayLocation), " + Environment.NewLine + "[__PayEmpHokm__].PayGroup," + Environment.NewLine + "[__PayEmpHokm__].PayBase, " + Environment.NewLine + "[__PayEmpHokm__].BimehShomareh, " + Environment.NewLine + "[__PayEmpHokm__].ShenasKar, " + Environment.NewLine + "[__PayEmpHokm__].LRes1," + Environment.NewLine + "[__PayEmpHokm__].LRes2," + Environment.NewLine + "[__PayEmpHokm__].LRes3," + Environment.NewLine + "[__PayEmpHokm__].LRes4," + Environment.NewLine + "[__PayEmpHokm__].LRes5," + Environment.NewLine + "[__PayEmpHokm__].LRes6," + Environment.NewLine + "[__PayEmpHokm__].LRes7," + Environment.NewLine + "[__PayEmpHokm__].EmpAccId, " + Environment.NewLine + "(SELECT EmpLocNo   FROM[__PayEmpLoc__] WHERE Code =[__PayEmpHokm__].EmpLoc),    " + Environment.NewLine + "[__PayEmpHokm__].LRes8," + Environment.NewLine + "[__PayEmpHokm__].LRes9," + Environment.NewLine + "[__PayEmpHokm__].LRes10," + Environment.NewLine + "[__PayEmpHokm__].TRes1," + Environment.NewLine + "[__PayEmpHokm__].TRes2," + Environment.NewLine + "[__PayEmpHokm__].TRes3," + Environment.NewLine + "[__PayEmpHokm__].TRes4," + Environment.NewLine + "[__PayEmpHokm__].TRes5," + Environment.NewLine + "[__PayEmpHokm__].TRes6,  " + Environment.NewLine + "(SELECT NameOfHoze   FROM[__PayTaxLoc__] WHERE[__PayTaxLoc__].Id=[__PayEmpHokm__].TaxLocId ),    " + Environment.NewLine + "[__PayEmpHokm__].DetCode, " + Environment.NewLine + "[__PayEmpHokm__].FAccId ," + Environment.NewLine + "[__Personnel__].NationalCode  " + Environment.NewLine + "FROM[__Personnel__],[__PayEmpHokm__],__PrsEHokmMinQueryI__('" + strSqlDate + "' ) " + Environment.NewLine + $"WHERE(( [__Personnel__].Id<>0  AND[__Personnel__].Id= {nPrsId} AND {Environment.NewLine}" + "([__Personnel__].Id=[__PayEmpHokm__].PrsId) AND " + Environment.NewLine + "([__PayEmpHokm__].PrsId=[__PrsEHokmMinQueryI__].MPrsId) AND " + Environment.NewLine + "([__PayEmpHokm__].EjraDate=[__PrsEHokmMinQueryI__].MEjraDate) ) )";
