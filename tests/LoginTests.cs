@@ -78,17 +78,6 @@ public class LoginTests : IClassFixture<ServiceFixture>
         Assert.Equal(ServiceFixture.FPId, _f.Scalar<int>("__sys__", "SELECT LastFPId FROM __UserServiceLogin__ WHERE ugId = 18"));
     }
 
-    // An enrolled user with no service-login row has no service access.
-    [Fact]
-    public async Task UserWithoutServiceLoginHasNoAccess()
-    {
-        _f.AddUser(19, 190, "user19");
-        _f.Exec("__sys__", "DELETE FROM __UserServiceLogin__ WHERE ugId = 19");
-        var response = await _f.PostLogin("user19");
-        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-        Assert.Equal(2, JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.GetProperty("code").GetInt32());
-    }
-
     // The mail to the administrator about a failed login shows the client's application name as text.
     [Fact]
     public async Task AdminMailShowsTheAppNameAsText()

@@ -38,7 +38,7 @@ namespace PayrollServices.Services.Implementation
             using SqlCommand command = new SqlCommand(query, connection);
             for (int i = 0; fieldValues != null && i < fieldValues.Length; i++)
             {
-                command.Parameters.AddWithValue("@p" + i, Convert.ToString(fieldValues[i]));
+                command.Parameters.AddWithValue("@p" + i, fieldValues[i] ?? DBNull.Value);
             }
             using SqlDataAdapter adapter = new SqlDataAdapter(command);
             DataTable dt = new DataTable();
