@@ -94,7 +94,7 @@ namespace MinoTo
         POMProductInfo = 32,
 		Timesheet = 64,
 		Import = 128,
-        // Names the server code uses; the bits are the ones its literal tests pin (1, 2, 4, 8).
+        // Names the server code uses for the same bits.
         SeePayWeb = 1,
         ManagePayWeb = 2,
         SeeAcdWeb = 4,
@@ -121,16 +121,6 @@ namespace MinoTo
         ET_PERSONNEL_LOGOUT = 211,
         ET_SESSION_RENEWALL = 212,
         ET_PERSONNEL_CHANGEPASSWORD = 213,
-        // Other names of the codes above.
-        UserLoginOk = ET_Login,
-        UserLoginFailedReason3 = ET_Failure_Login,
-        UserFailLogin = ET_Failure_Login,
-        Backup_Success = ET_WS_Back_Up_Successful,
-        Backup_Failed = ET_WS_Back_Up_Failure,
-        UserLogin = ET_PERSONNEL_LOGIN,
-        TSLogOutSuccess = ET_PERSONNEL_LOGOUT,
-        UserSessionRenewal = ET_SESSION_RENEWALL,
-        PayStubPasswordChanged = ET_PERSONNEL_CHANGEPASSWORD,
     }
 
     /// <summary>
@@ -170,8 +160,7 @@ namespace MinoTo
 		WEB_OPT_ATTACHMENT_FILES_SUFFIXES = 19,
         WEB_OPT_LOGINSESSIONSIMAGEGUID = 20,
         WEB_OPT_DEFAULTPRINTREPORT_MINVALUE = 1000000,
-        // Other names of the options above.
-        TbsLastWorkspaceBackupPath = WEB_OPT_DB_BACKUP_PATH,
+        // Another name of the option above.
         UserTokenStore = WEB_OPT_LOGINSESSIONSIMAGEGUID,
     }
 
@@ -192,22 +181,6 @@ namespace MinoTo
         ClientConnectivityError = 10,
         InvalidHokmType = 11,
         NotLinkedToLanlafenUser = 12,
-        // Other names of the codes above.
-        InvalidUsernameOrPassword = AuthenticationFailure,
-        UserNotFound = AuthenticationFailure,
-        ERROR = AuthenticationFailure,
-        AuthenticationSucceeded = AuthenticationSuccess,
-        Success = AuthenticationSuccess,
-        Ok = AuthenticationSuccess,
-        UserHasNoRequiredAccess = InvalidServiceAccessType,
-        InputInvalid = InvalidInputParams,
-        InvalidParameter = InvalidInputParams,
-        CantConnectDatabase = DbConnectionError,
-        ServerError = DbConnectionError,
-        DatabaseException = DbConnectionError,
-        InternalError = UnknownServerError,
-        NotAuthorized = InvalidHokmType,
-        InvalidPersonnel = NotLinkedToLanlafenUser,
     }
 
     /// <summary>

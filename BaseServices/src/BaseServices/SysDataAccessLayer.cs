@@ -98,7 +98,7 @@ namespace BaseServices
         public Tuple<TadbirAuthenticationResult, UserServiceLogin> AuthenticateUser(LoginViewModel loginModel, string clientIPAddress)
         {
             if (loginModel.Username == null || loginModel.Password == null || loginModel.ServiceAccessType == LanlafenServiceAccesType.None)
-                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InputInvalid), null);
+                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidInputParams), null);
             using (SqlConnection connection = SysConnection)
             {
                 try
@@ -107,14 +107,14 @@ namespace BaseServices
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.CantConnectDatabase, ex.Message), null);
+                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.DbConnectionError, ex.Message), null);
                 }
                 try
                 {
                     int nWorkSpaceId = GetFirstWorkspaceId(connection);
                     if (nWorkSpaceId == 0)
                     {
-                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.CantConnectDatabase, "No workspace is defined"), null);
+                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.DbConnectionError, "No workspace is defined"), null);
                     }
                     string query = "SELECT US.*, ISNULL((SELECT  TOP 1 Id FROM __WorkSpace__ WHERE CHARINDEX( '\\' + US.LastWokspace + '.SPP', __WorkSpace__.MdbPath) > 0), 0) AS LastWorkSpaceId FROM __UserServiceLogin__ AS US INNER JOIN __Enroll__ AS EN ON US.ugId = EN.ugId WHERE EN.ugFlag = 0 AND LogonName = @userName";
 
@@ -183,7 +183,7 @@ namespace BaseServices
                                             FormId = -1,
                                             ObjId = 0,
                                             ObjNo = "---",
-                                            EventId = LanlafenEventLogType.UserLoginFailedReason3,
+                                            EventId = LanlafenEventLogType.ET_Failure_Login,
                                             EDesc = $"عدم دسترسی به سرویس برای {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                             EventDate = DateTime.Now,
                                             EventTime = DateTime.Now,
@@ -199,7 +199,7 @@ namespace BaseServices
                                                 _emailSender.SendEmailAsync(admin.EMail, $"تلاش برای ورود غیرمجاز به سیستم تدبیر وب توسط کاربر «{userServiceLogin.RealName}»", message);
                                             }
                                         }
-                                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UserHasNoRequiredAccess), null);
+                                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidServiceAccessType), null);
                                     }
 
                                     string computedUserInfoHash = ComputeUserServiceLoginHash(userServiceLogin.ugId,
@@ -217,7 +217,7 @@ namespace BaseServices
                                             FormId = -1,
                                             ObjId = 0,
                                             ObjNo = "---",
-                                            EventId = LanlafenEventLogType.UserLoginOk,
+                                            EventId = LanlafenEventLogType.ET_Login,
                                             EDesc = $"ورود به سیستم {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                             EventDate = DateTime.Now,
                                             EventTime = DateTime.Now,
@@ -241,7 +241,7 @@ namespace BaseServices
                                                 _emailSender.SendEmailAsync(userServiceLogin.EMail, $"ورود به سیستم تدبیر وب توسط شما با نام کاربری «{userServiceLogin.RealName}»", message);
                                             }
                                         }
-                                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationSucceeded), userServiceLogin);
+                                        return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationSuccess), userServiceLogin);
                                     }
                                     else
                                     {
@@ -253,7 +253,7 @@ namespace BaseServices
                                             FormId = -1,
                                             ObjId = 0,
                                             ObjNo = "---",
-                                            EventId = LanlafenEventLogType.UserLoginFailedReason3,
+                                            EventId = LanlafenEventLogType.ET_Failure_Login,
                                             EDesc = $"دستکاری احتمالی دیتابیسی اطلاعات {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                             EventDate = DateTime.Now,
                                             EventTime = DateTime.Now,
@@ -281,7 +281,7 @@ namespace BaseServices
                                         FormId = -1,
                                         ObjId = 0,
                                         ObjNo = "---",
-                                        EventId = LanlafenEventLogType.UserLoginFailedReason3,
+                                        EventId = LanlafenEventLogType.ET_Failure_Login,
                                         EDesc = $"تلاش ناموفق برای ورود به سیستم با کاربر {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                         EventDate = DateTime.Now,
                                         EventTime = DateTime.Now,
@@ -309,7 +309,7 @@ namespace BaseServices
                                     FormId = -1,
                                     ObjId = 0,
                                     ObjNo = "---",
-                                    EventId = LanlafenEventLogType.UserLoginFailedReason3,
+                                    EventId = LanlafenEventLogType.ET_Failure_Login,
                                     EDesc = $"تلاش برای ورود با کاربر ناشناخته {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                     EventDate = DateTime.Now,
                                     EventTime = DateTime.Now,
@@ -331,15 +331,15 @@ namespace BaseServices
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InternalError, ex.Message), null);
+                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UnknownServerError, ex.Message), null);
                 }
             }
-            return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidUsernameOrPassword), null);
+            return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationFailure), null);
         }
         public Tuple<TadbirAuthenticationResult, UserServiceLogin> AuthenticateTSUser(LoginViewModel loginModel, string clientIPAddress)
         {
             if (loginModel.Username == null || loginModel.Password == null || loginModel.ServiceAccessType == LanlafenServiceAccesType.None)
-                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InputInvalid), null);
+                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidInputParams), null);
             string exception = "";
             using SqlConnection connection = SysConnection;
             try
@@ -348,7 +348,7 @@ namespace BaseServices
             }
             catch (Exception ex)
             {
-                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.CantConnectDatabase, ex.Message), null);
+                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.DbConnectionError, ex.Message), null);
             }
 
             try
@@ -391,7 +391,7 @@ namespace BaseServices
                 int nWorkSpaceId = GetFirstWorkspaceId(connection);
                 if (nWorkSpaceId == 0)
                 {
-                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.CantConnectDatabase, "No workspace is defined"), null);
+                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.DbConnectionError, "No workspace is defined"), null);
                 }
 
                 string query = "SELECT \r\n" +
@@ -446,7 +446,7 @@ namespace BaseServices
                                         FormId = -1,
                                         ObjId = 0,
                                         ObjNo = "---",
-                                        EventId = LanlafenEventLogType.UserLoginFailedReason3,
+                                        EventId = LanlafenEventLogType.ET_Failure_Login,
                                         EDesc = $"عدم دسترسی به سرویس برای {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                         EventDate = DateTime.Now,
                                         EventTime = DateTime.Now,
@@ -462,7 +462,7 @@ namespace BaseServices
                                             _emailSender.SendEmailAsync(admin.EMail, $"تلاش برای ورود غیرمجاز به سیستم تدبیر وب توسط کاربر «{userServiceLogin.RealName}»", message);
                                         }
                                     }
-                                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UserHasNoRequiredAccess), null);
+                                    return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidServiceAccessType), null);
                                 }
 
                                 string computedUserInfoHash = ComputeUserServiceLoginHash(userServiceLogin.ugId,
@@ -478,7 +478,7 @@ namespace BaseServices
                                     FormId = -1,
                                     ObjId = 0,
                                     ObjNo = "---",
-                                    EventId = LanlafenEventLogType.UserLoginOk,
+                                    EventId = LanlafenEventLogType.ET_Login,
                                     EDesc = $"ورود به سیستم {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                     EventDate = DateTime.Now,
                                     EventTime = DateTime.Now,
@@ -502,7 +502,7 @@ namespace BaseServices
                                         _emailSender.SendEmailAsync(userServiceLogin.EMail, $"ورود به سیستم تدبیر وب توسط شما با نام کاربری «{userServiceLogin.RealName}»", message);
                                     }
                                 }
-                                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationSucceeded), userServiceLogin);
+                                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationSuccess), userServiceLogin);
                             }
                             TadbirLogEvent(new EventLog()
                             {
@@ -512,7 +512,7 @@ namespace BaseServices
                                 FormId = -1,
                                 ObjId = 0,
                                 ObjNo = "---",
-                                EventId = LanlafenEventLogType.UserLoginFailedReason3,
+                                EventId = LanlafenEventLogType.ET_Failure_Login,
                                 EDesc = $"تلاش ناموفق برای ورود به سیستم با کاربر {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                 EventDate = DateTime.Now,
                                 EventTime = DateTime.Now,
@@ -539,7 +539,7 @@ namespace BaseServices
                                 FormId = -1,
                                 ObjId = 0,
                                 ObjNo = "---",
-                                EventId = LanlafenEventLogType.UserLoginFailedReason3,
+                                EventId = LanlafenEventLogType.ET_Failure_Login,
                                 EDesc = $"تلاش برای ورود با کاربر ناشناخته {loginModel.Username} - IP:{clientIPAddress} - AppName: {loginModel.ClientAppName}",
                                 EventDate = DateTime.Now,
                                 EventTime = DateTime.Now,
@@ -561,10 +561,10 @@ namespace BaseServices
             }
             catch (Exception ex)
             {
-                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InternalError, ex.Message), null);
+                return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UnknownServerError, ex.Message), null);
             }
 
-            return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidUsernameOrPassword), null);
+            return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationFailure), null);
         }
 
         private static byte[] EncryptPassword(byte[] samanPass)
@@ -593,7 +593,7 @@ namespace BaseServices
             langCode = langCode?.ToLower();
             switch (authResult)
             {
-                case LanlafenAuthenticationResultCode.InvalidUsernameOrPassword:
+                case LanlafenAuthenticationResultCode.AuthenticationFailure:
                     if (langCode == "fa-ir")
                     {
                         return "نام کاربری یا کلمهٔ عبور اشتباه است.";
@@ -602,7 +602,7 @@ namespace BaseServices
                     {
                         return "Username and password combination did not work!";
                     }
-                case LanlafenAuthenticationResultCode.AuthenticationSucceeded:
+                case LanlafenAuthenticationResultCode.AuthenticationSuccess:
                     if (langCode == "fa-ir")
                     {
                         return "ورود موفقیت آمیز بود.";
@@ -611,7 +611,7 @@ namespace BaseServices
                     {
                         return "Authentication succeeded.";
                     }
-                case LanlafenAuthenticationResultCode.CantConnectDatabase:
+                case LanlafenAuthenticationResultCode.DbConnectionError:
                     if (langCode == "fa-ir")
                     {
                         return "خطای اتصال سرویس به پایگاه داده‌ها. لطفا بررسی کنید که رشته اتصال ConnectionStrings.SysConnection در appsettings.json رشته صحیحی برگرداند.";
@@ -620,7 +620,7 @@ namespace BaseServices
                     {
                         return "Database connection error. Please make sure ConnectionStrings.SysConnection in appsettings.json points to a valid and online database server.";
                     }
-                case LanlafenAuthenticationResultCode.InputInvalid:
+                case LanlafenAuthenticationResultCode.InvalidInputParams:
                     if (langCode == "fa-ir")
                     {
                         return "خطای برنامه‌نویسی: پارامترهای ورودی متد ناصحیح است.";
@@ -629,7 +629,7 @@ namespace BaseServices
                     {
                         return "Invalid input parameters for api.";
                     }
-                case LanlafenAuthenticationResultCode.UserHasNoRequiredAccess:
+                case LanlafenAuthenticationResultCode.InvalidServiceAccessType:
                     if (langCode == "fa-ir")
                     {
                         return "کاربر مورد نظر به سرویس درخواست شده دسترسی ندارد.";
@@ -638,7 +638,7 @@ namespace BaseServices
                     {
                         return "User has not required access.";
                     }
-                case LanlafenAuthenticationResultCode.InternalError:
+                case LanlafenAuthenticationResultCode.UnknownServerError:
                     if (langCode == "fa-ir")
                     {
                         return "خطای پردازش نشده.";
@@ -1504,7 +1504,7 @@ namespace BaseServices
                     tadbirEventLog.FormId = -1;
                     tadbirEventLog.ObjId = 0;
                     tadbirEventLog.ObjNo = "---";
-                    tadbirEventLog.EventId = (string.IsNullOrEmpty(dailyBackup) ? LanlafenEventLogType.Backup_Failed : LanlafenEventLogType.Backup_Success);
+                    tadbirEventLog.EventId = (string.IsNullOrEmpty(dailyBackup) ? LanlafenEventLogType.ET_WS_Back_Up_Failure : LanlafenEventLogType.ET_WS_Back_Up_Successful);
                     tadbirEventLog.EDesc = string.IsNullOrEmpty(dailyBackup) ?
                         $"پشتیبان گیری شرکت {tadbirWorkspace.Name} در مسیر {backPath} با خطا مواجه شد." :
                         $"پشتیبان گیری شرکت {tadbirWorkspace.Name} در مسیر {dailyBackup} با موفقیت انجام شد.";
@@ -1516,7 +1516,7 @@ namespace BaseServices
 
                     if (string.IsNullOrEmpty(dailyBackup))
                         return false;
-                    SetWebOptionValue(1, LanlafenWebOption.TbsLastWorkspaceBackupPath, backPath, false);
+                    SetWebOptionValue(1, LanlafenWebOption.WEB_OPT_DB_BACKUP_PATH, backPath, false);
 
                     SqlConnectionStringBuilder tadbirConnectionStringBuilder2 = new SqlConnectionStringBuilder(connectionString);
                     if (string.IsNullOrEmpty(CreateDBBackup(connection, tadbirConnectionStringBuilder2.InitialCatalog, backPath, false, out exceptionStr)))
@@ -1529,7 +1529,7 @@ namespace BaseServices
                             FormId = -1,
                             ObjId = 0,
                             ObjNo = "---",
-                            EventId = LanlafenEventLogType.Backup_Failed,
+                            EventId = LanlafenEventLogType.ET_WS_Back_Up_Failure,
                             EDesc = exceptionStr,
                             EventDate = DateTime.Now,
                             EventTime = DateTime.Now,
@@ -1547,7 +1547,7 @@ namespace BaseServices
                             FormId = -1,
                             ObjId = 0,
                             ObjNo = "---",
-                            EventId = LanlafenEventLogType.Backup_Failed,
+                            EventId = LanlafenEventLogType.ET_WS_Back_Up_Failure,
                             EDesc = exceptionStr,
                             EventDate = DateTime.Now,
                             EventTime = DateTime.Now,

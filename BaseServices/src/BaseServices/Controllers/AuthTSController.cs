@@ -47,7 +47,7 @@ namespace BaseServices.Controllers
 
                 // 3. Authenticate user and getLogin service bit
                 var authRes = _sysDataAccessLayer.AuthenticateTSUser(loginModel, remoteIp);
-                if (authRes.Item1.Code != LanlafenAuthenticationResultCode.Success)
+                if (authRes.Item1.Code != LanlafenAuthenticationResultCode.AuthenticationSuccess)
                     return BadRequest(new FailedLoginResponseModel()
                     {
                         code = authRes.Item1.Code,
@@ -60,8 +60,8 @@ namespace BaseServices.Controllers
                 if (!_sysDataAccessLayer.IsAnyWorkspaceAccessibleForUser(usl.ugId))
                     return BadRequest(new FailedLoginResponseModel()
                     {
-                        code = LanlafenAuthenticationResultCode.ERROR,
-                        lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.ERROR, loginModel.Language),
+                        code = LanlafenAuthenticationResultCode.AuthenticationFailure,
+                        lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.AuthenticationFailure, loginModel.Language),
                         additionalInformation = "کاربر به هیچ شرکتی دسترسی ندارد."
                     });
 
@@ -72,8 +72,8 @@ namespace BaseServices.Controllers
                 {
                     return BadRequest(new FailedLoginResponseModel()
                     {
-                        code = LanlafenAuthenticationResultCode.InvalidPersonnel,
-                        lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.ERROR, loginModel.Language),
+                        code = LanlafenAuthenticationResultCode.NotLinkedToLanlafenUser,
+                        lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.AuthenticationFailure, loginModel.Language),
                         additionalInformation = "کاربر تدبیر مورد نظر به پرسنلی متصل نیست. لطفا با واحد اداری تماس حاصل فرمایید."
                     });
                 }
@@ -87,8 +87,8 @@ namespace BaseServices.Controllers
                 {
                     return BadRequest(new FailedLoginResponseModel()
                     {
-                        code = LanlafenAuthenticationResultCode.InvalidPersonnel,
-                        lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.ERROR, loginModel.Language),
+                        code = LanlafenAuthenticationResultCode.NotLinkedToLanlafenUser,
+                        lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.AuthenticationFailure, loginModel.Language),
                         additionalInformation = "پرسنل مورد نظر دارای کاربری تدبیر نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."
                     });
                 }
@@ -98,8 +98,8 @@ namespace BaseServices.Controllers
                 {
                     return BadRequest(new FailedLoginResponseModel()
                     {
-                        code = LanlafenAuthenticationResultCode.InvalidPersonnel,
-                        lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.ERROR, loginModel.Language),
+                        code = LanlafenAuthenticationResultCode.NotLinkedToLanlafenUser,
+                        lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.AuthenticationFailure, loginModel.Language),
                         additionalInformation = "پرسنل مورد نظر فعال نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."
                     });
                 }
@@ -145,7 +145,7 @@ namespace BaseServices.Controllers
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
                 // 15. log the personnel's login where the events list reads it, as logmeout logs the logout
                 _sysDataAccessLayer.TadbirLogEvent(new EventLog() { UserId = 1, WSId = _authAccessLayer.WorkspaceId, SubSystem = 100, FormId = -1, ObjId = personnelInfo.Id,
-                    ObjNo = personnelInfo.Code.ToString(), EventId = LanlafenEventLogType.UserLogin, EventDate = DateTime.Now, EventTime = DateTime.Now,
+                    ObjNo = personnelInfo.Code.ToString(), EventId = LanlafenEventLogType.ET_PERSONNEL_LOGIN, EventDate = DateTime.Now, EventTime = DateTime.Now,
                     EDesc = _codepageService.toTadbir(string.Format("ورود پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}",
                         personnelInfo.Code, personnelInfo.Name, personnelInfo.Family, remoteIp, loginModel.ClientAppName)) });
 
@@ -175,8 +175,8 @@ namespace BaseServices.Controllers
             {
                 return BadRequest(new FailedLoginResponseModel()
                 {
-                    code = LanlafenAuthenticationResultCode.DatabaseException,
-                    lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.DatabaseException, loginModel?.Language),
+                    code = LanlafenAuthenticationResultCode.DbConnectionError,
+                    lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(LanlafenAuthenticationResultCode.DbConnectionError, loginModel?.Language),
                     additionalInformation = exc.ToString()
                 });
             }
@@ -328,7 +328,7 @@ namespace BaseServices.Controllers
                         FormId = -1,
                         ObjId = persInfo.Id,
                         ObjNo = persInfo.Code.ToString(),
-                        EventId = LanlafenEventLogType.TSLogOutSuccess,
+                        EventId = LanlafenEventLogType.ET_PERSONNEL_LOGOUT,
                         EDesc = codePage,
                         EventDate = DateTime.Now,
                         EventTime = DateTime.Now,

@@ -62,7 +62,7 @@ namespace PayrollServices.Services.Implementation
         {
             if (loginModel.Username == null || loginModel.Password == null)
             {
-                return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidParameter, ""), null);
+                return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidInputParams, ""), null);
             }
             using (SqlConnection payrollConnection = PayrollConnection)
             {
@@ -72,7 +72,7 @@ namespace PayrollServices.Services.Implementation
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.ServerError, ex.Message), null);
+                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.DbConnectionError, ex.Message), null);
                 }
                 try
                 {
@@ -110,7 +110,7 @@ namespace PayrollServices.Services.Implementation
                                 }
                                 if (!IsPersonnelActive(prsId))
                                 {
-                                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.NotAuthorized, "پرسنل مورد نظر فعال نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."), pInfo);
+                                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidHokmType, "پرسنل مورد نظر فعال نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."), pInfo);
                                 }
                                 EventLog log = new EventLog();
                                 log.UserId = 1;
@@ -119,7 +119,7 @@ namespace PayrollServices.Services.Implementation
                                 log.FormId = -1;
                                 log.ObjId = pInfo.Id;
                                 log.ObjNo = pInfo.Code.ToString();
-                                log.EventId = LanlafenEventLogType.UserLogin;
+                                log.EventId = LanlafenEventLogType.ET_PERSONNEL_LOGIN;
                                 log.EDesc = _codepageService.toTadbir(string.Format("ورود پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}", pInfo.Code, pInfo.Name, pInfo.Family, clientIPAddress, loginModel.ClientAppName));
                                 log.EventDate = DateTime.Now;
                                 log.EventTime = DateTime.Now;
@@ -163,7 +163,7 @@ namespace PayrollServices.Services.Implementation
                                     }
                                 }
                                 pInfo.ShouldChangePassword = payStubPassword.IsChangedPassword == 0;
-                                return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.Ok, ""), pInfo);
+                                return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationSuccess, ""), pInfo);
                             }
                             EventLog failLog = new EventLog();
                             failLog.UserId = 1;
@@ -172,7 +172,7 @@ namespace PayrollServices.Services.Implementation
                             failLog.FormId = -1;
                             failLog.ObjId = 0;
                             failLog.ObjNo = loginModel.Username;
-                            failLog.EventId = LanlafenEventLogType.UserFailLogin;
+                            failLog.EventId = LanlafenEventLogType.ET_Failure_Login;
                             failLog.EDesc = _codepageService.toTadbir("تلاش ناموفق برای ورود به سیستم با شماره پرسنلی " + loginModel.Username + " - نشانی:" + clientIPAddress + " - برنامه: " + loginModel.ClientAppName);
                             failLog.EventDate = DateTime.Now;
                             failLog.EventTime = DateTime.Now;
@@ -210,7 +210,7 @@ namespace PayrollServices.Services.Implementation
                         log.FormId = -1;
                         log.ObjId = 0;
                         log.ObjNo = loginModel.Username;
-                        log.EventId = LanlafenEventLogType.UserFailLogin;
+                        log.EventId = LanlafenEventLogType.ET_Failure_Login;
                         log.EDesc = _codepageService.toTadbir("تلاش برای ورود با شماره پرسنلی ناموجود " + loginModel.Username + " - نشانی:" + clientIPAddress + " - برنامه: " + loginModel.ClientAppName);
                         log.EventDate = DateTime.Now;
                         log.EventTime = DateTime.Now;
@@ -242,10 +242,10 @@ namespace PayrollServices.Services.Implementation
                 }
                 catch (Exception ex)
                 {
-                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InternalError, ex.Message), null);
+                    return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UnknownServerError, ex.Message), null);
                 }
             }
-            return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.UserNotFound, ""), null);
+            return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationFailure, ""), null);
         }
 
         public bool ChangePassword(int prsId, Guid sessionId, string newPassword, string clientIPAddress, out string exceptionStr)
@@ -304,7 +304,7 @@ namespace PayrollServices.Services.Implementation
                     log.FormId = -1;
                     log.ObjId = pInfo.Id;
                     log.ObjNo = pInfo.Code.ToString();
-                    log.EventId = LanlafenEventLogType.PayStubPasswordChanged;
+                    log.EventId = LanlafenEventLogType.ET_PERSONNEL_CHANGEPASSWORD;
                     log.EDesc = _codepageService.toTadbir(string.Format("تغییر رمز پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - IP:{3}", pInfo.Code, pInfo.Name, pInfo.Family, clientIPAddress));
                     log.EventDate = DateTime.Now;
                     log.EventTime = DateTime.Now;
@@ -430,7 +430,7 @@ namespace PayrollServices.Services.Implementation
                 log.FormId = -1;
                 log.ObjId = session.PersonnelId;
                 log.ObjNo = personnelCode;
-                log.EventId = LanlafenEventLogType.UserSessionRenewal;
+                log.EventId = LanlafenEventLogType.ET_SESSION_RENEWALL;
                 log.EDesc = _codepageService.toTadbir("تمدید جلسه پرسنل شماره " + personnelCode + " - نشانی:" + clientIPAddress + " - برنامه: " + session.AppName);
                 log.EventDate = DateTime.Now;
                 log.EventTime = DateTime.Now;
