@@ -1,8 +1,7 @@
 namespace MinoTo
 {
     /// <summary>
-    /// Account levels; ACC_NONE is -1, so an unset account type cannot be the default value zero,
-    /// which is ACC_GROUP.
+    /// Account levels; ACC_NONE (-1) marks no level, since the default value zero is ACC_GROUP.
     /// </summary>
     public enum ACCOUNT_TYPE
     {

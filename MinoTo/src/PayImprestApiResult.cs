@@ -1,4 +1,3 @@
-using MinoTo;
 
 namespace MinoTo
 {

@@ -1,5 +1,4 @@
 using System;
-using MinoTo;
 
 namespace MinoTo
 {

@@ -18,13 +18,13 @@ namespace MinoTo
         public bool AutoInc { get; set; }
         public bool ReadOnly { get; set; }
         public int UniqueGroupIndex { get; set; }
+        public TLSControlType ControlType { get; set; }
+        public int ActionType { get; set; }
+        public int ControlAdjust { get; set; }
         /// <summary>
         /// Layout values are plain integers whose unit and origin are set by the code that renders
         /// the editor.
         /// </summary>
-        public TLSControlType ControlType { get; set; }
-        public int ActionType { get; set; }
-        public int ControlAdjust { get; set; }
         public int RowIndex { get; set; }
         public int XPos { get; set; }
         public int YPos { get; set; }
