@@ -566,8 +566,7 @@ namespace PayrollServices
                 {
 
                     connection.Open();
-                    // Date-range variant of the list. It is delegated to an overload that is not
-                    // defined in this file.
+                    // Date-range variant of the list; its overload is in PayrollDbAccessLayer.PayHokm.cs.
                     return _GetPersonnelPayHokmList(connection, PersonnelId, (int)PayHokmType.Hoghough, from, to, out exception);
 
                 }

@@ -839,7 +839,7 @@ namespace BaseServices.Controllers
 
             // ioType picks the kind of clock record. rowOffset and pageSize page the report and
             // pass through unchanged.
-            TSIOReport[] result = _payrollAccessLayer.GetTSGetTSIOReport(personnelId, from,to,userId,roleType,ioType,rowOffset,pageSize,wsId,out errMsg);
+            TSIOReport[] result = _payrollAccessLayer.GetTSIOReport(personnelId, from,to,userId,roleType,ioType,rowOffset,pageSize,wsId,out errMsg);
             if (!string.IsNullOrEmpty(errMsg))
             {
                 if (errMsg == "403")

@@ -35,6 +35,6 @@ namespace PayrollServices.Services
         bool TSConfirm(TSConfirmParams tsConfirmParams, int personnelId, out string exception);
         TSDetails[] GetTSDetails(int personnelId, PayTSDetailsParams tsDetailsparams, out string exception);
         PayTSGroupReportPrjPrs[] GetTSGroupReportPrjPrs(int personnelId, TSGroupReportPrjPrsParams tsGroupReportPrjPrsParams, out string exception);
-        TSIOReport[] GetTSGetTSIOReport(int personnelId, DateTime from, DateTime to, int userId, int roleType, int ioType, int rowOffset, int pageSize, int wsId, out string exception);
+        TSIOReport[] GetTSIOReport(int personnelId, DateTime from, DateTime to, int userId, int roleType, int ioType, int rowOffset, int pageSize, int wsId, out string exception);
     }
 }

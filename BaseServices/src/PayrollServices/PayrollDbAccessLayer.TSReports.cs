@@ -234,7 +234,7 @@ namespace PayrollServices
             }
         }
 
-        public TSIOReport[] GetTSGetTSIOReport(int personnelId, DateTime from, DateTime to, int userId, int roleType, int ioType, int rowOffset, int pageSize, int wsId, out string exception)
+        public TSIOReport[] GetTSIOReport(int personnelId, DateTime from, DateTime to, int userId, int roleType, int ioType, int rowOffset, int pageSize, int wsId, out string exception)
         {
             exception = "";
             WorkSpace workSpace = _sysDataAccessLayer.GetWorkspace(wsId, true);
@@ -243,7 +243,7 @@ namespace PayrollServices
                 try
                 {
                     payrollConn.Open();
-                    return _GetTSGetTSIOReport(payrollConn, personnelId,
+                    return _GetTSIOReport(payrollConn, personnelId,
                                                     from, to, userId,
                                                     roleType, ioType, rowOffset,
                                                     pageSize,
@@ -257,7 +257,7 @@ namespace PayrollServices
             }
         }
 
-        private TSIOReport[] _GetTSGetTSIOReport(SqlConnection connection, int personnelId, DateTime from, DateTime to, int userId, int roleType, int ioType, int rowOffset, int pageSize, out string exception)
+        private TSIOReport[] _GetTSIOReport(SqlConnection connection, int personnelId, DateTime from, DateTime to, int userId, int roleType, int ioType, int rowOffset, int pageSize, out string exception)
         {
             exception = "";
             try
