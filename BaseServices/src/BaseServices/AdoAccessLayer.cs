@@ -25,14 +25,14 @@ namespace BaseServices
         /// </summary>
         protected DataRowCollection GetQueryResults(SqlConnection connection, string query)
         {
-            using (var cmd = new SqlDataAdapter(query, connection))
+            using (var adapter = new SqlDataAdapter(query, connection))
             {
-                using (var ds = new DataTable())
+                using (var table = new DataTable())
                 {
                     // fill the DataTable using default values
-                    cmd.Fill(ds);
+                    adapter.Fill(table);
 
-                    return ds.Rows;
+                    return table.Rows;
                 }
             }
         }

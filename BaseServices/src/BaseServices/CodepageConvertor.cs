@@ -19,8 +19,8 @@ namespace BaseServices
         public string fromTadbir(string input) => input == null ? null : _converter.FromDbUnicode(input, true);
         public string numsToTadbir(string input) => MapDigits(latinizeNumbers(input), c => c >= '0' && c <= '9' ? TadbirDigits[c - '0'] : c);
         public string numsFromTadbir(string input) => MapDigits(input, c => System.Array.IndexOf(TadbirDigits, c) is int d && d >= 0 ? (char)('0' + d) : c);
-        public string latinizeNumbers(string input) => MapDigits(input, c => c >= '\u06F0' && c <= '\u06F9' ? (char)(c - '\u06F0' + '0') : c >= '\u0660' && c <= '\u0669' ? (char)(c - '\u0660' + '0') : c);
-        public string persianizeNumbers(string input) => MapDigits(latinizeNumbers(input), c => c >= '0' && c <= '9' ? (char)(c - '0' + '\u06F0') : c);
+        public string latinizeNumbers(string input) => MapDigits(input, c => c >= UnicodeLetter.FarsiDigit0 && c <= UnicodeLetter.FarsiDigit9 ? (char)(c - UnicodeLetter.FarsiDigit0 + '0') : c >= UnicodeLetter.ArabicDigit0 && c <= UnicodeLetter.ArabicDigit9 ? (char)(c - UnicodeLetter.ArabicDigit0 + '0') : c);
+        public string persianizeNumbers(string input) => MapDigits(latinizeNumbers(input), c => c >= '0' && c <= '9' ? (char)(c - '0' + UnicodeLetter.FarsiDigit0) : c);
 
         private static string MapDigits(string input, System.Func<char, char> map) => input == null ? null : new string(input.Select(map).ToArray());
     }

@@ -44,22 +44,22 @@ namespace BaseServices
                 foreach (var item in horizontalLabels) { ws.Cell($"A{r}").Value = item; r++; }
 
                 int c = 2;
-                foreach(var serie in series)
+                foreach(var seriesItem in series)
                 {
-                    var c2 = GetExcelColumnName(c);
+                    var columnName = GetExcelColumnName(c);
 
-                    ws.Cell($"{c2}1").Value = serie.Label;
+                    ws.Cell($"{columnName}1").Value = seriesItem.Label;
 
                     // Every series restarts at row 2 so its values line up with the labels in
                     // column A.
                     r = 2;
-                    foreach (var item in serie.Data)
+                    foreach (var item in seriesItem.Data)
                     {
-                        ws.Cell($"{c2}{r}").Value = item;
+                        ws.Cell($"{columnName}{r}").Value = item;
                         // Shown with thousands separators and no decimals, and stored as a number
                         // rather than text.
-                        ws.Cell($"{c2}{r}").Style.NumberFormat.Format = "#,##0";
-                        ws.Cell($"{c2}{r}").DataType = XLDataType.Number;
+                        ws.Cell($"{columnName}{r}").Style.NumberFormat.Format = "#,##0";
+                        ws.Cell($"{columnName}{r}").DataType = XLDataType.Number;
 
                         r++;
                     }
@@ -330,7 +330,7 @@ namespace BaseServices
             while (dividend > 0)
             {
                 mod = (dividend - 1) % 26;
-                columnName = Convert.ToChar(65 + mod).ToString() + columnName;
+                columnName = (char)('A' + mod) + columnName;
                 dividend = (dividend - mod) / 26;
             }
 

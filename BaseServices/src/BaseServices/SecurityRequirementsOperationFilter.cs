@@ -12,21 +12,20 @@ namespace BaseServices
         {
             // The distinct policy names from the action's own [Authorize] attributes become the
             // scopes of the requirement.
-            var authorizeAttributes = context.MethodInfo.GetCustomAttributes(true).OfType<AuthorizeAttribute>().Select(attr => attr.Policy).Distinct();
+            var policies = context.MethodInfo.GetCustomAttributes(true).OfType<AuthorizeAttribute>().Select(attr => attr.Policy).Distinct();
 
-            if (authorizeAttributes.Any())
+            if (policies.Any())
             {
-                var 
-oAuthScheme = new OpenApiSecurityScheme
-{
-    Reference = new OpenApiReference { Type = ReferenceType.SecurityScheme, Id = "oauth2" }
-};
+                var oAuthScheme = new OpenApiSecurityScheme
+                {
+                    Reference = new OpenApiReference { Type = ReferenceType.SecurityScheme, Id = "oauth2" }
+                };
 
                 // Replaces any existing requirements on the operation; the scheme is referenced by
                 // the id "oauth2".
                 operation.Security = new List<OpenApiSecurityRequirement>
                 {
-                    new OpenApiSecurityRequirement { [ oAuthScheme ] = authorizeAttributes.ToList() }
+                    new OpenApiSecurityRequirement { [ oAuthScheme ] = policies.ToList() }
                 };
             }
         }
