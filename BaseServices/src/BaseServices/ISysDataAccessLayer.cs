@@ -61,7 +61,7 @@ namespace BaseServices
 
         int[] GetSavedColumnWidths(int userId, int sysId, int formId, int subFormId, out string exceptionStr );
 
-        bool SavedColumnWidths(int userId, int sysId, int formId, int subFormId, int[] widths, out string exceptionStr);
+        bool SaveColumnWidths(int userId, int sysId, int formId, int subFormId, int[] widths, out string exceptionStr);
 
         bool Backup(int workspaceId, int userId, string backPath, out string exceptionStr);
         bool IsAnyWorkspaceAccessibleForUser(int nUserId);

@@ -70,7 +70,7 @@ namespace BaseServices
 
         string QuickPrint(int workspaceId, int fpId, int userId, int reportId, string[] paramValues, string[] paramTexts, int[] columnWidths, string[] filterExpressions, string[] sortExpressions, out string exceptionStr);
 
-        string[] ExaminParamValidators(int workspaceId, int reportId, ParamValidatorCallPoint callPoint, string[] paramValues, out string exceptionStr);
+        string[] ExamineParamValidators(int workspaceId, int reportId, ParamValidatorCallPoint callPoint, string[] paramValues, out string exceptionStr);
 
         string GetOption(int workspaceId, int userId, LanlafenOption option, string defValue, out string exceptionStr);
 
@@ -107,7 +107,7 @@ namespace BaseServices
 
         DateTime GetWebXmlDateTime(int workspaceId, out string exceptionStr);
 
-        bool PushWebXMLDateTimeForeward(int workspaceId, out string exceptionStr);
+        bool PushWebXmlDateTimeForward(int workspaceId, out string exceptionStr);
 
         URWebChangeLog[] GetReportsWebChangeLog(int workspaceId, out string exceptionStr);
 

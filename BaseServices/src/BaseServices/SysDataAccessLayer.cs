@@ -154,7 +154,7 @@ namespace BaseServices
                                         SvcPassword = row["SvcPassword"].ToString(),
                                         EMail = row["EMail"].ToString(),
                                         MCheckSum = row["MCheckSum"].ToString(),
-                                        IsPayroll = int.Parse(row["LastWokspaceType"].ToString().ToString()),
+                                        IsPayroll = int.Parse(row["LastWokspaceType"].ToString()),
                                         LastWokspace = row["LastWokspace"].ToString(),
                                         LastFPId = int.Parse(row["LastFPId"].ToString()),
                                         ImageId = int.Parse(row["ImageId"].ToString()),
@@ -163,16 +163,16 @@ namespace BaseServices
                                         LastWorkspaceId = int.Parse(row["LastWorkSpaceId"].ToString())
                                     };
                                     int nServiceAccess = (int)row["ServiceAccess"];
-                                    List<LanlafenServiceAccesType> TadbirServiceAccesTypes = new List<LanlafenServiceAccesType>();
-                                    if ((nServiceAccess | 1) == nServiceAccess)
-                                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.SeePayWeb);
-                                    if ((nServiceAccess | 2) == nServiceAccess)
-                                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.ManagePayWeb);
-                                    if ((nServiceAccess | 4) == nServiceAccess)
-                                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.SeeAcdWeb);
-                                    if ((nServiceAccess | 8) == nServiceAccess)
-                                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.ManageAcdWeb);
-                                    userServiceLogin.ServiceAccessTypes = TadbirServiceAccesTypes.ToArray();
+                                    List<LanlafenServiceAccesType> serviceAccessTypes = new List<LanlafenServiceAccesType>();
+                                    if ((nServiceAccess | (int)LanlafenServiceAccesType.SeePayWeb) == nServiceAccess)
+                                        serviceAccessTypes.Add(LanlafenServiceAccesType.SeePayWeb);
+                                    if ((nServiceAccess | (int)LanlafenServiceAccesType.ManagePayWeb) == nServiceAccess)
+                                        serviceAccessTypes.Add(LanlafenServiceAccesType.ManagePayWeb);
+                                    if ((nServiceAccess | (int)LanlafenServiceAccesType.SeeAcdWeb) == nServiceAccess)
+                                        serviceAccessTypes.Add(LanlafenServiceAccesType.SeeAcdWeb);
+                                    if ((nServiceAccess | (int)LanlafenServiceAccesType.ManageAcdWeb) == nServiceAccess)
+                                        serviceAccessTypes.Add(LanlafenServiceAccesType.ManageAcdWeb);
+                                    userServiceLogin.ServiceAccessTypes = serviceAccessTypes.ToArray();
                                     if (!userServiceLogin.ServiceAccessTypes.Contains(loginModel.ServiceAccessType))
                                     {
                                         TadbirLogEvent(new EventLog()
@@ -192,7 +192,7 @@ namespace BaseServices
                                         });
                                         if (EmailConfigured && NotifyAdminOnLoginByEmail)
                                         {
-                                            UserServiceLogin admin = GetUserServiceLogin(1);
+                                            UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                             if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                             {
                                                 string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل عدم دسترسی به سرویس مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -228,7 +228,7 @@ namespace BaseServices
                                         {
                                             if (NotifyAdminOnLoginByEmail)
                                             {
-                                                UserServiceLogin admin = GetUserServiceLogin(1);
+                                                UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                                 if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                                 {
                                                     string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم شد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -262,7 +262,7 @@ namespace BaseServices
                                         });
                                         if (EmailConfigured && NotifyAdminOnLoginByEmail)
                                         {
-                                            UserServiceLogin admin = GetUserServiceLogin(1);
+                                            UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                             if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                             {
                                                 string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -290,7 +290,7 @@ namespace BaseServices
                                     });
                                     if (EmailConfigured && NotifyAdminOnLoginByEmail)
                                     {
-                                        UserServiceLogin admin = GetUserServiceLogin(1);
+                                        UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                         if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                         {
                                             string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -318,7 +318,7 @@ namespace BaseServices
                                 });
                                 if (EmailConfigured && NotifyAdminOnLoginByEmail)
                                 {
-                                    UserServiceLogin admin = GetUserServiceLogin(1);
+                                    UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                     if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                     {
                                         string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری ناموجود {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -354,36 +354,35 @@ namespace BaseServices
             try
             {
                 TELRANIX.CPConverter.SamanConverter converter = new TELRANIX.CPConverter.SamanConverter();
-                byte[] tadbrUsernameByte = converter.UnicodeToTadbir1256(loginModel.Username);
-                byte[] samanPassByte = converter.UnicodeToSaman(loginModel.Password);
-                tadbrUsernameByte = converter.ToFarsiNumber(tadbrUsernameByte);
-                byte[] tadPasswordBuff = samanPassByte;
+                byte[] usernameBytes = converter.UnicodeToTadbir1256(loginModel.Username);
+                byte[] samanPassword = converter.UnicodeToSaman(loginModel.Password);
+                usernameBytes = converter.ToFarsiNumber(usernameBytes);
 
-                tadPasswordBuff = converter.ToFarsiNumber(samanPassByte);
-                byte[] entrySTPasswordByteT = EncryptPassword(samanPassByte);
-                byte[] entrySTPasswordBuff = EncryptPassword(tadPasswordBuff);
+                byte[] samanPasswordFarsiDigits = converter.ToFarsiNumber(samanPassword);
+                byte[] encryptedPassword = EncryptPassword(samanPassword);
+                byte[] encryptedPasswordFarsiDigits = EncryptPassword(samanPasswordFarsiDigits);
 
-                byte[] backconvertedpass = converter.SamanToTadbir1256(entrySTPasswordByteT);
-                byte[] backconvertedpassN = converter.SamanToTadbir1256(entrySTPasswordBuff);
+                byte[] encryptedPassword1256 = converter.SamanToTadbir1256(encryptedPassword);
+                byte[] encryptedPasswordFarsiDigits1256 = converter.SamanToTadbir1256(encryptedPasswordFarsiDigits);
                 var encoder = Encoding.GetEncoding(1256);
-                string userName = encoder.GetString(tadbrUsernameByte);
-                string psswordencot = encoder.GetString(backconvertedpass);
-                string psswordencoNt = encoder.GetString(backconvertedpassN);
+                string userName = encoder.GetString(usernameBytes);
+                string encryptedPasswordText = encoder.GetString(encryptedPassword1256);
+                string encryptedPasswordFarsiDigitsText = encoder.GetString(encryptedPasswordFarsiDigits1256);
                
                 if (Convert.ToInt32(loginModel.WorkspacesId) != 0)
                 {
-                    using SqlCommand commands = new SqlCommand("SELECT * FROM __Enroll__ WHERE ugName = @userName", connection);
-                    commands.Parameters.Add("@userName", SqlDbType.VarChar);
-                    commands.Parameters["@userName"].Value = userName;
-                    using SqlDataAdapter adapter = new SqlDataAdapter(commands);
-                    using DataTable Ttable = new DataTable();
-                    adapter.Fill(Ttable);
-                    if (Ttable.Rows.Count == 1 && (psswordencot == Ttable.Rows[0]["Password1"].ToString() || psswordencoNt == Ttable.Rows[0]["Password1"].ToString()))
+                    using SqlCommand command = new SqlCommand("SELECT * FROM __Enroll__ WHERE ugName = @userName", connection);
+                    command.Parameters.Add("@userName", SqlDbType.VarChar);
+                    command.Parameters["@userName"].Value = userName;
+                    using SqlDataAdapter adapter = new SqlDataAdapter(command);
+                    using DataTable enrollTable = new DataTable();
+                    adapter.Fill(enrollTable);
+                    if (enrollTable.Rows.Count == 1 && (encryptedPasswordText == enrollTable.Rows[0]["Password1"].ToString() || encryptedPasswordFarsiDigitsText == enrollTable.Rows[0]["Password1"].ToString()))
                     {
-                        string userid = Ttable.Rows[0]["ugId"].ToString();
-                        WorkSpace worksp=GetWorkspaceInfo(Convert.ToInt32(loginModel.WorkspacesId), out exception);
+                        string userid = enrollTable.Rows[0]["ugId"].ToString();
+                        WorkSpace workspace=GetWorkspaceInfo(Convert.ToInt32(loginModel.WorkspacesId), out exception);
                         UpdateUserServiceLoginLastWorkspaceInfo(Convert.ToInt32(userid),
-                            WorkspaceType.Payroll, worksp.MdbPath1, Convert.ToInt32(loginModel.FPId));
+                            WorkspaceType.Payroll, workspace.MdbPath1, Convert.ToInt32(loginModel.FPId));
                     }
 
                 }
@@ -412,10 +411,8 @@ namespace BaseServices
                         if (table.Rows.Count == 1)
                         {
                             int nUserSpecificWorkspaceId = GetWsIdIfValidOrFirstOneIfInvalid(connection, int.Parse(table.Rows[0]["LastWorkSpaceId"].ToString()));
-                            string storedServiceLogonPassword = table.Rows[0]["Password1"].ToString();
-                            string UserName = table.Rows[0]["ugNAme"].ToString();
 
-                            if ((psswordencot == table.Rows[0]["Password1"].ToString() || psswordencoNt == table.Rows[0]["Password1"].ToString()) &&
+                            if ((encryptedPasswordText == table.Rows[0]["Password1"].ToString() || encryptedPasswordFarsiDigitsText == table.Rows[0]["Password1"].ToString()) &&
                                 userName==table.Rows[0]["ugNAme"].ToString())
                                 {
                                 DataRow row = table.Rows[0];
@@ -432,10 +429,10 @@ namespace BaseServices
                                 };
                                 
                                 int nServiceAccess = row["ServiceAccess"] is DBNull ? 0 : (int)row["ServiceAccess"];
-                                List<LanlafenServiceAccesType> TadbirServiceAccesTypes = new List<LanlafenServiceAccesType>();
+                                List<LanlafenServiceAccesType> serviceAccessTypes = new List<LanlafenServiceAccesType>();
                                 if ((nServiceAccess | (int)LanlafenServiceAccesType.TS_Updater) == nServiceAccess)
-                                    TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.TS_Updater);
-                                userServiceLogin.ServiceAccessTypes = TadbirServiceAccesTypes.ToArray();
+                                    serviceAccessTypes.Add(LanlafenServiceAccesType.TS_Updater);
+                                userServiceLogin.ServiceAccessTypes = serviceAccessTypes.ToArray();
                                 if (!userServiceLogin.ServiceAccessTypes.Contains(loginModel.ServiceAccessType))
                                 {
                                     TadbirLogEvent(new EventLog()
@@ -455,7 +452,7 @@ namespace BaseServices
                                     });
                                     if (EmailConfigured && NotifyAdminOnLoginByEmail)
                                     {
-                                        UserServiceLogin admin = GetUserServiceLogin(1);
+                                        UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                         if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                         {
                                             string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل عدم دسترسی به سرویس مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -465,11 +462,6 @@ namespace BaseServices
                                     return new Tuple<TadbirAuthenticationResult, UserServiceLogin>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidServiceAccessType), null);
                                 }
 
-                                string computedUserInfoHash = ComputeUserServiceLoginHash(userServiceLogin.ugId,
-                                    userServiceLogin.LogonName,
-                                    userServiceLogin.SvcPassword,
-                                    userServiceLogin.EMail,
-                                    1);
                                 TadbirLogEvent(new EventLog()
                                 {
                                     UserId = userServiceLogin.ugId,
@@ -489,7 +481,7 @@ namespace BaseServices
                                 {
                                     if (NotifyAdminOnLoginByEmail)
                                     {
-                                        UserServiceLogin admin = GetUserServiceLogin(1);
+                                        UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                         if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                         {
                                             string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/> کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> وارد سیستم شد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -521,7 +513,7 @@ namespace BaseServices
                             });
                             if (EmailConfigured && NotifyAdminOnLoginByEmail)
                             {
-                                UserServiceLogin admin = GetUserServiceLogin(1);
+                                UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                 if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                 {
                                     string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود که به دلیل ورود اطلاعات ناصحیح مجوز ورود داده نشد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -548,7 +540,7 @@ namespace BaseServices
                             });
                             if (EmailConfigured && NotifyAdminOnLoginByEmail)
                             {
-                                UserServiceLogin admin = GetUserServiceLogin(1);
+                                UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                 if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                                 {
                                     string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>نام کاربری ناموجود {WebUtility.HtmlEncode(loginModel.Username)} از طریق برنامه {WebUtility.HtmlEncode(loginModel.ClientAppName)} و از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تلاش کرد وارد سیستم شود.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -576,17 +568,16 @@ namespace BaseServices
             int i = 0;
             foreach (byte item in arrNewPass)
             {
-                int nHighNibble = (item & 0x0f) << 4;
-                int nLowNimbble = (item & 0xf0) >> 4;
-                int nVal = nHighNibble | nLowNimbble;
-                arrNewPass[i] = Convert.ToByte(nVal);
+                int newHighNibble = (item & 0x0f) << 4;
+                int newLowNibble = (item & 0xf0) >> 4;
+                int swappedByte = newHighNibble | newLowNibble;
+                arrNewPass[i] = Convert.ToByte(swappedByte);
                 i++;
             }
             Array.Reverse(arrNewPass);
             TELRANIX.CPConverter.SamanConverter converter = new TELRANIX.CPConverter.SamanConverter();
             arrNewPass = converter.SamanToTadbir1256(arrNewPass);
-            arrNewPass = converter.Tadbir1256ToSaman(arrNewPass);
-            return arrNewPass;
+            return converter.Tadbir1256ToSaman(arrNewPass);
         }
         public string GetAuthenticationResultMessage(LanlafenAuthenticationResultCode authResult, string langCode)
         {
@@ -679,7 +670,7 @@ namespace BaseServices
                         SvcPassword = row["SvcPassword"].ToString(),
                         EMail = row["EMail"].ToString(),
                         MCheckSum = row["MCheckSum"].ToString(),
-                        IsPayroll = int.Parse(row["LastWokspaceType"].ToString().ToString()),
+                        IsPayroll = int.Parse(row["LastWokspaceType"].ToString()),
                         LastWokspace = row["LastWokspace"].ToString(),
                         LastFPId = int.Parse(row["LastFPId"].ToString()),
                         ImageId = int.Parse(row["ImageId"].ToString()),
@@ -688,16 +679,16 @@ namespace BaseServices
                         LastWorkspaceId = int.Parse(row["LastWorkSpaceId"].ToString())
                     };
                     int nServiceAccess = (int)row["ServiceAccess"];
-                    List<LanlafenServiceAccesType> TadbirServiceAccesTypes = new List<LanlafenServiceAccesType>();
+                    List<LanlafenServiceAccesType> serviceAccessTypes = new List<LanlafenServiceAccesType>();
                     if ((nServiceAccess | (int)LanlafenServiceAccesType.SeePayWeb) == nServiceAccess)
-                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.SeePayWeb);
+                        serviceAccessTypes.Add(LanlafenServiceAccesType.SeePayWeb);
                     if ((nServiceAccess | (int)LanlafenServiceAccesType.ManagePayWeb) == nServiceAccess)
-                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.ManagePayWeb);
+                        serviceAccessTypes.Add(LanlafenServiceAccesType.ManagePayWeb);
                     if ((nServiceAccess | (int)LanlafenServiceAccesType.SeeAcdWeb) == nServiceAccess)
-                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.SeeAcdWeb);
+                        serviceAccessTypes.Add(LanlafenServiceAccesType.SeeAcdWeb);
                     if ((nServiceAccess | (int)LanlafenServiceAccesType.ManageAcdWeb) == nServiceAccess)
-                        TadbirServiceAccesTypes.Add(LanlafenServiceAccesType.ManageAcdWeb);
-                    userServiceLogin.ServiceAccessTypes = TadbirServiceAccesTypes.ToArray();
+                        serviceAccessTypes.Add(LanlafenServiceAccesType.ManageAcdWeb);
+                    userServiceLogin.ServiceAccessTypes = serviceAccessTypes.ToArray();
                     string computedUserInfoHash = ComputeUserServiceLoginHash(userServiceLogin.ugId,
                         userServiceLogin.LogonName,
                         userServiceLogin.SvcPassword,
@@ -719,17 +710,16 @@ namespace BaseServices
                 using (SqlConnection connection = SysConnection)
                 {
                     connection.Open();
-                    IDbConnection idb = connection;
-                    return idb.Query<int>("SELECT ugId FROM __UserServiceLogin__").ToArray();
+                    return connection.Query<int>("SELECT ugId FROM __UserServiceLogin__").ToArray();
                 }
             }
         }
         #endregion GetUserServiceLogin
 
         #region Helper methods
-        private static string ComputeUserServiceLoginHash(int nUserId, string logonName, string svcPassword, string email, int nServiceAcces)
+        private static string ComputeUserServiceLoginHash(int nUserId, string logonName, string svcPassword, string email, int nServiceAccess)
         {
-            string hashSource = $"{nUserId}{logonName}{svcPassword}{email}{nServiceAcces}";
+            string hashSource = $"{nUserId}{logonName}{svcPassword}{email}{nServiceAccess}";
             byte[] dump = MD5.Create().ComputeHash(new ASCIIEncoding().GetBytes(hashSource));
 
             // Create a StringBuilder object.
@@ -809,9 +799,8 @@ namespace BaseServices
                     cmdDelete.ExecuteNonQuery();
                 }
                 optionValue = $"{optionValue}{printId}";
-                IDbConnection idb = connection;
-                string queryForMax = $"SELECT COALESCE(( SELECT MAX(Id) FROM __WebOption__ WHERE Id > {1000000} ) , {1000000})";
-                int optionId = 1 + idb.QueryFirst<int>(queryForMax);
+                string queryForMax = $"SELECT COALESCE(( SELECT MAX(Id) FROM __WebOption__ WHERE Id > {(int)LanlafenWebOption.WEB_OPT_DEFAULTPRINTREPORT_MINVALUE} ) , {(int)LanlafenWebOption.WEB_OPT_DEFAULTPRINTREPORT_MINVALUE})";
+                int optionId = 1 + connection.QueryFirst<int>(queryForMax);
 
                 if (!SetWebOptionValue(userId, (LanlafenWebOption)optionId, optionValue, false))
                 {
@@ -834,10 +823,9 @@ namespace BaseServices
             {
                 using SqlConnection connection = SysConnection;
                 connection.Open();
-                IDbConnection idb = connection;
                 string keyValue = $"REPORTDEFPRINTFORMAT#{reportId}#";
                 string query = $"SELECT COALESCE((SELECT TOP 1 Id FROM __WebOption__ WHERE ugId = {userId} AND OptionValue LIKE '{keyValue}%'), 0)";
-                int nOptionId = idb.QueryFirst<int>(query);
+                int nOptionId = connection.QueryFirst<int>(query);
                 if (nOptionId != 0)
                 {
                     string webOptionValue = GetWebOptionValue(userId, (LanlafenWebOption)nOptionId, false);
@@ -875,9 +863,8 @@ namespace BaseServices
                 defaultReportName = _codepageService.toTadbir(defaultReportName);
                 byte[] defaultReportNameBytes = encoding.GetBytes(defaultReportName);
                 string keyValue = $"{kvn}#{string.Join('&', defaultReportNameBytes)}";
-                IDbConnection idb = connection;
-                string queryForMax = $"SELECT COALESCE(( SELECT MAX(Id) FROM __WebOption__ WHERE Id > {1000000} ) , {1000000})";
-                int optionId = 1 + idb.QueryFirst<int>(queryForMax);
+                string queryForMax = $"SELECT COALESCE(( SELECT MAX(Id) FROM __WebOption__ WHERE Id > {(int)LanlafenWebOption.WEB_OPT_DEFAULTPRINTREPORT_MINVALUE} ) , {(int)LanlafenWebOption.WEB_OPT_DEFAULTPRINTREPORT_MINVALUE})";
+                int optionId = 1 + connection.QueryFirst<int>(queryForMax);
 
                 if (!SetWebOptionValue(userId, (LanlafenWebOption)optionId, keyValue, false))
                 {
@@ -900,29 +887,27 @@ namespace BaseServices
             {
                 using SqlConnection connection = SysConnection;
                 connection.Open();
-                IDbConnection idb = connection;
                 Encoding encoding = System.Text.CodePagesEncodingProvider.Instance.GetEncoding(1256);
                 string tadKeyReportName = _codepageService.toTadbir(keyReportName);
                 byte[] keyReportNameBytes = encoding.GetBytes(tadKeyReportName);
                 string kvn = string.Join('&', keyReportNameBytes);
                 string keyValue = $"{kvn}#";
                 string query = $"SELECT COALESCE((SELECT TOP 1 Id FROM __WebOption__ WHERE ugId = {userId} AND OptionValue LIKE '{keyValue}%'), 0)";
-                int nOptionId = idb.QueryFirst<int>(query);
+                int nOptionId = connection.QueryFirst<int>(query);
                 if (nOptionId != 0)
                 {
                     string webOptionValue = GetWebOptionValue(userId, (LanlafenWebOption)nOptionId, false);
                     string[] parts = webOptionValue.Split('#', StringSplitOptions.RemoveEmptyEntries);
                     if (parts.Length == 2)
                     {
-                        string[] nums = parts[1].Split('&', StringSplitOptions.RemoveEmptyEntries);
-                        List<byte> nums2;
-                        nums2 = new List<byte>();
-                        foreach (string num in nums)
+                        string[] byteTexts = parts[1].Split('&', StringSplitOptions.RemoveEmptyEntries);
+                        List<byte> bytes = new List<byte>();
+                        foreach (string byteText in byteTexts)
                         {
-                            nums2.Add(byte.Parse(num));
+                            bytes.Add(byte.Parse(byteText));
                         }
-                        string rrr = encoding.GetString(nums2.ToArray());
-                        return _codepageService.fromTadbir(rrr);
+                        string tadbirReportName = encoding.GetString(bytes.ToArray());
+                        return _codepageService.fromTadbir(tadbirReportName);
 
                     }
                 }
@@ -1011,7 +996,7 @@ namespace BaseServices
                 {
                     if (NotifyAdminOnLoginByEmail)
                     {
-                        UserServiceLogin admin = GetUserServiceLogin(1);
+                        UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                         if (admin is not null && !string.IsNullOrEmpty(admin.EMail))
                         {
                             string message = @$"<div dir=""rtl"" style=""font-family:Tahoma"">{admin.RealName} گرامی!<br/>جلسه کاربر «{userServiceLogin.RealName}» با نام کاربری {userServiceLogin.LogonName} از نشانی آی پی <a href=""https://db-ip.com/{clientIPAddress}"">{clientIPAddress}</a> تمدید شد.<br/>این ایمیل به لحاظ فعال بودن تنظیمات مربوطه و جهت آگاهی شما ارسال گردیده است.<br/>با تشکر!<br/></div>";
@@ -1071,9 +1056,8 @@ namespace BaseServices
             {
                 using SqlConnection connection = SysConnection;
                 await connection.OpenAsync();
-                IDbConnection idb = connection;
                 string query = $"SELECT [Id] AS [SessionId], [UserId], [IpAddress], [AppName], [LoginTime], [LastRenewal], [ValidUntil], [UserLoginMCheckSum], [Token], [ServiceAccess] AS [ServiceAccessType], [Language], [WSId] AS [CurrentWorkspaceId], [FPId] AS [CurrentFPId] FROM __UserSession__ WHERE Id = '{sessionId}' AND UserId = {userId}";
-                TadbirUserSession? tadbirUserSession = await idb.QueryFirstOrDefaultAsync<TadbirUserSession>(query);
+                TadbirUserSession tadbirUserSession = await connection.QueryFirstOrDefaultAsync<TadbirUserSession>(query);
                 return new TadbirServiceResult<TadbirUserSession>(tadbirUserSession);
             }
             catch (Exception ex)
@@ -1115,10 +1099,10 @@ namespace BaseServices
             if (tadbirImage == null)
                 return false;
             List<TadbirUserSession> tadbirUserSessions = ReadStoredUserSessions(tadbirImage.ImageData);
-            TadbirUserSession nadbirUserSession = tadbirUserSessions.Find(u => u.SessionId == tadbirUserSession.SessionId);
-            if (nadbirUserSession == null)
+            TadbirUserSession storedSession = tadbirUserSessions.Find(u => u.SessionId == tadbirUserSession.SessionId);
+            if (storedSession == null)
                 return false;
-            tadbirUserSessions.Remove(nadbirUserSession);
+            tadbirUserSessions.Remove(storedSession);
             tadbirImage.ImageData = StoreUserSessions(tadbirUserSessions);
             if (_imgDataAccessService.UpdateImageContent(tadbirImage, out exceptionStr) == null)
                 return false;
@@ -1293,12 +1277,11 @@ namespace BaseServices
             return null;
         }
 
-        public WorkSpace? GetWorkspace(int workspaceId, bool payroll = false)
+        public WorkSpace GetWorkspace(int workspaceId, bool payroll = false)
         {
             using SqlConnection connection = SysConnection;
             connection.Open();
-            IDbConnection idb = connection;
-            var workspace = idb.QueryFirstOrDefault<WorkSpace>($"SELECT Id, Name, MdbPath, MdbPath1, MdbPath2, MdbPath3, MdbPath4, WSType FROM __WorkSpace__ WHERE Id = {workspaceId}");
+            var workspace = connection.QueryFirstOrDefault<WorkSpace>($"SELECT Id, Name, MdbPath, MdbPath1, MdbPath2, MdbPath3, MdbPath4, WSType FROM __WorkSpace__ WHERE Id = {workspaceId}");
             if (workspace is not null)
             {
                 workspace.Name = _codepageService.fromTadbir(workspace.Name);
@@ -1306,12 +1289,11 @@ namespace BaseServices
             }
             return workspace;
         }
-        async public Task<WorkSpace?> GetWorkspaceAsync(int workspaceId, bool payroll = false)
+        public async Task<WorkSpace> GetWorkspaceAsync(int workspaceId, bool payroll = false)
         {
             using SqlConnection connection = SysConnection;
             await connection.OpenAsync();
-            IDbConnection idb = connection;
-            var workspace = await idb.QueryFirstOrDefaultAsync<WorkSpace>($"SELECT Id, Name, MdbPath, MdbPath1, MdbPath2, MdbPath3, MdbPath4, WSType FROM __WorkSpace__ WHERE Id = {workspaceId}");
+            var workspace = await connection.QueryFirstOrDefaultAsync<WorkSpace>($"SELECT Id, Name, MdbPath, MdbPath1, MdbPath2, MdbPath3, MdbPath4, WSType FROM __WorkSpace__ WHERE Id = {workspaceId}");
             if (workspace is not null)
             {
                 workspace.Name = _codepageService.fromTadbir(workspace.Name);
@@ -1366,8 +1348,7 @@ namespace BaseServices
                 try
                 {
                     connection.Open();
-                    IDbConnection idbConnection = connection;
-                    var groupId = idbConnection.QueryFirstOrDefault<int>($"SELECT GroupId FROM __UserGroup__ WHERE UserId = {userId}");
+                    var groupId = connection.QueryFirstOrDefault<int>($"SELECT GroupId FROM __UserGroup__ WHERE UserId = {userId}");
                     if (groupId != 0)
                         return groupId;
                 }
@@ -1383,8 +1364,7 @@ namespace BaseServices
                 try
                 {
                     connection.Open();
-                    IDbConnection idbConnection = connection;
-                    var ugInfo = idbConnection.QueryFirstOrDefault<Enroll>($"SELECT * FROM __Enroll__ WHERE ugId = {userId}");
+                    var ugInfo = connection.QueryFirstOrDefault<Enroll>($"SELECT * FROM __Enroll__ WHERE ugId = {userId}");
                     if (ugInfo is not null)
                     {
                         ugInfo.ugName = _codepageService.fromTadbir(ugInfo.ugName);
@@ -1411,8 +1391,7 @@ namespace BaseServices
                 try
                 {
                     connection.Open();
-                    IDbConnection idbConnection = connection;
-                    var accessRight = idbConnection.QueryFirstOrDefault<string>($"SELECT AccessRight FROM __Rights__ WHERE ugId = {groupId} AND subSystem = {sysId} AND formId = {formId}");
+                    var accessRight = connection.QueryFirstOrDefault<string>($"SELECT AccessRight FROM __Rights__ WHERE ugId = {groupId} AND subSystem = {sysId} AND formId = {formId}");
                     if (accessRight != null && position < accessRight.Length)
                         return accessRight[position] == '1';
                 }
@@ -1429,8 +1408,7 @@ namespace BaseServices
                 try
                 {
                     connection.Open();
-                    IDbConnection idbConnection = connection;
-                    var strwidths = idbConnection.QueryFirstOrDefault<string>($"SELECT Columns FROM __SettingSubForms__ WHERE UserId = {userId} AND SubSystem = {sysId} AND FormId = {formId} AND SubFormId = {subFormId}");
+                    var strwidths = connection.QueryFirstOrDefault<string>($"SELECT Columns FROM __SettingSubForms__ WHERE UserId = {userId} AND SubSystem = {sysId} AND FormId = {formId} AND SubFormId = {subFormId}");
                     if (strwidths is not null)
                     {
                         string[] strparts = strwidths.Split('$', StringSplitOptions.RemoveEmptyEntries);
@@ -1456,7 +1434,7 @@ namespace BaseServices
             }
             return null;
         }
-        public bool SavedColumnWidths(int userId, int sysId, int formId, int subFormId, int[] widths, out string exceptionStr)
+        public bool SaveColumnWidths(int userId, int sysId, int formId, int subFormId, int[] widths, out string exceptionStr)
         {
             exceptionStr = "";
             using (SqlConnection connection = SysConnection)
@@ -1471,8 +1449,7 @@ namespace BaseServices
                         strwidths += @"$";
                     }
                     strwidths += @"$";
-                    IDbConnection idbConnection = connection;
-                    idbConnection.Execute($"UPDATE __SettingSubForms__ SET Columns = '{strwidths}' WHERE UserId = {userId} AND SubSystem = {sysId} AND FormId = {formId} AND SubFormId = {subFormId}");
+                    connection.Execute($"UPDATE __SettingSubForms__ SET Columns = '{strwidths}' WHERE UserId = {userId} AND SubSystem = {sysId} AND FormId = {formId} AND SubFormId = {subFormId}");
                     return true;
                 }
                 catch (Exception exp)
@@ -1491,9 +1468,9 @@ namespace BaseServices
             try
             {
                 string connectionString = _configService.GetConnectionString("SysConnection");
-                SqlConnectionStringBuilder tadbirConnectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
-                tadbirConnectionStringBuilder.InitialCatalog = "master";
-                using (SqlConnection connection = new SqlConnection(tadbirConnectionStringBuilder.ToString()))
+                SqlConnectionStringBuilder masterConnectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
+                masterConnectionStringBuilder.InitialCatalog = "master";
+                using (SqlConnection connection = new SqlConnection(masterConnectionStringBuilder.ToString()))
                 {
                     connection.Open();
                     string dailyBackup = CreateDBBackup(connection, tadbirWorkspace.MdbPath, backPath, true, out exceptionStr);
@@ -1516,10 +1493,10 @@ namespace BaseServices
 
                     if (string.IsNullOrEmpty(dailyBackup))
                         return false;
-                    SetWebOptionValue(1, LanlafenWebOption.WEB_OPT_DB_BACKUP_PATH, backPath, false);
+                    SetWebOptionValue(MASTER_DBA_ID, LanlafenWebOption.WEB_OPT_DB_BACKUP_PATH, backPath, false);
 
-                    SqlConnectionStringBuilder tadbirConnectionStringBuilder2 = new SqlConnectionStringBuilder(connectionString);
-                    if (string.IsNullOrEmpty(CreateDBBackup(connection, tadbirConnectionStringBuilder2.InitialCatalog, backPath, false, out exceptionStr)))
+                    SqlConnectionStringBuilder sysConnectionStringBuilder = new SqlConnectionStringBuilder(connectionString);
+                    if (string.IsNullOrEmpty(CreateDBBackup(connection, sysConnectionStringBuilder.InitialCatalog, backPath, false, out exceptionStr)))
                     {
                         TadbirLogEvent(new EventLog()
                         {
@@ -1569,25 +1546,25 @@ namespace BaseServices
         /// <summary>
         /// Creates backup from specified database, then returns final backup path. Otherwise returns empty string
         /// </summary>
-        private string CreateDBBackup(SqlConnection conn, string DBName, string backPath, bool daily, out string exceptionStr)
+        private string CreateDBBackup(SqlConnection conn, string dbName, string backPath, bool daily, out string exceptionStr)
         {
             exceptionStr = "";
             try
             {
-                SqlCommand cmd = new SqlCommand($"DBCC SHRINKDATABASE({DBName}, TRUNCATEONLY )", conn);
+                SqlCommand cmd = new SqlCommand($"DBCC SHRINKDATABASE({dbName}, TRUNCATEONLY )", conn);
                 cmd.ExecuteNonQuery();
-                cmd = new SqlCommand($"DBCC SHRINKDATABASE({DBName}, 0 )", conn);
+                cmd = new SqlCommand($"DBCC SHRINKDATABASE({dbName}, 0 )", conn);
                 cmd.ExecuteNonQuery();
                 System.Globalization.PersianCalendar persianCalendarHelper = new System.Globalization.PersianCalendar();
                 string day = persianCalendarHelper.GetDayOfMonth(DateTime.Now).ToString();
                 day = day.Length == 1 ? "0" + day : day;
 
-                WorkSpace[] tadbirFlashLibWorkspaces = GetUserAccessibleWorkspaces(1, false, out exceptionStr);
-                if (tadbirFlashLibWorkspaces == null)
+                WorkSpace[] workspaces = GetUserAccessibleWorkspaces(MASTER_DBA_ID, false, out exceptionStr);
+                if (workspaces == null)
                 {
                     return "";
                 }
-                string uDBName = DBName.ToUpper();
+                string uDBName = dbName.ToUpper();
                 while (uDBName.IndexOf('\\') != -1)
                 {
                     uDBName = uDBName.Substring(uDBName.IndexOf('\\') + 1);
@@ -1597,13 +1574,13 @@ namespace BaseServices
                     uDBName = uDBName.Substring(0, uDBName.IndexOf('.'));
                 }
 
-                string bckPath = daily == true ? Path.Combine(backPath, uDBName + "_" + day + ".BAK") : Path.Combine(backPath, uDBName + ".BAK");
+                string backupFile = daily ? Path.Combine(backPath, uDBName + "_" + day + ".BAK") : Path.Combine(backPath, uDBName + ".BAK");
                 cmd = new SqlCommand($"BACKUP DATABASE [{uDBName}] TO DISK=@backupPath", conn);
                 cmd.Parameters.Add("@backupPath", SqlDbType.NVarChar);
-                cmd.Parameters["@backupPath"].Value = bckPath;
+                cmd.Parameters["@backupPath"].Value = backupFile;
                 cmd.CommandTimeout = 300;
                 cmd.ExecuteNonQuery();
-                return bckPath;
+                return backupFile;
             }
             catch (Exception ex)
             {
@@ -1732,22 +1709,22 @@ namespace BaseServices
         public TadbirUserSession AddUserSession(TadbirUserSession tadbirUserSession, out string exceptionStr)
         {
             exceptionStr = "";
-            var resuld = AddUserSessionAsync(tadbirUserSession).Result;
-            if (!string.IsNullOrEmpty(resuld.ExceptionString))
+            var result = AddUserSessionAsync(tadbirUserSession).Result;
+            if (!string.IsNullOrEmpty(result.ExceptionString))
             {
-                exceptionStr = resuld.ExceptionString;
+                exceptionStr = result.ExceptionString;
                 return null;
             }
             else
-                return resuld.Result;
+                return result.Result;
         }
         public bool UpdateSessionToken(Guid sessionId, string token, out string exceptionStr)
         {
             exceptionStr = "";
-            var resuld = UpdateSessionTokenAsync(sessionId, token).Result;
-            if (!string.IsNullOrEmpty(resuld.ExceptionString))
+            var result = UpdateSessionTokenAsync(sessionId, token).Result;
+            if (!string.IsNullOrEmpty(result.ExceptionString))
             {
-                exceptionStr = resuld.ExceptionString;
+                exceptionStr = result.ExceptionString;
                 return false;
             }
             else
@@ -1761,8 +1738,7 @@ namespace BaseServices
                 {
                     await connection.OpenAsync();
                     string query = $@"UPDATE __UserSession__  SET Token = @token WHERE Id = '{sessionId}'";
-                    IDbConnection idb = connection;
-                    await idb.ExecuteAsync(query, new { token = token ?? "" });
+                    await connection.ExecuteAsync(query, new { token = token ?? "" });
                     return new TadbirServiceResult<bool>(true);
                 }
             }
@@ -1775,14 +1751,14 @@ namespace BaseServices
         public bool UpdateSession(TadbirUserSession tadbirUserSession, out string exceptionStr)
         {
             exceptionStr = "";
-            var resuld = UpdateSessionAsync(tadbirUserSession).Result;
-            if (!string.IsNullOrEmpty(resuld.ExceptionString))
+            var result = UpdateSessionAsync(tadbirUserSession).Result;
+            if (!string.IsNullOrEmpty(result.ExceptionString))
             {
-                exceptionStr = resuld.ExceptionString;
+                exceptionStr = result.ExceptionString;
                 return false;
             }
             else
-                return resuld.Result;
+                return result.Result;
         }
         public async Task<TadbirServiceResult<bool>> UpdateSessionAsync(TadbirUserSession tadbirUserSession)
         {
@@ -1792,8 +1768,7 @@ namespace BaseServices
                 {
                     await connection.OpenAsync();
                     string query = $@"UPDATE __UserSession__ SET WSId = {tadbirUserSession.CurrentWorkspaceId}, FPId = {tadbirUserSession.CurrentFPId}  WHERE UserId = {tadbirUserSession.UserId} AND Id = '{tadbirUserSession.SessionId}'";
-                    IDbConnection idb = connection;
-                    await idb.ExecuteAsync(query);
+                    await connection.ExecuteAsync(query);
                     return new TadbirServiceResult<bool>(true);
                 }
             }
@@ -1831,8 +1806,7 @@ namespace BaseServices
                         Token = tadbirUserSession.Token ?? "",
                         Language = tadbirUserSession.Language ?? ""
                     };
-                    IDbConnection idb = connection;
-                    tadbirUserSession.SessionId = await idb.QuerySingleAsync<Guid>(query, parameters);
+                    tadbirUserSession.SessionId = await connection.QuerySingleAsync<Guid>(query, parameters);
                     return new TadbirServiceResult<TadbirUserSession>(tadbirUserSession);
                 }
             }
@@ -1849,7 +1823,6 @@ namespace BaseServices
                 using (SqlConnection connection = SysConnection)
                 {
                     connection.Open();
-                    IDbConnection idb = connection;
                     string query = @$"SELECT 
                           Id ,UserId ,IpAddress ,AppName ,LoginTime ,LastRenewal ,ValidUntil ,UserLoginMCheckSum ,Token ,ServiceAccess ,Language 
                           ,WSId ,FPId 
@@ -1857,8 +1830,7 @@ namespace BaseServices
 
                             WHERE UserId = {userid} AND Id = '{sessionId}'
                     ";
-                    var tadbirUserSession = idb.QuerySingleOrDefault<TadbirUserSession>(query);
-                    return tadbirUserSession;
+                    return connection.QuerySingleOrDefault<TadbirUserSession>(query);
                 }
             }
             catch (Exception ex)
@@ -1875,8 +1847,7 @@ namespace BaseServices
                 using (SqlConnection connection = SysConnection)
                 {
                     connection.Open();
-                    IDbConnection idb = connection;
-                    return idb.Query<WSWebMessaging>("SELECT * FROM __WSWebMessaging__").ToArray();
+                    return connection.Query<WSWebMessaging>("SELECT * FROM __WSWebMessaging__").ToArray();
                 }
             }
         }

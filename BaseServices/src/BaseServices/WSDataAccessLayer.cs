@@ -61,8 +61,7 @@ namespace BaseServices
             using SqlConnection connection = WorkspaceConnection(workspaceId);
             if (!IsWorkspaceAccessibleForUser(workspaceId, userId) || !SEC_GetRight(SubSystems.FISCAL_SYS, ACC_FORM.AF_FISCALPERIOD, AccessRightPos.VIEW_POS, userId))
                 return new FiscalPeriod[0];
-            IDbConnection idb = connection;
-            var fiscalPeriods = idb.Query<FiscalPeriod>("SELECT Id, Name, StartDate, EndDate FROM __FiscalPeriod__ ORDER BY StartDate").ToArray();
+            var fiscalPeriods = connection.Query<FiscalPeriod>("SELECT Id, Name, StartDate, EndDate FROM __FiscalPeriod__ ORDER BY StartDate").ToArray();
             foreach (var fp in fiscalPeriods)
                 fp.Name = _codepageService.fromTadbir(fp.Name);
             return fiscalPeriods;
@@ -74,8 +73,7 @@ namespace BaseServices
         public URMenu[] GetAvailableMenus(int workspaceId, int userId)
         {
             using SqlConnection connection = WorkspaceConnection(workspaceId);
-            IDbConnection idb = connection;
-            var menus = idb.Query<URMenu>("SELECT Id, Title FROM __URMenu__ ORDER BY Id").ToArray();
+            var menus = connection.Query<URMenu>("SELECT Id, Title FROM __URMenu__ ORDER BY Id").ToArray();
             foreach (var menu in menus)
                 menu.Title = _codepageService.fromTadbir(menu.Title);
             return menus.Where(menu => LoadMenu(workspaceId, menu.Id, userId).Any(item => item.ItemType == MenuItemType.URMIT_NORMAL)).ToArray();
@@ -88,10 +86,9 @@ namespace BaseServices
         public URMenuItem[] LoadMenu(int workspaceId, int menuId, int userId)
         {
             using SqlConnection connection = WorkspaceConnection(workspaceId);
-            IDbConnection idb = connection;
             if (!IsWorkspaceAccessibleForUser(workspaceId, userId))
                 return new URMenuItem[0];
-            var items = idb.Query<URMenuItem>("SELECT Id, ParentId, Title, ItemType, ReportId, SysId, FormId, AccessType FROM __URMenuItem__ WHERE MenuId = @menuId ORDER BY Id", new { menuId }).ToArray();
+            var items = connection.Query<URMenuItem>("SELECT Id, ParentId, Title, ItemType, ReportId, SysId, FormId, AccessType FROM __URMenuItem__ WHERE MenuId = @menuId ORDER BY Id", new { menuId }).ToArray();
             foreach (var item in items)
                 item.Title = _codepageService.fromTadbir(item.Title);
             return items.Where(item => item.ItemType != MenuItemType.URMIT_NORMAL || SEC_GetRight(item.SysId, item.FormId, (int)item.AccessType, userId)).ToArray();
@@ -147,7 +144,7 @@ namespace BaseServices
 
         public string QuickPrint(int workspaceId, int fpId, int userId, int reportId, string[] paramValues, string[] paramTexts, int[] columnWidths, string[] filterExpressions, string[] sortExpressions, out string exceptionStr) => throw new NotSupportedException();
 
-        public string[] ExaminParamValidators(int workspaceId, int reportId, ParamValidatorCallPoint callPoint, string[] paramValues, out string exceptionStr) => throw new NotSupportedException();
+        public string[] ExamineParamValidators(int workspaceId, int reportId, ParamValidatorCallPoint callPoint, string[] paramValues, out string exceptionStr) => throw new NotSupportedException();
 
         /// <summary>
         /// The user's value of the option in the workspace, defValue when the user has none; null on error.
@@ -158,8 +155,7 @@ namespace BaseServices
             try
             {
                 using SqlConnection connection = WorkspaceConnection(workspaceId);
-                IDbConnection idb = connection;
-                var value = idb.QueryFirstOrDefault<string>("SELECT OptionValue FROM __Option__ WHERE Id = @id AND UserId = @userId", new { id = (int)option, userId });
+                var value = connection.QueryFirstOrDefault<string>("SELECT OptionValue FROM __Option__ WHERE Id = @id AND UserId = @userId", new { id = (int)option, userId });
                 return value == null ? defValue ?? "" : _codepageService.fromTadbir(value);
             }
             catch (Exception ex)
@@ -201,8 +197,7 @@ namespace BaseServices
             try
             {
                 using SqlConnection connection = WorkspaceConnection(workspaceId);
-                IDbConnection idb = connection;
-                return idb.QueryFirstOrDefault<string>("SELECT DBVersion FROM __DBInfo__");
+                return connection.QueryFirstOrDefault<string>("SELECT DBVersion FROM __DBInfo__");
             }
             catch (Exception ex)
             {
@@ -218,14 +213,13 @@ namespace BaseServices
         /// <summary>
         /// Moves the workspace's web XML time stamp to now, so that clients reload what they cached before it.
         /// </summary>
-        public bool PushWebXMLDateTimeForeward(int workspaceId, out string exceptionStr)
+        public bool PushWebXmlDateTimeForward(int workspaceId, out string exceptionStr)
         {
             exceptionStr = "";
             try
             {
                 using SqlConnection connection = WorkspaceConnection(workspaceId);
-                IDbConnection idb = connection;
-                if (idb.Execute("UPDATE __DBInfo__ SET WebXmlDateTime = GETDATE()") > 0)
+                if (connection.Execute("UPDATE __DBInfo__ SET WebXmlDateTime = GETDATE()") > 0)
                     return true;
                 exceptionStr = "اطلاعات پایگاه داده\u200Cهای شرکت یافت نشد.";
             }

@@ -171,7 +171,7 @@ namespace BaseServices.Controllers
         [ProducesResponseType(401)]
         public IActionResult ForceCacheForewared(int workspace)
         {
-            var result = _wSDataAccessLayer.PushWebXMLDateTimeForeward(workspace, out string exceptionStr);
+            var result = _wSDataAccessLayer.PushWebXmlDateTimeForward(workspace, out string exceptionStr);
             if (!result && !string.IsNullOrEmpty(exceptionStr))
                 return BadRequest(exceptionStr);
             return new ObjectResult(result);
