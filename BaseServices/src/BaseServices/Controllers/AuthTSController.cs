@@ -42,10 +42,10 @@ namespace BaseServices.Controllers
         {
             try
             {
-                // 1. get remote ip address
+                // get remote ip address
                 string remoteIp = _accessor.HttpContext.Connection.RemoteIpAddress.ToString();
 
-                // 3. Authenticate user and getLogin service bit
+                // Authenticate user and getLogin service bit
                 var authRes = _sysDataAccessLayer.AuthenticateTSUser(loginModel, remoteIp);
                 if (authRes.Item1.Code != LanlafenAuthenticationResultCode.AuthenticationSuccess)
                     return BadRequest(new FailedLoginResponseModel()
@@ -54,10 +54,10 @@ namespace BaseServices.Controllers
                         lanlafenAuthenticationResult = _sysDataAccessLayer.GetAuthenticationResultMessage(authRes.Item1.Code, loginModel.Language),
                         additionalInformation = authRes.Item1.AdditionalErrorMessage
                     });
-                UserServiceLogin usl = authRes.Item2;
+                UserServiceLogin userServiceLogin = authRes.Item2;
 
-                // 4. Check user eligibility to login to TimeSheet
-                if (!_sysDataAccessLayer.IsAnyWorkspaceAccessibleForUser(usl.ugId))
+                // Check user eligibility to login to TimeSheet
+                if (!_sysDataAccessLayer.IsAnyWorkspaceAccessibleForUser(userServiceLogin.ugId))
                     return BadRequest(new FailedLoginResponseModel()
                     {
                         code = LanlafenAuthenticationResultCode.AuthenticationFailure,
@@ -65,9 +65,9 @@ namespace BaseServices.Controllers
                         additionalInformation = "کاربر به هیچ شرکتی دسترسی ندارد."
                     });
 
-                // 5. Get persId
+                // Get persId
                 string exceptionStr = "";
-                int persId = _authAccessLayer.GetPrsIdFromUgId(usl.ugId, out exceptionStr);
+                int persId = _authAccessLayer.GetPrsIdFromUgId(userServiceLogin.ugId, out exceptionStr);
                 if (persId == 0)
                 {
                     return BadRequest(new FailedLoginResponseModel()
@@ -78,11 +78,11 @@ namespace BaseServices.Controllers
                     });
                 }
 
-                // 6. Get personnel info
+                // Get personnel info
                 PersonnelInfo personnelInfo = _payrollAccessLayer.GetPersonnelInfo(persId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 
-                // 7. Check if login is from TimeSheert and the linked personnel is also a lanlafen desktop user as well
+                // Check if login is from TimeSheert and the linked personnel is also a lanlafen desktop user as well
                 if (!_authAccessLayer.IsLinkedToLanlafenDesktopUsers(persId) && loginModel.ClientAppName.Contains("تایم شیت"))
                 {
                     return BadRequest(new FailedLoginResponseModel()
@@ -93,7 +93,7 @@ namespace BaseServices.Controllers
                     });
                 }
 
-                // 8. Check if linked personnel is active
+                // Check if linked personnel is active
                 if (!_authAccessLayer.IsPersonnelActive(persId))
                 {
                     return BadRequest(new FailedLoginResponseModel()
@@ -104,47 +104,47 @@ namespace BaseServices.Controllers
                     });
                 }
 
-                // 9. Create session id
+                // Create session id
                 Guid sessionId = _authAccessLayer.GetNextSessionId(personnelInfo.Id, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest("_payrollAccessLayer.GetNextSessionId : " + exceptionStr);
                 if (sessionId == Guid.Empty) return BadRequest("_payrollAccessLayer.GetNextSessionId: error finding a new session id");
 
-                // 10. Add user session
+                // Add user session
                 TadbirUserSession userSession = new TadbirUserSession()
                 {
-                    UserId = usl.ugId,
+                    UserId = userServiceLogin.ugId,
                     AppName = loginModel.ClientAppName,
                     IpAddress = remoteIp,
                     LoginTime = DateTime.Now,
                     LastRenewal = DateTime.Now,
-                    ValidUntil = DateTime.Now + TimeSpan.FromSeconds((double)30 * 24 * 3600),
-                    UserLoginMCheckSum = usl.MCheckSum,
+                    ValidUntil = DateTime.Now + TimeSpan.FromSeconds(30 * 24 * 3600),
+                    UserLoginMCheckSum = userServiceLogin.MCheckSum,
                     Token = "",
                     ServiceAccessType = loginModel.ServiceAccessType,
                     Language = loginModel.Language,
-                    CurrentWorkspaceId = usl.LastWorkspaceId,
-                    CurrentFPId = usl.LastFPId,
+                    CurrentWorkspaceId = userServiceLogin.LastWorkspaceId,
+                    CurrentFPId = userServiceLogin.LastFPId,
                     PersonnelId = personnelInfo.Id,
                     SessionId = sessionId
                 };
                 userSession = _sysDataAccessLayer.AddUserSession(userSession, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 
-                // 12. Generate user Token
-                string token = _tokenService.GenerateToken(persId, usl, userSession.SessionId, (int)userSession.ServiceAccessType);
+                // Generate user Token
+                string token = _tokenService.GenerateToken(persId, userServiceLogin, userSession.SessionId, (int)userSession.ServiceAccessType);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 
-                // 13. Update token on db
+                // Update token on db
                 _sysDataAccessLayer.UpdateSessionToken(userSession.SessionId, token, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
                 userSession.Token = token;
 
-                // 14. The same session in __PayrollSession__, where changepassword, logmeout, events and the pay endpoints look
+                // The same session in __PayrollSession__, where changepassword, logmeout, events and the pay endpoints look
                 _authAccessLayer.AddSession(new PayrollSession() { PersonnelId = personnelInfo.Id, SessionId = userSession.SessionId, IpAddress = remoteIp, AppName = loginModel.ClientAppName,
                     LoginTime = userSession.LoginTime, LastRenewal = userSession.LastRenewal, ValidUntil = userSession.ValidUntil, Token = token, Language = loginModel.Language }, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
-                // 15. log the personnel's login where the events list reads it, as logmeout logs the logout
-                _sysDataAccessLayer.TadbirLogEvent(new EventLog() { UserId = 1, WSId = _authAccessLayer.WorkspaceId, SubSystem = 100, FormId = -1, ObjId = personnelInfo.Id,
+                // log the personnel's login where the events list reads it, as logmeout logs the logout
+                _sysDataAccessLayer.TadbirLogEvent(new EventLog() { UserId = AdoAccessLayer.MASTER_DBA_ID, WSId = _authAccessLayer.WorkspaceId, SubSystem = (int)SubSystems.PAYROLL_SYS, FormId = -1, ObjId = personnelInfo.Id,
                     ObjNo = personnelInfo.Code.ToString(), EventId = LanlafenEventLogType.ET_PERSONNEL_LOGIN, EventDate = DateTime.Now, EventTime = DateTime.Now,
                     EDesc = _codepageService.toTadbir(string.Format("ورود پرسنل به سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}",
                         personnelInfo.Code, personnelInfo.Name, personnelInfo.Family, remoteIp, loginModel.ClientAppName)) });
@@ -193,43 +193,43 @@ namespace BaseServices.Controllers
                 if (lanlafenUserSessionModel == null)
                     return BadRequest("lanlafenUserSessionModel == null");
 
-                // 1. Get expired user session
+                // Get expired user session
                 string exceptionStr = "";
                 TadbirUserSession userSession = _sysDataAccessLayer.GetUserSession(lanlafenUserSessionModel.UserId, lanlafenUserSessionModel.SessionId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
                 if (userSession == null) return BadRequest("userSession == null");
 
-                // 2. Remove expired user session
+                // Remove expired user session
                 _sysDataAccessLayer.RemoveUserSession(userSession, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 
-                // 3. Get user service login status, if user service login status changed, then abort
+                // Get user service login status, if user service login status changed, then abort
                 UserServiceLogin userServiceLogin = _sysDataAccessLayer.GetUserServiceLogin(lanlafenUserSessionModel.UserId);
                 if (userServiceLogin.MCheckSum != userSession.UserLoginMCheckSum)
                     return BadRequest("اطلاعات اساسی کاربر تغییر کرده است");
 
-                // 4. Renew user token
+                // Renew user token
                 string renewedToken = _tokenService.RegenerateToken(userSession.Token, out exceptionStr);
                 if (renewedToken == null)
                     return BadRequest("تولید مجدد رمز کاربر با خطا مواجه شد. " + exceptionStr);
 
-                // 5. Renew user session
+                // Renew user session
                 userSession.IpAddress = _accessor.HttpContext.Connection.RemoteIpAddress.ToString();
                 userSession.Token = renewedToken;
                 userSession.LastRenewal = DateTime.Now;
-                userSession.ValidUntil = DateTime.Now + TimeSpan.FromSeconds((double)30 * 24 * 3600);
+                userSession.ValidUntil = DateTime.Now + TimeSpan.FromSeconds(30 * 24 * 3600);
                 userSession = _sysDataAccessLayer.AddUserSession(userSession, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
                 if (userSession == null) return BadRequest("userSession = _sysDataAccessLayer.AddUserSession(userSession, out exceptionStr) failed");
 
-                // 6. Log user relogin
+                // Log user relogin
                 _sysDataAccessLayer.LogUserSessionRenewal(userServiceLogin, userSession.IpAddress, out exceptionStr);
 
                 int persId = _authAccessLayer.GetPrsIdFromUgId(lanlafenUserSessionModel.UserId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
                 if (persId == 0) return BadRequest("کاربر تدبیر مورد نظر به پرسنلی متصل نیست. لطفا با واحد اداری تماس حاصل فرمایید.");
 
-                // 7. Get personnel info
+                // Get personnel info
                 PersonnelInfo personnelInfo = _payrollAccessLayer.GetPersonnelInfo(persId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 
@@ -269,11 +269,11 @@ namespace BaseServices.Controllers
             {
                 if (passwordModel == null) return BadRequest("passwordModel == null");
 
-                // 1. Get userId and sessionId from Http User
+                // Get userId and sessionId from Http User
                 int persId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "PersonnelId").Value);
                 Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
-                // 2. Get session
+                // Get session
                 string exceptionStr = "";
                 var session = _authAccessLayer.GetSession(persId, sessionId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest("_payrollAccessLayer.GetSession : " + exceptionStr);
@@ -297,39 +297,39 @@ namespace BaseServices.Controllers
         {
             try
             {
-                // 1. Get userId and sessionId from Http User
+                // Get userId and sessionId from Http User
                 int persId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "PersonnelId").Value);
                 Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
-                // 2. Get session
+                // Get session
                 string exceptionStr = "";
                 var session = _authAccessLayer.GetSession(persId, sessionId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest("_payrollAccessLayer.GetSession : " + exceptionStr);
                 if (session == null) return BadRequest("session == null");
 
-                // 3. Delete session
-                bool res = _authAccessLayer.DeleteSession(session, out exceptionStr);
+                // Delete session
+                bool deleted = _authAccessLayer.DeleteSession(session, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 
-                // 3. log logout
+                // log logout
                 PersonnelInfo persInfo = _payrollAccessLayer.GetPersonnelInfo(session.PersonnelId, out exceptionStr);
                 if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest("_payrollAccessLayer.GetPersonnelInfo: " + exceptionStr);
 
                 string remoteIp = _accessor.HttpContext.Connection.RemoteIpAddress.ToString();
-                if (res)
+                if (deleted)
                 {
-                    var codePage = _codepageService.toTadbir(string.Format("خروج پرسنل از سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}",
+                    var eventDescription = _codepageService.toTadbir(string.Format("خروج پرسنل از سیستم شماره: {0} نام: {1} نام خانوادگی: {2} - نشانی:{3} - برنامه: {4}",
                         persInfo.Code, persInfo.Name, persInfo.Family, remoteIp, session.AppName));
                     var evLog = new EventLog()
                     {
-                        UserId = 1,
+                        UserId = AdoAccessLayer.MASTER_DBA_ID,
                         WSId = _authAccessLayer.WorkspaceId,
-                        SubSystem = 100,
+                        SubSystem = (int)SubSystems.PAYROLL_SYS,
                         FormId = -1,
                         ObjId = persInfo.Id,
                         ObjNo = persInfo.Code.ToString(),
                         EventId = LanlafenEventLogType.ET_PERSONNEL_LOGOUT,
-                        EDesc = codePage,
+                        EDesc = eventDescription,
                         EventDate = DateTime.Now,
                         EventTime = DateTime.Now,
                         LVal = 0,
@@ -351,20 +351,20 @@ namespace BaseServices.Controllers
         [ProducesResponseType(typeof(PaystubEventModel[]), 200), ProducesResponseType(401)]
         public IActionResult Get(int limit = -1)
         {
-            // 1. Get userId and sessionId from Http User
+            // Get userId and sessionId from Http User
             int persId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "PersonnelId").Value);
             Guid sessionId = new Guid(User.Claims.FirstOrDefault(c => c.Type == "SessionId").Value);
 
-            // 2. Get session
+            // Get session
             string exceptionStr = "";
             var session = _authAccessLayer.GetSession(persId, sessionId, out exceptionStr);
             if (!string.IsNullOrEmpty(exceptionStr) || session == null) return Unauthorized();
 
-            // 3. Get personnel info
+            // Get personnel info
             PersonnelInfo personnelInfo = _payrollAccessLayer.GetPersonnelInfo(persId, out exceptionStr);
             if (personnelInfo == null) return BadRequest(exceptionStr);
 
-            // 4. Get personnel events
+            // Get personnel events
             PaystubEventModel[] events = _authAccessLayer.GetPersonnelEvents(personnelInfo.Code.ToString(), limit, out exceptionStr);
             if (!string.IsNullOrEmpty(exceptionStr)) return BadRequest(exceptionStr);
 

@@ -86,7 +86,7 @@ namespace BaseServices.Controllers
                 }
                 catch (IOException)
                 {
-                    counter = counter + 1;
+                    counter++;
                     // The pause blocks the request thread, so each slow PDF ties up one worker for
                     // up to the full retry window.
                     Thread.Sleep(100);
@@ -134,7 +134,7 @@ namespace BaseServices.Controllers
                 }
                 catch (IOException)
                 {
-                    counter = counter + 1;
+                    counter++;
                     Thread.Sleep(100);
                     continue;
                 }
@@ -536,10 +536,9 @@ namespace BaseServices.Controllers
             if (!_payrollAccessLayer.IsPersonnelActive(personnelId))
                 return Unauthorized();
 
-            bool result = false;
             // The bool is returned as the body. false with an empty errMsg is still a 200 whose
             // body is false.
-            result = _payrollAccessLayer.DeleteTimesheet(personnelId, selectedTimesheet, wsId, out errMsg);
+            bool result = _payrollAccessLayer.DeleteTimesheet(personnelId, selectedTimesheet, wsId, out errMsg);
 
             if (!string.IsNullOrEmpty(errMsg))
             {
@@ -569,10 +568,9 @@ namespace BaseServices.Controllers
             if (!_payrollAccessLayer.IsPersonnelActive(personnelId))
                 return Unauthorized();
 
-            bool result = false;
             // As with delete, the client must read the bool body, because a false result with no
             // message does not become an error status.
-            result = _payrollAccessLayer.UpdateTimesheet(personnelId, tsApply, out errMsg);
+            bool result = _payrollAccessLayer.UpdateTimesheet(personnelId, tsApply, out errMsg);
 
             if (!string.IsNullOrEmpty(errMsg))
             {
@@ -661,7 +659,7 @@ namespace BaseServices.Controllers
 
             // The insert result is not sent back. Success returns 200 with an empty body, and only
             // a non-empty errMsg produces an error.
-            bool result = _payrollAccessLayer.InsertTSApply(personnelId, tsApply, out errMsg);
+            _payrollAccessLayer.InsertTSApply(personnelId, tsApply, out errMsg);
             if (!string.IsNullOrEmpty(errMsg))
             {
                 if (errMsg == "403")
@@ -749,7 +747,7 @@ namespace BaseServices.Controllers
 
             // The caller's personnel id goes with the confirm request, so the data layer can
             // decide whether this person may confirm. A "403" from it becomes status 403.
-            bool result = _payrollAccessLayer.TSConfirm(tsConfirmParams, personnelId, out errMsg);
+            _payrollAccessLayer.TSConfirm(tsConfirmParams, personnelId, out errMsg);
             if (!string.IsNullOrEmpty(errMsg))
             {
                 if (errMsg == "403")

@@ -17,7 +17,7 @@ namespace BaseServices.Controllers
     {
         private const float MinDbVersion = 9.9f;
         private readonly ISysDataAccessLayer _sysDataAccessLayer;
-        private readonly IWSDataAccessLayer _wSDataAccessLayer;
+        private readonly IWSDataAccessLayer _wsDataAccessLayer;
 
         [HttpGet]
         [Authorize]
@@ -48,10 +48,10 @@ namespace BaseServices.Controllers
             {
                 var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
 
-                var session = _sysDataAccessLayer.GetUserSession(userId, selwsParams.SessionId, out string s);
+                var session = _sysDataAccessLayer.GetUserSession(userId, selwsParams.SessionId, out string exceptionStr);
 
-                if (!string.IsNullOrEmpty(s))
-                    return BadRequest(s);
+                if (!string.IsNullOrEmpty(exceptionStr))
+                    return BadRequest(exceptionStr);
 
                 if (session == null)
                     return BadRequest("اطلاعات جلسه کاربر یافت نشد.");
@@ -59,20 +59,20 @@ namespace BaseServices.Controllers
                 if (!_sysDataAccessLayer.IsWorkspaceAccessibleForUser(selwsParams.WorkspaceId, userId))
                     return BadRequest("کاربر جاری به شرکت مورد نظر دسترسی ندارد.");
 
-                var workSpace = _sysDataAccessLayer.GetWorkspaceInfo(selwsParams.WorkspaceId, out s);
+                var workSpace = _sysDataAccessLayer.GetWorkspaceInfo(selwsParams.WorkspaceId, out exceptionStr);
 
                 if (workSpace == null)
-                    return BadRequest("اطلاعاتی برای شرکت با شناسه ارسالی وجود ندارد. " + s);
+                    return BadRequest("اطلاعاتی برای شرکت با شناسه ارسالی وجود ندارد. " + exceptionStr);
 
                 //Check database version to be compatible with Web server
-                var dbVersion = _wSDataAccessLayer.GetDatabaseVersion(selwsParams.WorkspaceId, out s);
-                if (!string.IsNullOrWhiteSpace(s))
+                var dbVersion = _wsDataAccessLayer.GetDatabaseVersion(selwsParams.WorkspaceId, out exceptionStr);
+                if (!string.IsNullOrWhiteSpace(exceptionStr))
                 {
-                    return BadRequest($"خطا در استخراج اطلاعات نسخه پایگاه داده\u200Cها.  {s}");
+                    return BadRequest($"خطا در استخراج اطلاعات نسخه پایگاه داده\u200Cها.  {exceptionStr}");
                 }
                 if (!float.TryParse(dbVersion, out var version))
                 {
-                    return BadRequest($"خطا در تبدیل اطلاعات نسخه پایگاه داده\u200Cها.  {s}");
+                    return BadRequest($"خطا در تبدیل اطلاعات نسخه پایگاه داده\u200Cها.  {exceptionStr}");
                 }
                 if (version < MinDbVersion)
                 {
@@ -84,18 +84,18 @@ namespace BaseServices.Controllers
                 int newFPId = selwsParams.FpId;
                 if (newFPId == 0)
                 {
-                    newFPId = _wSDataAccessLayer.GetLastAccessibleFPIdForUser(selwsParams.WorkspaceId, userId);
+                    newFPId = _wsDataAccessLayer.GetLastAccessibleFPIdForUser(selwsParams.WorkspaceId, userId);
                 }
 
-                if (!_wSDataAccessLayer.IsFiscalPeriodAccessibleForUser(selwsParams.WorkspaceId, newFPId, userId))
+                if (!_wsDataAccessLayer.IsFiscalPeriodAccessibleForUser(selwsParams.WorkspaceId, newFPId, userId))
                     return BadRequest("دوره مالی انتخاب شده برای کاربر جاری در دسترس نیست.");
 
                 session.CurrentWorkspaceId = selwsParams.WorkspaceId;
                 session.CurrentFPId = newFPId;
-                _sysDataAccessLayer.UpdateSession(session, out s);
+                _sysDataAccessLayer.UpdateSession(session, out exceptionStr);
 
-                if (!string.IsNullOrEmpty(s))
-                    return BadRequest(s);
+                if (!string.IsNullOrEmpty(exceptionStr))
+                    return BadRequest(exceptionStr);
 
                 _sysDataAccessLayer.UpdateUserServiceLoginLastWorkspaceInfo(userId, WorkspaceType.Access, workSpace.MdbPath1, newFPId);
 
@@ -119,21 +119,21 @@ namespace BaseServices.Controllers
             try
             {
                 //Check database version to be compatible with Web server
-                var dbVersion = _wSDataAccessLayer.GetDatabaseVersion(workspaceId, out string s);
-                if (!string.IsNullOrWhiteSpace(s))
+                var dbVersion = _wsDataAccessLayer.GetDatabaseVersion(workspaceId, out string exceptionStr);
+                if (!string.IsNullOrWhiteSpace(exceptionStr))
                 {
-                    return BadRequest($"خطا در استخراج اطلاعات نسخه پایگاه داده\u200Cها.  {s}");
+                    return BadRequest($"خطا در استخراج اطلاعات نسخه پایگاه داده\u200Cها.  {exceptionStr}");
                 }
                 if (!float.TryParse(dbVersion, out var version))
                 {
-                    return BadRequest($"خطا در تبدیل اطلاعات نسخه پایگاه داده\u200Cها.  {s}");
+                    return BadRequest($"خطا در تبدیل اطلاعات نسخه پایگاه داده\u200Cها.  {exceptionStr}");
                 }
                 if (version < MinDbVersion)
                 {
                     return BadRequest($"نگارش پایگاه داده\u200Cها می\u200Cبایست حداقل {MinDbVersion} باشد. نگارش جاری :{dbVersion}");
                 }
 
-                return new ObjectResult(_wSDataAccessLayer.GetUserAccessibleFiscalPeriods(workspaceId, int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value)));
+                return new ObjectResult(_wsDataAccessLayer.GetUserAccessibleFiscalPeriods(workspaceId, int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value)));
             }
             catch (Exception ex)
             {
@@ -152,7 +152,7 @@ namespace BaseServices.Controllers
         {
             try
             {
-                return new ObjectResult(_wSDataAccessLayer.GetAvailableMenus(
+                return new ObjectResult(_wsDataAccessLayer.GetAvailableMenus(
                     workspaceId,
                     int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value)));
             }
@@ -169,9 +169,9 @@ namespace BaseServices.Controllers
         [ProducesResponseType(200, Type = typeof(bool))]
         [ProducesResponseType(400, Type = typeof(string))]
         [ProducesResponseType(401)]
-        public IActionResult ForceCacheForewared(int workspace)
+        public IActionResult ForceCacheForward(int workspace)
         {
-            var result = _wSDataAccessLayer.PushWebXmlDateTimeForward(workspace, out string exceptionStr);
+            var result = _wsDataAccessLayer.PushWebXmlDateTimeForward(workspace, out string exceptionStr);
             if (!result && !string.IsNullOrEmpty(exceptionStr))
                 return BadRequest(exceptionStr);
             return new ObjectResult(result);
@@ -190,17 +190,15 @@ namespace BaseServices.Controllers
             {
                 var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
 
-                var session = _sysDataAccessLayer.GetUserSession(userId, sessionId, out string s);
+                var session = _sysDataAccessLayer.GetUserSession(userId, sessionId, out string exceptionStr);
 
-                if (!string.IsNullOrEmpty(s))
-                    return BadRequest(s);
+                if (!string.IsNullOrEmpty(exceptionStr))
+                    return BadRequest(exceptionStr);
 
                 if (session == null)
                     return BadRequest("اطلاعات جلسه کاربر یافت نشد.");
 
-                var data = _wSDataAccessLayer.LoadMenu(workspaceId, menuId, userId);
-
-                return new ObjectResult(data);
+                return new ObjectResult(_wsDataAccessLayer.LoadMenu(workspaceId, menuId, userId));
             }
             catch (Exception ex)
             {
@@ -218,7 +216,7 @@ namespace BaseServices.Controllers
         public IActionResult GetOption(int workspaceId, LanlafenOption option, string defValue)
         {
             var userId = int.Parse(User.Claims.FirstOrDefault(c => c.Type == "LanlafenUserId").Value);
-            var result = _wSDataAccessLayer.GetOption(workspaceId, userId, option, defValue, out string exceptionStr);
+            var result = _wsDataAccessLayer.GetOption(workspaceId, userId, option, defValue, out string exceptionStr);
             if (result == null)
                 return BadRequest(exceptionStr);
             return new ObjectResult(result);
@@ -263,10 +261,10 @@ namespace BaseServices.Controllers
         [SwaggerOperation(Tags = new[] { "Workspace API" })]
         public IActionResult KeepAlive() => Ok(true);
 
-        public TadbirWorkspaceController(ISysDataAccessLayer sysDataAccessLayer, IWSDataAccessLayer wSDataAccessLayer)
+        public TadbirWorkspaceController(ISysDataAccessLayer sysDataAccessLayer, IWSDataAccessLayer wsDataAccessLayer)
         {
             _sysDataAccessLayer = sysDataAccessLayer;
-            _wSDataAccessLayer = wSDataAccessLayer;
+            _wsDataAccessLayer = wsDataAccessLayer;
         }
     }
 }
