@@ -144,8 +144,8 @@ namespace PayrollServices
                         sqlText = $"SELECT [BackPayDate] AS [PayDate] FROM {payRecordTable} WHERE PrsId = {personnelId} AND Code = {actualCode}";
                         // QueryFirst throws when no row matches. The catch block turns that into
                         // an exception string, not a null date.
-                        var bpd = connection.QueryFirst<DateTime>(sqlText);
-                        persianBackPayDate = $"{persianCalendar.GetYear(bpd):D4}/{persianCalendar.GetMonth(bpd):D2}/{persianCalendar.GetDayOfMonth(bpd):D2}";
+                        var backPayDate = connection.QueryFirst<DateTime>(sqlText);
+                        persianBackPayDate = $"{persianCalendar.GetYear(backPayDate):D4}/{persianCalendar.GetMonth(backPayDate):D2}/{persianCalendar.GetDayOfMonth(backPayDate):D2}";
                     }
                 }
                 catch (Exception ex)
@@ -169,7 +169,7 @@ namespace PayrollServices
 
             // WorkspaceId runs its own query on the system connection each time it is read. Here
             // it is read twice.
-            return _printService.PrintReport(1, WorkspaceId, GetCurrentAccessibleFPIdForUser(WorkspaceId, 1), 100, _codepageService.fromTadbir(report),
+            return _printService.PrintReport(MASTER_DBA_ID, WorkspaceId, GetCurrentAccessibleFPIdForUser(WorkspaceId, MASTER_DBA_ID), (int)SubSystems.PAYROLL_SYS, _codepageService.fromTadbir(report),
                 paramTypes, paramValues, new string[0], new string[0], "",
                 true, variantGroupId, out exceptionStr);
         }
@@ -230,7 +230,7 @@ namespace PayrollServices
             if (!string.IsNullOrEmpty(exceptionStr))
                 return null;
 
-            return _printService.PrintReport(1, WorkspaceId, GetCurrentAccessibleFPIdForUser(WorkspaceId, 1), 100, _codepageService.fromTadbir(report),
+            return _printService.PrintReport(MASTER_DBA_ID, WorkspaceId, GetCurrentAccessibleFPIdForUser(WorkspaceId, MASTER_DBA_ID), (int)SubSystems.PAYROLL_SYS, _codepageService.fromTadbir(report),
                 paramTypes, paramValues, new string[0], new string[0], "",
                 true, variantGroupId, out exceptionStr);
         }
@@ -353,19 +353,19 @@ namespace PayrollServices
                 $"(SELECT Name FROM [__General__] WHERE Code=[__PrsFamily__].Sex) AS [Sex]," +
                 $"(SELECT Name FROM [__General__] WHERE Code=[__PrsFamily__].Education) AS [Education]," +
                 "Takafol,Aoulad,BirthDate, FDesc, Shenasnameh, NationalCod " + $" FROM __PrsFamily__ WHERE Id > 0 AND PrsId = {PersonnelId} ORDER BY Id";
-                var fmilyMembers = new List<MinoTo.PrsFamily>(connection.Query<MinoTo.PrsFamily>(querySql));
-                foreach (var fmilyMember in fmilyMembers)
+                var familyMembers = new List<MinoTo.PrsFamily>(connection.Query<MinoTo.PrsFamily>(querySql));
+                foreach (var familyMember in familyMembers)
                 {
-                    fmilyMember.Name = _codepageService.fromTadbir(fmilyMember.Name);
-                    fmilyMember.Family = _codepageService.fromTadbir(fmilyMember.Family);
-                    fmilyMember.Relation = _codepageService.fromTadbir(fmilyMember.Relation);
-                    fmilyMember.Sex = _codepageService.fromTadbir(fmilyMember.Sex);
-                    fmilyMember.Education = _codepageService.fromTadbir(fmilyMember.Education);
-                    fmilyMember.FDesc = _codepageService.fromTadbir(fmilyMember.FDesc);
-                    fmilyMember.Shenasnameh = _codepageService.fromTadbir(fmilyMember.Shenasnameh);
-                    fmilyMember.NationalCod = _codepageService.fromTadbir(fmilyMember.NationalCod);
+                    familyMember.Name = _codepageService.fromTadbir(familyMember.Name);
+                    familyMember.Family = _codepageService.fromTadbir(familyMember.Family);
+                    familyMember.Relation = _codepageService.fromTadbir(familyMember.Relation);
+                    familyMember.Sex = _codepageService.fromTadbir(familyMember.Sex);
+                    familyMember.Education = _codepageService.fromTadbir(familyMember.Education);
+                    familyMember.FDesc = _codepageService.fromTadbir(familyMember.FDesc);
+                    familyMember.Shenasnameh = _codepageService.fromTadbir(familyMember.Shenasnameh);
+                    familyMember.NationalCod = _codepageService.fromTadbir(familyMember.NationalCod);
                 }
-                personnel.FamilyMembers = fmilyMembers.ToArray();
+                personnel.FamilyMembers = familyMembers.ToArray();
 
                 // LRes is shown as a course-type label. Any value other than 1 or 2 falls into the
                 // third label. The labels are Unicode already; only the stored fields pass through
@@ -431,7 +431,7 @@ namespace PayrollServices
             exception = "";
             try
             {
-                string sql = String.Format($"SELECT Id FROM __Personnel__ WHERE Code = {personnelCode}");
+                string sql = $"SELECT Id FROM __Personnel__ WHERE Code = {personnelCode}";
                 // Returns 0 when no personnel has the code. A duplicate code makes
                 // QuerySingleOrDefault throw, which is also reported as 0 together with the
                 // exception text.
