@@ -27,35 +27,34 @@ namespace PayrollServices
             exception = "";
             try 
             {
-                IDbConnection db = connection;
                 // These defaults are only read by the back-pay query; the regular-pay query never
                 // uses them.
-                DateTime BCDate = DateTime.Now, BPDate = DateTime.Now;
+                DateTime backPayDate = DateTime.Now, backPayCalcDate = DateTime.Now;
                 string sqlQuery;
                 if (backPay)
                 {
                     // The sign of paymentCode is a flag, not part of the key. For example, -15 and
                     // 15 both read row 15, but -15 then uses BackPayCalcDate as both dates.
-                    int absPC = paymentCode < 0 ? -paymentCode : paymentCode;
+                    int absPaymentCode = paymentCode < 0 ? -paymentCode : paymentCode;
                     // QueryFirst throws when no row has this Code, so an unknown code ends in the
                     // catch below.
-                    BCDate = db.QueryFirst<DateTime>($"SELECT BackPayDate FROM __PayEmpBackPay__ WHERE Code = {absPC}");
-                    BPDate = db.QueryFirst<DateTime>($"SELECT BackPayCalcDate FROM __PayEmpBackPay__ WHERE Code = {absPC}");
-                    // With a negative code, BCDate equals BPDate. The filter then matches rows
+                    backPayDate = connection.QueryFirst<DateTime>($"SELECT BackPayDate FROM __PayEmpBackPay__ WHERE Code = {absPaymentCode}");
+                    backPayCalcDate = connection.QueryFirst<DateTime>($"SELECT BackPayCalcDate FROM __PayEmpBackPay__ WHERE Code = {absPaymentCode}");
+                    // With a negative code, backPayDate equals backPayCalcDate. The filter then matches rows
                     // whose BackPayDate or BackPayCalcDate equals the calc date.
                     if (paymentCode < 0)
-                        BCDate = BPDate;
+                        backPayDate = backPayCalcDate;
                 }
                     
                 // Rows from every back-pay record of this person with the same date pair are
-                // summed per factor, not just row absPC. The first half returns FType 1/7 with
+                // summed per factor, not just row absPaymentCode. The first half returns FType 1/7 with
                 // UnitName '0'. The second half returns FType 2/8/6 with a negated Value and
                 // UnitName '1'. ORDER BY UnitName therefore lists all '0' rows before all '1'
                 // rows. Callers tell the two groups apart by UnitName.
-                sqlQuery = backPay ? "SELECT (SELECT Name FROM __PayFactors__ WHERE Id=[__PayEmpBackPayDetails__].FactorId) AS [Name],Sum([__PayEmpBackPayDetails__].FactorValue) AS [Value],0 AS [Kosoor] ,0 AS [Code] ,'0' AS [UnitName] FROM __PayEmpBackPayDetails__ WHERE [__PayEmpBackPayDetails__].EmpPayCode IN " + $"(SELECT Code FROM __PayEmpBackPay__ WHERE PrsId={PersonnelId} AND" + $"((BackPayDate='{BCDate:yyyy-MM-dd}' OR BackPayCalcDate='{BCDate:yyyy-MM-dd}' ) AND  BackPayCalcDate='{BPDate:yyyy-MM-dd}')"+")"
+                sqlQuery = backPay ? "SELECT (SELECT Name FROM __PayFactors__ WHERE Id=[__PayEmpBackPayDetails__].FactorId) AS [Name],Sum([__PayEmpBackPayDetails__].FactorValue) AS [Value],0 AS [Kosoor] ,0 AS [Code] ,'0' AS [UnitName] FROM __PayEmpBackPayDetails__ WHERE [__PayEmpBackPayDetails__].EmpPayCode IN " + $"(SELECT Code FROM __PayEmpBackPay__ WHERE PrsId={PersonnelId} AND" + $"((BackPayDate='{backPayDate:yyyy-MM-dd}' OR BackPayCalcDate='{backPayDate:yyyy-MM-dd}' ) AND  BackPayCalcDate='{backPayCalcDate:yyyy-MM-dd}')"+")"
                                             + " AND FType<>4 AND (FType=1 OR FType=7) GROUP BY [__PayEmpBackPayDetails__].FactorId " + Environment.NewLine + 
                                             "UNION ALL SELECT (SELECT Name FROM __PayFactors__ WHERE Id=[__PayEmpBackPayDetails__].FactorId) AS [Name],-Sum([__PayEmpBackPayDetails__].FactorValue) AS [Value],-Sum([__PayEmpBackPayDetails__].FactorValue) AS [Kosoor] ,0 AS [Code] ,'1' AS [UnitName] FROM __PayEmpBackPayDetails__ WHERE [__PayEmpBackPayDetails__].EmpPayCode IN " + 
-                                            $"(SELECT Code FROM __PayEmpBackPay__ WHERE PrsId={PersonnelId} AND" + $"((BackPayDate='{BCDate:yyyy-MM-dd}' OR BackPayCalcDate='{BCDate:yyyy-MM-dd}' ) AND  BackPayCalcDate='{BPDate:yyyy-MM-dd}')" + ")" +
+                                            $"(SELECT Code FROM __PayEmpBackPay__ WHERE PrsId={PersonnelId} AND" + $"((BackPayDate='{backPayDate:yyyy-MM-dd}' OR BackPayCalcDate='{backPayDate:yyyy-MM-dd}' ) AND  BackPayCalcDate='{backPayCalcDate:yyyy-MM-dd}')" + ")" +
                                             "   AND FType<>4 AND ( FType=2 OR FType=8 OR FType=6)GROUP BY [__PayEmpBackPayDetails__].FactorId " +
                                             " ORDER BY  [UnitName], [Kosoor], [Code]" 
                                         : 
@@ -75,8 +74,8 @@ namespace PayrollServices
 
                 // Dapper maps columns to NameDoubleValueModel by alias. Renaming Name, Value,
                 // Kosoor, Code or UnitName in the SQL breaks the mapping.
-                NameDoubleValueModel[] result = db.Query<NameDoubleValueModel>(sqlQuery).ToArray();
-                System.Collections.Generic.List<NameDoubleValueModel> details = new System.Collections.Generic.List<NameDoubleValueModel>();
+                NameDoubleValueModel[] result = connection.Query<NameDoubleValueModel>(sqlQuery).ToArray();
+                List<NameDoubleValueModel> details = new List<NameDoubleValueModel>();
                 foreach (var r in result)
                 {
                     // Names are stored in a legacy code page and must be converted before display.
@@ -84,8 +83,7 @@ namespace PayrollServices
                     r.Name = _codepageService.fromTadbir(r.Name);
                     details.Add(r);
                 }
-                NameDoubleValueModel[] res = details.ToArray();
-                return res;
+                return details.ToArray();
             }
             catch (Exception e)
             {
@@ -103,14 +101,13 @@ namespace PayrollServices
             exception = "";
             try
             {
-                IDbConnection db = connection;
-                System.Collections.Generic.List<NameDoubleValueModel> details = new System.Collections.Generic.List<NameDoubleValueModel>();
+                List<NameDoubleValueModel> details = new List<NameDoubleValueModel>();
                 
                 var sqlQuery = 
                     $"SELECT Code FROM __PayEmpKarkard__ WHERE PrsId = {PersonnelId} AND KarkardDate = '{date:yyyy-MM-dd}'";
                 // Gives null when the person has no record for that date. The method then returns
                 // an empty array, not null.
-                var empKarkardCode = db.QueryFirstOrDefault<int?>(sqlQuery);
+                var empKarkardCode = connection.QueryFirstOrDefault<int?>(sqlQuery);
                 if (empKarkardCode != null)
                 {
                     // UnitName comes from the largest Prop1 among the factor's properties with
@@ -121,7 +118,7 @@ namespace PayrollServices
                                $"AND [__PayEmpKarkardDetails__].EmpKarkardCode = {empKarkardCode.Value} " +
                                "AND [__PayEmpKarkardDetails__].FactorValue <> 0 ORDER BY [__PayEmpKarkardDetails__].Code";
 
-                    NameDoubleValueModel[] result = db.Query<NameDoubleValueModel>(sqlQuery).ToArray();
+                    NameDoubleValueModel[] result = connection.Query<NameDoubleValueModel>(sqlQuery).ToArray();
                     foreach (var r in result)
                     {
                         r.Name = _codepageService.fromTadbir(r.Name);
@@ -129,8 +126,7 @@ namespace PayrollServices
                     }
                 }
 
-                NameDoubleValueModel[] res = details.ToArray();
-                return res;
+                return details.ToArray();
             }
             catch (Exception e)
             {
@@ -143,12 +139,12 @@ namespace PayrollServices
         public PayStub[] GetDetailedBackPayStubs(int PersonnelId, int samplePayStubId, int startFrom, int pageSize, out string exception)
         {
             exception = "";
-            using (SqlConnection PayrollConnection = this.PayrollConnection)
+            using (SqlConnection connection = PayrollConnection)
             {
                 try
                 {
-                    PayrollConnection.Open();
-                    return _GetDetailedBackPayStubs(PayrollConnection, PersonnelId, samplePayStubId, startFrom,
+                    connection.Open();
+                    return _GetDetailedBackPayStubs(connection, PersonnelId, samplePayStubId, startFrom,
                         pageSize, out exception);
                 }
                 catch (Exception e)
@@ -178,19 +174,18 @@ namespace PayrollServices
                     return null;
                 }
 
-                IDbConnection db = connection;
                 // The Delayed stub list hands out negated codes (-57 for row 57); both name the same row.
                 if (samplePayStubId < 0) samplePayStubId = -samplePayStubId;
                 string sqlQuery = "SELECT [Code], 2 AS [Type], [BackPayCalcDate] AS [PayDate], [JameMazaya], [JameKosoor] " +
                                   $"FROM [__PayEmpBackPay__] WHERE Code = {samplePayStubId}";
                 // QueryFirst throws if samplePayStubId matches no row. Here PayDate holds
                 // BackPayCalcDate, while the stubs below put BackPayDate in PayDate.
-                var samplePayStub = db.QueryFirst<PayStub>(sqlQuery);
+                var samplePayStub = connection.QueryFirst<PayStub>(sqlQuery);
 
                 sqlQuery = "SELECT [Code], 2 AS [Type], [BackPayDate] AS [PayDate], [JameMazaya], [JameKosoor] " +
                            $"FROM[__PayEmpBackPay__] WHERE PrsId = {PersonnelId} AND [BackPayCalcDate] = '{samplePayStub.PayDate:yyyy-MM-dd}' " +
                            "ORDER BY [BackPayDate] DESC";
-                var stubs = db.Query<PayStub>(sqlQuery).ToArray();
+                var stubs = connection.Query<PayStub>(sqlQuery).ToArray();
                 List<PayStub> result = new List<PayStub>();
                 // A pageSize of -1 returns everything from startFrom on. For example, startFrom 10
                 // with pageSize 5 gives indices 10 to 14, or fewer if stubs runs out. A startFrom
@@ -241,12 +236,12 @@ namespace PayrollServices
         public PayVacation[] GetMorCardex(int PersonnelId, DateTime from, DateTime to, out string exception)
         {
             exception = "";
-            using (SqlConnection PayrollConnection = this.PayrollConnection)
+            using (SqlConnection connection = PayrollConnection)
             {
                 try
                 {
-                    PayrollConnection.Open();
-                    return _GetMorCardex(PayrollConnection, PersonnelId, from, to, out exception);
+                    connection.Open();
+                    return _GetMorCardex(connection, PersonnelId, from, to, out exception);
                 }
                 catch (Exception e)
                 {
@@ -272,7 +267,6 @@ namespace PayrollServices
                     return null;
                 }
 
-                IDbConnection db = connection;
                 // Dates are formatted as yyyy-MM-dd literals, so only the day part of from and to
                 // counts, and both ends are inclusive.
                 var start = from.ToString("yyyy-MM-dd");
@@ -297,8 +291,8 @@ namespace PayrollServices
                           " AND ([__PayFactors__].FSubType IN (14, 15, 13, 9, 8) )  " +
                           "AND ( __PayEmpKarkardDetails__.FactorValue > 0  ) " + Environment.NewLine +
                           " ORDER BY [StartDate], [EndDate], [MType]";
-                var result = db.Query<PayVacation>(sqlQuery).ToArray();
-                System.Collections.Generic.List<PayVacation> vacations = new System.Collections.Generic.List<PayVacation>();
+                var result = connection.Query<PayVacation>(sqlQuery).ToArray();
+                List<PayVacation> vacations = new List<PayVacation>();
                 foreach (var r in result)
                 {
                     // MType is converted for every row, including those whose MType came from a
@@ -306,8 +300,7 @@ namespace PayrollServices
                     r.MType = _codepageService.fromTadbir(r.MType);
                     vacations.Add(r);
                 }
-                PayVacation[] res = vacations.ToArray();
-                return res;
+                return vacations.ToArray();
             }
             catch (Exception e)
             {
@@ -321,12 +314,12 @@ namespace PayrollServices
         public PayEmpLoan[] GetLoansList(int PersonnelId, bool onlyActive, out string exception)
         {        
             exception = "";
-            using (SqlConnection PayrollConnection = this.PayrollConnection)
+            using (SqlConnection connection = PayrollConnection)
             {
                 try
                 {
-                    PayrollConnection.Open();
-                    return _GetLoansList(PayrollConnection, PersonnelId, onlyActive, out exception);
+                    connection.Open();
+                    return _GetLoansList(connection, PersonnelId, onlyActive, out exception);
                 }
                 catch (Exception e)
                 {
@@ -351,7 +344,6 @@ namespace PayrollServices
                     return null;
                 }
                 
-                IDbConnection db = connection;
                 // TotalCount divides by -1 when LoanShareValue is 0, so such a loan gets a
                 // non-positive count rather than a division error. PaidCount is the count from
                 // __PayCountOfPaymentLoanView__ plus InitLoanCount, or InitLoanCount alone when
@@ -374,10 +366,10 @@ namespace PayrollServices
                         $"[__PayEmpLoan__].PrsId = {PersonnelId} " +
                         "ORDER BY [__PayEmpLoan__].LoanDate DESC";
                         
-                var result = db.Query<PayEmpLoan>(sqlQuery).ToArray();
+                var result = connection.Query<PayEmpLoan>(sqlQuery).ToArray();
 
 
-                System.Collections.Generic.List<PayEmpLoan> loans = new System.Collections.Generic.List<PayEmpLoan>();
+                List<PayEmpLoan> loans = new List<PayEmpLoan>();
                 foreach (var l in result)
                 {
                     // This pass keeps only loans with Remaining > 0. With onlyActive, the
@@ -417,8 +409,7 @@ namespace PayrollServices
                 }
 
 
-                PayEmpLoan[] res = loans.ToArray();
-                return res;
+                return loans.ToArray();
             }
             catch (Exception e)
             {
@@ -430,14 +421,14 @@ namespace PayrollServices
         public VacationResult GetVacationReport(int PersonnelId, DateTime from, DateTime to, out string exception)
         {
             exception = "";
-            using (SqlConnection PayrollConnection = this.PayrollConnection)
+            using (SqlConnection connection = PayrollConnection)
             {
                 try
                 {
-                    PayrollConnection.Open();
+                    connection.Open();
                     // The rights check runs on the same open connection before the report is
                     // computed. A denial returns null with "403".
-                    PayStubPersonnelAccessRights rights = _GetPersonnelRights(PayrollConnection, out exception);
+                    PayStubPersonnelAccessRights rights = _GetPersonnelRights(connection, out exception);
                     if (!rights.CanViewVacations)
                     {
                         exception = "403";
@@ -446,7 +437,7 @@ namespace PayrollServices
 
                     // The connection stays open for the whole computation and is disposed when the
                     // using block ends.
-                    return Services.Implementation.PayrollVacationReportComputer.Compute(PayrollConnection, PersonnelId, from, to);
+                    return Services.Implementation.PayrollVacationReportComputer.Compute(connection, PersonnelId, from, to);
                 }
                 catch (Exception e)
                 {
@@ -459,12 +450,12 @@ namespace PayrollServices
         public PayMission[] GetPersonnelPayMissionList(int PersonnelId, DateTime from, DateTime to, out string exception)
         {
             exception = "";
-            using (SqlConnection PayrollConnection = this.PayrollConnection)
+            using (SqlConnection connection = PayrollConnection)
             {
                 try
                 {
-                    PayrollConnection.Open();
-                    return _GetPersonnelPayMissionList(PayrollConnection, PersonnelId, from, to, out exception);
+                    connection.Open();
+                    return _GetPersonnelPayMissionList(connection, PersonnelId, from, to, out exception);
                 }
                 catch (Exception e)
                 {
@@ -485,7 +476,6 @@ namespace PayrollServices
                     return null;
                 }
 
-                IDbConnection db = connection;
                 string sqlQuery = "";
                 // This exact from-date is replaced by the person's latest EblaghDate, so only
                 // missions notified on or after it are listed. With no missions it becomes now,
@@ -494,7 +484,7 @@ namespace PayrollServices
                 {
                     sqlQuery = "SELECT Max(EblaghDate) " +
                                $"FROM __PayEmpMamooriat__ WHERE PrsId = {PersonnelId}";
-                    var sdate = db.QueryFirstOrDefault<DateTime?>(sqlQuery);
+                    var sdate = connection.QueryFirstOrDefault<DateTime?>(sqlQuery);
                     if (sdate.HasValue)
                     {
                         from = sdate.Value;
@@ -520,7 +510,7 @@ namespace PayrollServices
                 
                 sqlQuery += " ORDER BY b.[EblaghDate] DESC";
 
-                var result = db.Query<PayMission>(sqlQuery).ToArray();
+                var result = connection.Query<PayMission>(sqlQuery).ToArray();
                 List<PayMission> missions = new List<PayMission>();
                 foreach (var r in result)
                 {
@@ -549,12 +539,12 @@ namespace PayrollServices
         public PayStubPersonnelAccessRights GetPersonnelRights(out string exception)
         {
             exception = "";
-            using (SqlConnection PayrollConnection = this.PayrollConnection)
+            using (SqlConnection connection = PayrollConnection)
             {
                 try
                 {
-                    PayrollConnection.Open();
-                    return _GetPersonnelRights(PayrollConnection, out exception);
+                    connection.Open();
+                    return _GetPersonnelRights(connection, out exception);
                 }
                 catch (Exception e)
                 {
@@ -573,13 +563,12 @@ namespace PayrollServices
             exception = "";
             try
             {
-                IDbConnection db = connection;
                 string sqlQuery = "SELECT " +
                                   "DRes20 AS [CanViewNormalPayStub], DRes21 AS [CanViewDailyPayStub], DRes22 AS [CanViewDelayedPayStub], " +
                                   "DRes23 AS [CanViewLastHokmHoghooghi], DRes24 AS [CanViewAllHokmHoghooghi], DRes25 AS [CanViewLoans], " +
                                   "DRes26 AS [CanViewVacations], DRes27 AS [CanViewMissions] " +
                                   "FROM __Miscllaneous__ WHERE [Type] = 3";
-                return db.QueryFirstOrDefault<PayStubPersonnelAccessRights>(sqlQuery);
+                return connection.QueryFirstOrDefault<PayStubPersonnelAccessRights>(sqlQuery);
             }
             catch (Exception e)
             {
@@ -593,16 +582,15 @@ namespace PayrollServices
         /// The database name is the file name of the path without its extension, so
         /// "D:\\data\\Pay1.mdf" gives the catalog "Pay1". The returned connection is not opened.
         /// </summary>
-        private SqlConnection CurrentPayrollConnection(string Workspace)
+        private SqlConnection CurrentPayrollConnection(string mdbPath)
         {
             SqlConnectionStringBuilder payrollConnectionBuilder = new SqlConnectionStringBuilder(
                 _configService.GetConnectionString("SysConnection")
             );
 
-            payrollConnectionBuilder.InitialCatalog = Path.GetFileNameWithoutExtension(Workspace.Replace('\\', '/'));
+            payrollConnectionBuilder.InitialCatalog = Path.GetFileNameWithoutExtension(mdbPath.Replace('\\', '/'));
 
-            var connection = new SqlConnection(payrollConnectionBuilder.ToString());
-            return connection;
+            return new SqlConnection(payrollConnectionBuilder.ToString());
         }
 
 
