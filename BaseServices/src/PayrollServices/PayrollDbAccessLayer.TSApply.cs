@@ -24,83 +24,81 @@ namespace PayrollServices
         /// <returns>تعداد دقایق استراحت</returns>
         public static int LunchTotalMinute(SqlConnection connection, List<MinoTo.TSIO> inIOsList)
         {
-            IDbConnection _connection = connection;
-            int lResult = 0;
+            int totalMinutes = 0;
 
             // check
             if (inIOsList.Count < 0)
-                return lResult;
+                return totalMinutes;
             if (inIOsList.Count % 2 != 0)
-                return lResult;
+                return totalMinutes;
 
-            TimeSpan fromTimeSetting = _connection.QueryFirstOrDefault<DateTime>(
+            TimeSpan fromTimeSetting = connection.QueryFirstOrDefault<DateTime>(
                 @" SELECT t.FromTime FROM __TSSetting__ t").TimeOfDay;
-            TimeSpan toTimeSetting = _connection.QueryFirstOrDefault<DateTime>(
+            TimeSpan toTimeSetting = connection.QueryFirstOrDefault<DateTime>(
                 @" SELECT t.ToTime FROM __TSSetting__ t").TimeOfDay;
 
             for (int i = 0; i < inIOsList.Count; i = i + 2)
             {
-                TimeSpan bTmpTimeSpan = inIOsList[i].IOTime.TimeOfDay;
-                TimeSpan eTmpTimeSpan = inIOsList[i + 1].IOTime.TimeOfDay;
-                if (bTmpTimeSpan > eTmpTimeSpan)
+                TimeSpan inTime = inIOsList[i].IOTime.TimeOfDay;
+                TimeSpan outTime = inIOsList[i + 1].IOTime.TimeOfDay;
+                if (inTime > outTime)
                 {
-                    TimeSpan SwTmpTimeSpan = bTmpTimeSpan;
-                    bTmpTimeSpan = eTmpTimeSpan;
-                    eTmpTimeSpan = SwTmpTimeSpan;
+                    TimeSpan swap = inTime;
+                    inTime = outTime;
+                    outTime = swap;
                 }
-                if (bTmpTimeSpan < fromTimeSetting && eTmpTimeSpan < fromTimeSetting)
+                if (inTime < fromTimeSetting && outTime < fromTimeSetting)
                 {
                     // خارج
                 }
-                else if (bTmpTimeSpan > toTimeSetting && eTmpTimeSpan > toTimeSetting)
+                else if (inTime > toTimeSetting && outTime > toTimeSetting)
                 {
                     // خارج
                 }
-                else if (bTmpTimeSpan < fromTimeSetting && eTmpTimeSpan >= toTimeSetting)
+                else if (inTime < fromTimeSetting && outTime >= toTimeSetting)
                 {
-                    lResult = lResult + (int)(toTimeSetting - fromTimeSetting).TotalMinutes;
+                    totalMinutes = totalMinutes + (int)(toTimeSetting - fromTimeSetting).TotalMinutes;
                 }
-                else if (bTmpTimeSpan < fromTimeSetting && eTmpTimeSpan < toTimeSetting)
+                else if (inTime < fromTimeSetting && outTime < toTimeSetting)
                 {
-                    lResult = lResult + (int)(eTmpTimeSpan - fromTimeSetting).TotalMinutes;
+                    totalMinutes = totalMinutes + (int)(outTime - fromTimeSetting).TotalMinutes;
                 }
-                else if (bTmpTimeSpan >= fromTimeSetting && eTmpTimeSpan <= toTimeSetting)
+                else if (inTime >= fromTimeSetting && outTime <= toTimeSetting)
                 {
-                    lResult = lResult + (int)(eTmpTimeSpan - bTmpTimeSpan).TotalMinutes;
+                    totalMinutes = totalMinutes + (int)(outTime - inTime).TotalMinutes;
                 }
-                else if (bTmpTimeSpan < toTimeSetting && eTmpTimeSpan > toTimeSetting)
+                else if (inTime < toTimeSetting && outTime > toTimeSetting)
                 {
-                    lResult = lResult + (int)(toTimeSetting - bTmpTimeSpan).TotalMinutes;
+                    totalMinutes = totalMinutes + (int)(toTimeSetting - inTime).TotalMinutes;
                 }
             }
-            return lResult;
+            return totalMinutes;
         }
         public static int TSGetTotalMinute(SqlConnection connection, int inPrsId, DateTime inDate)
         {
-            IDbConnection _connection = connection;
-            int lResult = 0;
+            int totalMinutes = 0;
             try
             {
-                int ugId = _connection.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", inPrsId));
-                int fpid = _connection.QueryFirstOrDefault<int>
+                int ugId = connection.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", inPrsId));
+                int fpid = connection.QueryFirstOrDefault<int>
                     (string.Format("SELECT  LastFPId FROM __sys__.dbo.__UserServiceLogin__ WHERE ugId = {0}",
                         ugId));
-                string lq1 = string.Format(
+                string timesheetQuery =
                     String.Format("  SELECT * FROM __TSTimeSheet__ ts WHERE ts.PrsId={0} AND ts.StartDate = '{1}' AND ts.FPId= {2} ",
-                    inPrsId, inDate.ToString("yyyy-MM-dd"), fpid));
-                List<PayTSTimeSheet> TSTimeSheetRowResult = _connection.Query<PayTSTimeSheet>(lq1).ToList();
+                    inPrsId, inDate.ToString("yyyy-MM-dd"), fpid);
+                List<PayTSTimeSheet> timesheetRows = connection.Query<PayTSTimeSheet>(timesheetQuery).ToList();
 
-                foreach (var item in TSTimeSheetRowResult)
+                foreach (var item in timesheetRows)
                 {
                     int lTmpTotalMinute = ((int)item.ModdatHour * 60) + (int)item.ModdatMinute;
-                    lResult = lResult + lTmpTotalMinute;
+                    totalMinutes = totalMinutes + lTmpTotalMinute;
                 }
             }
             catch (Exception)
             {
                 return 0;
             }
-            return lResult;
+            return totalMinutes;
         }
 
         public TSApplyFormData GetTSApplyFormData(int personnelId, int wsId, out string exception)
@@ -122,16 +120,15 @@ namespace PayrollServices
                 }
             }
         }
-        private TSApplyFormData _GetTSApplyFormData(SqlConnection connection, object personnelId, out string exception)
+        private TSApplyFormData _GetTSApplyFormData(SqlConnection connection, int personnelId, out string exception)
         {
             exception = "";
             try
             {
                 #region Db Connection & initial variables
 
-                IDbConnection _connection = connection;
-                int ugId = _connection.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", personnelId));
-                int fpid = _connection.QueryFirstOrDefault<int>
+                int ugId = connection.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", personnelId));
+                int fpid = connection.QueryFirstOrDefault<int>
                     (string.Format("SELECT  LastFPId FROM __sys__.dbo.__UserServiceLogin__ WHERE ugId = {0}",
                         ugId));
 
@@ -161,7 +158,7 @@ namespace PayrollServices
                                               ORDER BY PCode", personnelId, fpid);
 
                 // 2 - Execute Sql Query
-                var projects = _connection.Query<TSProject>(spQuery).ToArray();
+                var projects = connection.Query<TSProject>(spQuery).ToArray();
 
                 // 3 - convert items' names to Unicode
                 projects
@@ -196,7 +193,7 @@ namespace PayrollServices
                                       ORDER BY TCode", fpid);
 
                 // 2 - Execute Sql Query
-                var tasks = _connection.Query<TSTask>(spQuery).ToArray();
+                var tasks = connection.Query<TSTask>(spQuery).ToArray();
 
                 // 3 - convert items' names to Unicode
                 tasks
@@ -235,7 +232,7 @@ namespace PayrollServices
                                       ORDER BY ACode", fpid, personnelId);
 
                 // 2 - Execute Sql Query
-                var activities = _connection.Query<TSActivity>(spQuery).ToArray();
+                var activities = connection.Query<TSActivity>(spQuery).ToArray();
 
                 // 3 - convert items' names to Unicode
                 activities
@@ -265,7 +262,7 @@ namespace PayrollServices
                                         ", fpid);
 
                 // 2 - Execute Sql Query
-                var CCs = _connection.Query<CostCenter>(spQuery).ToArray();
+                var CCs = connection.Query<CostCenter>(spQuery).ToArray();
 
                 // 3 - convert items' names to Unicode
                 CCs
@@ -293,13 +290,13 @@ namespace PayrollServices
                                     ", fpid);
 
 
-                var orgs = _connection.Query<PayOrg>(spQuery).ToArray();
+                var orgs = connection.Query<PayOrg>(spQuery).ToArray();
 
                 #endregion __PayOrg__  __PayPost__
 
                 #region __PayFactors__
 
-                spQuery = string.Format(
+                spQuery =
                     @"  SELECT
                                         Name --AS [نام عامل]
                                        ,Code --AS [کد]
@@ -309,9 +306,9 @@ namespace PayrollServices
                                        -- Name LIKE '%' + @pFactorName + '%'  AND 
                                         Id > 0
                                       AND FactorType = '3'
-                                      ORDER BY Code");
+                                      ORDER BY Code";
 
-                var factors = _connection.Query<PayFactor>(spQuery).ToArray();
+                var factors = connection.Query<PayFactor>(spQuery).ToArray();
 
                 #endregion __PayFactors__
 
@@ -362,9 +359,8 @@ namespace PayrollServices
             try
             {
                 #region Db Connection & initial variables = 
-                IDbConnection _connection = connection;
-                int ugId = _connection.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", personnelId));
-                int fpid = _connection.QueryFirstOrDefault<int>
+                int ugId = connection.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", personnelId));
+                int fpid = connection.QueryFirstOrDefault<int>
                     (string.Format("SELECT  LastFPId FROM __sys__.dbo.__UserServiceLogin__ WHERE ugId = {0}",
                         ugId));
                 #endregion Db Connection & initial variables 
@@ -374,7 +370,7 @@ namespace PayrollServices
                     @"DECLARE @pFPId AS INT ={0}  
                                             SELECT MAX(Id) FROM __TSTimeSheet__ WHERE FPId= @pFPId", fpid); 
 
-                int lastId = _connection.QueryFirstOrDefault<int?>(
+                int lastId = connection.QueryFirstOrDefault<int?>(
                     lastIdSql) ?? 0; // MAX(Id) is NULL before the period's first row
                 tsApply.Id = lastId + 1; 
                 #endregion calculating serial in database
@@ -449,7 +445,7 @@ namespace PayrollServices
                     fpid); 
                 #endregion sql statement
 
-                int _result = _connection.Execute(sql, new
+                connection.Execute(sql, new
                 {
                     tsApply.StartDate,
                     tsApply.EndDate,
@@ -491,9 +487,8 @@ namespace PayrollServices
             try
             {
                 #region Db Connection & initial variables = 
-                IDbConnection _connection = connection;
-                int ugId = _connection.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", personnelId));
-                int fpid = _connection.QueryFirstOrDefault<int>
+                int ugId = connection.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", personnelId));
+                int fpid = connection.QueryFirstOrDefault<int>
                     (string.Format("SELECT  LastFPId FROM __sys__.dbo.__UserServiceLogin__ WHERE ugId = {0}",
                         ugId));
                 #endregion Db Connection & initial variables 
@@ -551,7 +546,7 @@ namespace PayrollServices
                     );
                 #endregion sql statement
 
-                int _result = _connection.Execute(sql, new
+                int affectedRows = connection.Execute(sql, new
                 {
                     tsApply.StartDate,
                     tsApply.EndDate,
@@ -562,7 +557,7 @@ namespace PayrollServices
                     DescT2 = tsApply.DescT2 ?? "",
                     DescT3 = tsApply.DescT3 ?? ""
                 });
-                return _result > 0;
+                return affectedRows > 0;
             }
             catch (Exception exp)
             {
@@ -603,10 +598,6 @@ namespace PayrollServices
             exception = "";
             try
             {
-                #region Db Connection & initial variables
-                IDbConnection _connection = connection;
-                #endregion Db Connection & initial variables
-
                 string sqlIOQuery = string.Format(
                                       @"SELECT
                                               Id
@@ -623,7 +614,7 @@ namespace PayrollServices
                                             ORDER BY IOTime;",
                                       personnelId, from.ToString("yyyy-MM-dd"), to.ToString("yyyy-MM-dd"));
 
-                TSIO[] tsIO = _connection.Query<TSIO>(sqlIOQuery).ToArray();
+                TSIO[] tsIO = connection.Query<TSIO>(sqlIOQuery).ToArray();
 
                 return tsIO;
 
