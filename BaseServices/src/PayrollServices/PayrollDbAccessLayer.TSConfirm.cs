@@ -1,20 +1,10 @@
 using System;
 using BaseServices;
 using Dapper;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.Primitives;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using PayrollServices.Services;
-using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using System.Linq;
-using Microsoft.AspNetCore.WebUtilities;
-using System.Dynamic;
-using System.Timers;
-using System.IO.Compression;
 using MinoTo;
-using ClosedXML.Excel;
 
 namespace PayrollServices
 {
@@ -278,8 +268,8 @@ namespace PayrollServices
         public bool TSConfirm(TSConfirmParams tsConfirmParams, int personnelId, out string exception)
         {
             exception = "";
-            var payrollData = _sysDataAccessLayer.GetWorkspace(Convert.ToInt32(tsConfirmParams.WorkspacesId), true);
-            using (SqlConnection connection = CurrentPayrollConnection(payrollData.MdbPath1))
+            var workSpace = _sysDataAccessLayer.GetWorkspace(Convert.ToInt32(tsConfirmParams.WorkspacesId), true);
+            using (SqlConnection connection = CurrentPayrollConnection(workSpace.MdbPath1))
             {
                 try
                 {
@@ -347,8 +337,8 @@ namespace PayrollServices
             (int personnelId, PayTSDetailsParams tsDetailsparams, out string exception)
         {
             exception = "";
-            var payrollData = _sysDataAccessLayer.GetWorkspace(Convert.ToInt32(tsDetailsparams.WorkspacesId), true);
-            using (SqlConnection connection = CurrentPayrollConnection(payrollData.MdbPath1))
+            var workSpace = _sysDataAccessLayer.GetWorkspace(Convert.ToInt32(tsDetailsparams.WorkspacesId), true);
+            using (SqlConnection connection = CurrentPayrollConnection(workSpace.MdbPath1))
             {
                 try
                 {
