@@ -26,7 +26,7 @@ namespace PayrollServices
                 }
                 // Only hokmType 1 gets past this check, so the later hokmType != -1 branch always
                 // adds an HType = 1 filter.
-                if (hokmType != 1) //In barname gheyre hoghooghi natoonad hokm dashte bashe
+                if (hokmType != (int)PayHokmType.Hoghough) //In barname gheyre hoghooghi natoonad hokm dashte bashe
                 {
                     exception = "403";
                     return null;
@@ -255,7 +255,7 @@ namespace PayrollServices
                         break;
                 }
                 var dateColumn = type == PayStubType.Delayed ? "BackPayDate" : "PayDate";
-                var tables = type == PayStubType.Delayed ? "__PayEmpBackPay__" : "__PayEmpPay__";
+                var table = type == PayStubType.Delayed ? "__PayEmpBackPay__" : "__PayEmpPay__";
                 string query;
                 if (type == PayStubType.Delayed)
                 {
@@ -264,16 +264,16 @@ namespace PayrollServices
                     // e.g. row code 57 gives stub code -57, and cannot clash with regular stub
                     // codes.
                     query = $"SELECT " +
-                        $" (SELECT TOP 1 -b2.[Code] FROM [{tables}] b2 WHERE b2.PrsId = {PersonnelId} AND b2.[BackPayCalcDate] = b.[BackPayCalcDate]) AS [Code] , 2 AS [Type]," +
+                        $" (SELECT TOP 1 -b2.[Code] FROM [{table}] b2 WHERE b2.PrsId = {PersonnelId} AND b2.[BackPayCalcDate] = b.[BackPayCalcDate]) AS [Code] , 2 AS [Type]," +
                             $"b.[BackPayCalcDate] AS [PayDate], SUM([JameMazaya]), SUM([JameKosoor]) " +
-                            $"FROM [{tables}] b WHERE b.PrsId = {PersonnelId} " +
+                            $"FROM [{table}] b WHERE b.PrsId = {PersonnelId} " +
                             $"GROUP BY b.[BackPayCalcDate]ORDER BY b.[BackPayCalcDate] DESC";
                 }
                 else
                 {
-                    var _type = type == PayStubType.Daily ? 1 : 0;
-                    query = $"SELECT [Code], {_type} AS [Type], [{dateColumn}] AS [PayDate], [JameMazaya], [JameKosoor] " +
-                            $"FROM [{tables}] WHERE PrsId = {PersonnelId} ";
+                    var typeCode = type == PayStubType.Daily ? (int)PayStubType.Daily : (int)PayStubType.Monthly;
+                    query = $"SELECT [Code], {typeCode} AS [Type], [{dateColumn}] AS [PayDate], [JameMazaya], [JameKosoor] " +
+                            $"FROM [{table}] WHERE PrsId = {PersonnelId} ";
                     if (type == PayStubType.Daily)
                     {
                         // A pay date that appears in __PayDaily__ marks a daily stub; the NOT
@@ -321,22 +321,22 @@ namespace PayrollServices
                     // totals rebuilt from the details. UnitName "1" marks a deduction; Amount adds
                     // every item, deductions included, e.g. 100 earnings and 30 deductions give
                     // Amount 130.
-                    double JameMazaya = 0, JameKosoor = 0, Amount = 0;                           
-                    foreach (var doubleNameValueModel in stub.Details)
+                    double jameMazaya = 0, jameKosoor = 0, amount = 0;                           
+                    foreach (var detail in stub.Details)
                     {
-                        Amount += doubleNameValueModel.Value;
-                        if (doubleNameValueModel.UnitName == "1")
+                        amount += detail.Value;
+                        if (detail.UnitName == "1")
                         {
-                            JameKosoor += doubleNameValueModel.Value;
+                            jameKosoor += detail.Value;
                         }
                         else
                         {
-                            JameMazaya += doubleNameValueModel.Value;
+                            jameMazaya += detail.Value;
                         }
                     }
-                    stub.JameMazaya = JameMazaya;
-                    stub.JameKosoor = JameKosoor;
-                    stub.Amount = Amount;
+                    stub.JameMazaya = jameMazaya;
+                    stub.JameKosoor = jameKosoor;
+                    stub.Amount = amount;
 
                     list.Add(stub);
                     // i equals 0 only when startFrom is 0, so only the first page updates the
@@ -394,7 +394,7 @@ namespace PayrollServices
             {
                 // The rights are read but not checked here; unseen counts are reported regardless
                 // of view rights.
-                var rights = _GetPersonnelRights(connection, out exception);
+                _GetPersonnelRights(connection, out exception);
 
                 var onlyCommitted = true;
                 var configSection = _configService.GetSection("PayEmpPay");
@@ -436,9 +436,7 @@ $" WHERE PrsId = {PersonnelId} ORDER BY BackPayCalcDate DESC)) AS IsSeenPayStubD
                 var data=connection.Query<PayUnseenData>(query).ToArray();
                 // The query selects only scalar subqueries with no FROM, so it always returns
                 // exactly one row.
-                var list = data[0];
-
-                return list;
+                return data[0];
             }
             catch (Exception ex)
             {
@@ -498,8 +496,8 @@ $" WHERE PrsId = {PersonnelId} ORDER BY BackPayCalcDate DESC)) AS IsSeenPayStubD
                 }
                 
                 var dateColumn = type == PayStubType.Delayed ? "BackPayDate" : "PayDate";
-                var tables = type == PayStubType.Delayed ? "__PayEmpBackPay__" : "__PayEmpPay__";
-                var _type = type == PayStubType.Daily ? 1 : 0;
+                var table = type == PayStubType.Delayed ? "__PayEmpBackPay__" : "__PayEmpPay__";
+                var typeCode = type == PayStubType.Daily ? (int)PayStubType.Daily : (int)PayStubType.Monthly;
 
                 string query;
                 var onlyCommitted = true;
@@ -511,7 +509,7 @@ $" WHERE PrsId = {PersonnelId} ORDER BY BackPayCalcDate DESC)) AS IsSeenPayStubD
                 if (from.ToString("yyyy-MM-dd") == "1921-03-21")
                 {
                     query = $"SELECT Max({dateColumn}) " +
-                            $"FROM {tables} WHERE PrsId = {PersonnelId}";
+                            $"FROM {table} WHERE PrsId = {PersonnelId}";
                     // The committed filter applies only to normal stubs here, unlike the paged
                     // list, which applies it to daily stubs too.
                     if (onlyCommitted && type == PayStubType.Normal)
@@ -541,9 +539,9 @@ $" WHERE PrsId = {PersonnelId} ORDER BY BackPayCalcDate DESC)) AS IsSeenPayStubD
                 if (type == PayStubType.Delayed)
                 {
                     query = $"SELECT " +
-                        $" (SELECT TOP 1 -b2.[Code] FROM [{tables}] b2 WHERE b2.PrsId = {PersonnelId} AND b2.[BackPayCalcDate] = b.[BackPayCalcDate]) AS [Code] , 2 AS [Type]," +
+                        $" (SELECT TOP 1 -b2.[Code] FROM [{table}] b2 WHERE b2.PrsId = {PersonnelId} AND b2.[BackPayCalcDate] = b.[BackPayCalcDate]) AS [Code] , 2 AS [Type]," +
                             $"b.[BackPayCalcDate] AS [PayDate], SUM([JameMazaya]), SUM([JameKosoor]) " +
-                            $"FROM [{tables}] b WHERE b.PrsId = {PersonnelId} ";
+                            $"FROM [{table}] b WHERE b.PrsId = {PersonnelId} ";
                     // The range filters on BackPayDate, while the grouping and returned PayDate
                     // use BackPayCalcDate.
                     query += $" AND [BackPayDate] >= '{from:yyyy-MM-dd}'";
@@ -552,8 +550,8 @@ $" WHERE PrsId = {PersonnelId} ORDER BY BackPayCalcDate DESC)) AS IsSeenPayStubD
                 }
                 else
                 {
-                    query = $"SELECT [Code], {_type} AS [Type], [{dateColumn}] AS [PayDate], [JameMazaya], [JameKosoor] " +
-                            $"FROM [{tables}] WHERE PrsId = {PersonnelId} ";
+                    query = $"SELECT [Code], {typeCode} AS [Type], [{dateColumn}] AS [PayDate], [JameMazaya], [JameKosoor] " +
+                            $"FROM [{table}] WHERE PrsId = {PersonnelId} ";
                     if (type == PayStubType.Daily)
                     {
                         query += $"AND EXISTS(SELECT *  FROM __PayDaily__ WHERE [DDate] = [{dateColumn}] ) ";
@@ -587,23 +585,23 @@ $" WHERE PrsId = {PersonnelId} ORDER BY BackPayCalcDate DESC)) AS IsSeenPayStubD
                         return null;
                     }
 
-                    double JameMazaya = 0, JameKosoor = 0, Amount = 0;
-                    foreach (var doubleNameValueModel in stub.Details)
+                    double jameMazaya = 0, jameKosoor = 0, amount = 0;
+                    foreach (var detail in stub.Details)
                     {
-                        Amount += doubleNameValueModel.Value;
-                        if (doubleNameValueModel.UnitName == "1")
+                        amount += detail.Value;
+                        if (detail.UnitName == "1")
                         {
-                            JameKosoor += doubleNameValueModel.Value;
+                            jameKosoor += detail.Value;
                         }
                         else
                         {
-                            JameMazaya += doubleNameValueModel.Value;
+                            jameMazaya += detail.Value;
                         }
                     }
 
-                    stub.JameMazaya = JameMazaya;
-                    stub.JameKosoor = JameKosoor;
-                    stub.Amount = Amount;
+                    stub.JameMazaya = jameMazaya;
+                    stub.JameKosoor = jameKosoor;
+                    stub.Amount = amount;
 
                     list.Add(stub);
                     // All stubs in the range are returned, and the first one, the latest by date,
