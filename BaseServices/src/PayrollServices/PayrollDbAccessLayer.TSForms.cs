@@ -18,30 +18,29 @@ namespace PayrollServices
             try
             {
                 IDbConnection db = connection;
-                PayTSPersonnelAccessRights tSPersonnelAccessRights = new PayTSPersonnelAccessRights();
-                string sql = string.Format(@"SELECT
+                string sql = @"SELECT
                             TSRoozTik ,TSRooz ,PrjDateControl ,PrjTimeControl ,TSTaeedMArshad ,TSTaeedMProject ,TSTaeedSBakhsh,TSElzamProject
                             ,TSElzamCCenter ,TSElzamVahed ,TSElzamFactor ,TSElzamEmpLoc ,TSElzamEmTask ,TSElzamEmActivity ,TSTime ,CardSaat
                             ,Nahar ,NaharMin ,FromTime ,ToTime ,IOLimitation ,NONaharTik ,NONaharRooz
-                            FROM dbo.__TSSetting__");
-                tSPersonnelAccessRights = db.QueryFirstOrDefault<PayTSPersonnelAccessRights>(sql);
-                int TSRoleType = 0;
+                            FROM dbo.__TSSetting__";
+                PayTSPersonnelAccessRights tSPersonnelAccessRights = db.QueryFirstOrDefault<PayTSPersonnelAccessRights>(sql);
+                int tsRoleType = 0;
                 int ugid = db.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", prsId));
-                if (ugid == 1)
+                if (ugid == MASTER_DBA_ID)
                 {
-                    TSRoleType = 2;
+                    tsRoleType = 2;
                 }
                 else
                 {
-                    TSRoleType = db.QueryFirstOrDefault<int>(string.Format(@"SELECT ug.GroupId FROM __UserGroup__ ug WHERE ug.UserId={0}", ugid));
+                    tsRoleType = db.QueryFirstOrDefault<int>(string.Format(@"SELECT ug.GroupId FROM __UserGroup__ ug WHERE ug.UserId={0}", ugid));
                 }
                 int fpId = db.QueryFirstOrDefault<int>(string.Format(@"SELECT  LastFPId FROM __sys__.dbo.__UserServiceLogin__ WHERE ugId = {0}", ugid));
-                tSPersonnelAccessRights.canViewTimeSheet = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=3", TSRoleType)).Trim().ElementAt(0) == '1' ? true : false;
-                tSPersonnelAccessRights.canApplyTimeSheet = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=3", TSRoleType)).Trim().ElementAt(1) == '1' ? true : false;
-                tSPersonnelAccessRights.canViewUnUsedHours = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=16", TSRoleType)).Trim().ElementAt(0) == '1' ? true : false;
-                tSPersonnelAccessRights.canViewTaeedReport = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=8", TSRoleType)).Trim().ElementAt(0) == '1' ? true : false;
-                tSPersonnelAccessRights.canViewTSDetailsAndPrsProjectReport = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=12", TSRoleType)).Trim().ElementAt(0) == '1' ? true : false;
-                tSPersonnelAccessRights.canViewPrsIO = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=8", TSRoleType)).Trim().ElementAt(0) == '1' ? true : false;
+                tSPersonnelAccessRights.canViewTimeSheet = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=3", tsRoleType)).Trim().ElementAt(0) == '1';
+                tSPersonnelAccessRights.canApplyTimeSheet = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=3", tsRoleType)).Trim().ElementAt(1) == '1';
+                tSPersonnelAccessRights.canViewUnUsedHours = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=16", tsRoleType)).Trim().ElementAt(0) == '1';
+                tSPersonnelAccessRights.canViewTaeedReport = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=8", tsRoleType)).Trim().ElementAt(0) == '1';
+                tSPersonnelAccessRights.canViewTSDetailsAndPrsProjectReport = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=12", tsRoleType)).Trim().ElementAt(0) == '1';
+                tSPersonnelAccessRights.canViewPrsIO = db.QueryFirstOrDefault<string>(string.Format("SELECT r.accessRight FROM __Rights__ r WHERE r.ugId={0} AND r.SubSystem=104 AND r.FormId=8", tsRoleType)).Trim().ElementAt(0) == '1';
                 sql = string.Format(@"DECLARE @pPrsId INT = {0} ;
                                      DECLARE @pFPId AS INT = {1}
                                      SELECT CASE WHEN
@@ -66,7 +65,6 @@ namespace PayrollServices
 
         public PayTSTimeSheetQuery[] GetPayTimeSheet(int PersonnelId, PayTSTimeSheetParams timeSheetParams, out string exception)
         {
-            exception = "";
             exception = "";
             WorkSpace workSpace = _sysDataAccessLayer.GetWorkspace(Convert.ToInt32(timeSheetParams.WorkspacesId), true);
             using SqlConnection connection = CurrentPayrollConnection(workSpace.MdbPath1);
@@ -209,7 +207,7 @@ namespace PayrollServices
                                       AND (Taeed2 = @Taeed2 OR @Taeed2 = -1)
                                       AND (Taeed3 = @Taeed3 OR @Taeed3 = -1)
                                     ORDER BY StartDate OFFSET @RowOffset ROWS FETCH NEXT @PageSize ROWS ONLY;", personnelId, fpId);
-                PayTSTimeSheetQuery[] Timesheet = db.Query<PayTSTimeSheetQuery>(sql, new
+                PayTSTimeSheetQuery[] timesheet = db.Query<PayTSTimeSheetQuery>(sql, new
                 {
                     @from = timeSheetParams.from,
                     to = timeSheetParams.to,
@@ -222,7 +220,7 @@ namespace PayrollServices
                     RowOffset = timeSheetParams.RowOffset,
                     PageSize = timeSheetParams.PageSize == 0 ? 1000 : timeSheetParams.PageSize
                 }).ToArray();
-                foreach (PayTSTimeSheetQuery row in Timesheet)
+                foreach (PayTSTimeSheetQuery row in timesheet)
                 {
                     row.ActivityName = _codepageService.latinizeNumbers(_codepageService.fromTadbir(row.ActivityName ?? ""));
                     row.CostCenterName = _codepageService.latinizeNumbers(_codepageService.fromTadbir(row.CostCenterName ?? ""));
@@ -231,7 +229,7 @@ namespace PayrollServices
                     row.FromDate = row.FromDate == null ? null : DateTime.Parse(row.FromDate).ToString();
                     row.ToDate = row.ToDate == null ? null : DateTime.Parse(row.ToDate).ToString();
                 }
-                return Timesheet;
+                return timesheet;
             }
             catch (Exception e)
             {
@@ -312,16 +310,15 @@ namespace PayrollServices
                 int ugid = db.QueryFirstOrDefault<int>(string.Format("SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", personnelId));
                 int fpId = db.QueryFirstOrDefault<int>(string.Format(@"SELECT  LastFPId FROM __sys__.dbo.__UserServiceLogin__ WHERE ugId = {0}", ugid));
 
-                int myPrsId = personnelId;
-                int myUgId = db.QuerySingle<int>(string.Format("SELECT tau.UgId FROM __TSPrsAndUser__ tau WHERE tau.PrsId = {0} ", myPrsId));
+                int myUgId = db.QuerySingle<int>(string.Format("SELECT tau.UgId FROM __TSPrsAndUser__ tau WHERE tau.PrsId = {0} ", personnelId));
                 string myQuery;
                 myQuery = " DELETE  __TempTSUnUsedPrjHoursRep__   \n "
                         + string.Format("WHERE([UgId]) = {0} ", myUgId);
                 db.Execute(myQuery);
-                InsertDataToTEmpTable(connection, personnelId, from, to);
-                myQuery = string.Format(@"SELECT [t0].[DDate], [t0].[AllHours], [t0].[UsedHours], [t0].[UnUsedHours], [t0].[LunchMin], [t0].[TSHours], [t0].[Comment], [t0].[UgId], [t0].[id]  
+                InsertDataToTempTable(connection, personnelId, from, to);
+                myQuery = @"SELECT [t0].[DDate], [t0].[AllHours], [t0].[UsedHours], [t0].[UnUsedHours], [t0].[LunchMin], [t0].[TSHours], [t0].[Comment], [t0].[UgId], [t0].[id]  
  FROM __TempTSUnUsedPrjHoursRep__ AS[t0]   
- " + string.Format("WHERE([t0].[UgId]) = {0}  AND t0.DDate >= '{1}' AND t0.DDate <= '{2}'", myUgId, from.ToString("yyyy-MM-dd"), to.ToString("yyyy-MM-dd")));
+ " + string.Format("WHERE([t0].[UgId]) = {0}  AND t0.DDate >= '{1}' AND t0.DDate <= '{2}'", myUgId, from.ToString("yyyy-MM-dd"), to.ToString("yyyy-MM-dd"));
                 TSUnusedHour[] resultTbl = db.Query<TSUnusedHour>(myQuery).ToArray();
 
                 return resultTbl;
@@ -333,7 +330,7 @@ namespace PayrollServices
             }
         }
 
-        private void InsertDataToTEmpTable(SqlConnection connection, int myPrsId, DateTime inStartDate, DateTime inEndDate)
+        private void InsertDataToTempTable(SqlConnection connection, int myPrsId, DateTime inStartDate, DateTime inEndDate)
         {
             List<TSUnusedHour> myData = new List<TSUnusedHour>();
             IDbConnection db = connection;
@@ -376,8 +373,6 @@ namespace PayrollServices
                 int myUgId = db.QuerySingle<int>(string.Format("SELECT tau.UgId FROM __TSPrsAndUser__ tau WHERE tau.PrsId = {0} ", myPrsId));
 
 
-                double mZoo = myAllHours;
-
                 //' ورودی و خروج ثبت شده باشند
                 if (myAllHours > 0 && myAllHours >= (myTSHours + mylunchMin))
                 {
@@ -405,7 +400,7 @@ namespace PayrollServices
                 }
 
                 //'اگر هیچ ساعت ورود و خروجی در طول روز ثبت نشده باشد آن روز را نمایش و اضافه به گزارش نده
-                if (mZoo != 0 || myUnUsedHoursF != 0)
+                if (myAllHours != 0 || myUnUsedHoursF != 0)
                 {
                     TSUnusedHour myTransferRow = new TSUnusedHour
                     {
@@ -425,7 +420,7 @@ namespace PayrollServices
                 myInDate = myInDate.AddDays(1);
             }
 
-            myQuery = string.Format(@"INSERT INTO dbo.__TempTSUnUsedPrjHoursRep__  
+            myQuery = @"INSERT INTO dbo.__TempTSUnUsedPrjHoursRep__  
   (                     
     DDate               
    , AllHours           
@@ -437,7 +432,7 @@ namespace PayrollServices
    , UgId                
    , id                  
   )                      
-  VALUES");
+  VALUES";
             if (myData.Count != 0)
             {
                 int index = 0;
@@ -475,12 +470,10 @@ namespace PayrollServices
 
         protected static string ConvertToTimeFormat(int inTime)
         {
-            string retStr = "";
             int hour = inTime / 60;
             int minute = inTime % 60;
             string myMinute = (minute < 10) ? "0" + minute.ToString() : minute.ToString();
-            retStr = string.Format("{0}.{1}", hour, myMinute);
-            return retStr;
+            return string.Format("{0}.{1}", hour, myMinute);
         }
 
         protected int GetMaxId(SqlConnection connection)
@@ -490,10 +483,9 @@ namespace PayrollServices
             try
             {
 
-                string Query;
-                Query = string.Format(" SELECT MAX(Id) FROM __TEMPTSUnUsedPrjHoursRep__");
-                result = db.QueryFirstOrDefault<int>(Query);
-                return result;
+                string query;
+                query = " SELECT MAX(Id) FROM __TEMPTSUnUsedPrjHoursRep__";
+                return db.QueryFirstOrDefault<int>(query);
             }
             catch
             {
@@ -511,23 +503,22 @@ namespace PayrollServices
             try
             {
                 List<TSIO> myTblIO = GetTSIoList(connection, inPrsId, inDate);
-                DateTime newDate = DateTime.Now;
                 if (myTblIO != null)
                 {
                     for (int i = 0; i < myTblIO.Count; i += 2)
                     {
                         DateTime inDateTime = myTblIO[i].IOTime;
                         DateTime outDateTime = myTblIO[i + 1].IOTime;
-                        int mmm = 0;
+                        int minutes = 0;
                         if (outDateTime < inDateTime)
                         {
                             DateTime tm = outDateTime;
                             outDateTime = inDateTime;
                             inDateTime = tm;
                         }
-                        mmm = (outDateTime - inDateTime).Hours * 60 + (outDateTime - inDateTime).Minutes;
+                        minutes = (outDateTime - inDateTime).Hours * 60 + (outDateTime - inDateTime).Minutes;
 
-                        inMinute += int.Parse(mmm.ToString());
+                        inMinute += minutes;
                     }
 
                     retValue = inMinute;
@@ -596,7 +587,7 @@ namespace PayrollServices
             try
             {
                 string myQuery;
-                myQuery = string.Format(string.Format(" SELECT * FROM __TSIO__ WHERE PrsId = {0} AND IODate = '{1}' ORDER BY IOTime", inPrsId, inDate.ToString("MM/dd/yyyy")));
+                myQuery = string.Format(" SELECT * FROM __TSIO__ WHERE PrsId = {0} AND IODate = '{1}' ORDER BY IOTime", inPrsId, inDate.ToString("MM/dd/yyyy"));
                 myList = db.Query<TSIO>(myQuery).ToList();
             }
             catch
