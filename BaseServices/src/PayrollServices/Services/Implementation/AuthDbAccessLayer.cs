@@ -99,7 +99,6 @@ namespace PayrollServices.Services.Implementation
                         }
 
                         {
-                            IDbConnection conn = payrollConnection;
                             PayStubPassword payStubPassword = _GetPayStubPassword(payrollConnection, prsId);
                             if (payStubPassword != null && payStubPassword.HashedPassword == hashedPasswordStr)
                             {
@@ -113,9 +112,9 @@ namespace PayrollServices.Services.Implementation
                                     return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.InvalidHokmType, "پرسنل مورد نظر فعال نمی باشد. لطفا با واحد اداری تماس حاصل فرمایید."), pInfo);
                                 }
                                 EventLog log = new EventLog();
-                                log.UserId = 1;
+                                log.UserId = MASTER_DBA_ID;
                                 log.WSId = WorkspaceId;
-                                log.SubSystem = 100;
+                                log.SubSystem = (int)SubSystems.PAYROLL_SYS;
                                 log.FormId = -1;
                                 log.ObjId = pInfo.Id;
                                 log.ObjNo = pInfo.Code.ToString();
@@ -131,7 +130,7 @@ namespace PayrollServices.Services.Implementation
                                 {
                                     if (NotifyAdminOnLoginByEmail)
                                     {
-                                        UserServiceLogin admin = GetUserServiceLogin(1);
+                                        UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                         if (admin != null && !string.IsNullOrEmpty(admin.EMail))
                                         {
                                             string subject = "ورود به سیستم تدبیر وب توسط پرسنل " + @" «" + pInfo.Name + " " + pInfo.Family + "»";
@@ -166,9 +165,9 @@ namespace PayrollServices.Services.Implementation
                                 return new Tuple<TadbirAuthenticationResult, PersonnelInfo>(new TadbirAuthenticationResult(LanlafenAuthenticationResultCode.AuthenticationSuccess, ""), pInfo);
                             }
                             EventLog failLog = new EventLog();
-                            failLog.UserId = 1;
+                            failLog.UserId = MASTER_DBA_ID;
                             failLog.WSId = WorkspaceId;
-                            failLog.SubSystem = 100;
+                            failLog.SubSystem = (int)SubSystems.PAYROLL_SYS;
                             failLog.FormId = -1;
                             failLog.ObjId = 0;
                             failLog.ObjNo = loginModel.Username;
@@ -184,7 +183,7 @@ namespace PayrollServices.Services.Implementation
                             {
                                 if (NotifyAdminOnLoginByEmail)
                                 {
-                                    UserServiceLogin admin = GetUserServiceLogin(1);
+                                    UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                     if (admin != null && !string.IsNullOrEmpty(admin.EMail))
                                     {
                                         string subject = "تلاش ناموفق برای ورود به سیستم تدبیر وب توسط پرسنل " + string.Format("«{0}»", loginModel.Username);
@@ -206,7 +205,7 @@ namespace PayrollServices.Services.Implementation
                         EventLog log = new EventLog();
                         log.UserId = 0;
                         log.WSId = WorkspaceId;
-                        log.SubSystem = 100;
+                        log.SubSystem = (int)SubSystems.PAYROLL_SYS;
                         log.FormId = -1;
                         log.ObjId = 0;
                         log.ObjNo = loginModel.Username;
@@ -222,7 +221,7 @@ namespace PayrollServices.Services.Implementation
                         {
                             if (NotifyAdminOnLoginByEmail)
                             {
-                                UserServiceLogin admin = GetUserServiceLogin(1);
+                                UserServiceLogin admin = GetUserServiceLogin(MASTER_DBA_ID);
                                 if (admin != null && !string.IsNullOrEmpty(admin.EMail))
                                 {
                                     string subject = "تلاش ناموفق برای ورود به سیستم تدبیر وب توسط شماره پرسنلی ناموجود " + string.Format("«{0}»", loginModel.Username);
@@ -275,10 +274,10 @@ namespace PayrollServices.Services.Implementation
                         return false;
                     }
 
-                    PersonnelInfo pInfo = _payrollDbAccessLayer.GetPersonnelInfo(prsId, out string exceptionStr_);
-                    if (!string.IsNullOrEmpty(exceptionStr_))
+                    PersonnelInfo pInfo = _payrollDbAccessLayer.GetPersonnelInfo(prsId, out string personnelInfoError);
+                    if (!string.IsNullOrEmpty(personnelInfoError))
                     {
-                        throw new Exception(exceptionStr_);
+                        throw new Exception(personnelInfoError);
                     }
 
                     var md5 = MD5.Create();
@@ -298,9 +297,9 @@ namespace PayrollServices.Services.Implementation
                     _DeleteOtherSessions(payrollConnection, prsId, sessionId);
 
                     EventLog log = new EventLog();
-                    log.UserId = 1;
+                    log.UserId = MASTER_DBA_ID;
                     log.WSId = WorkspaceId;
-                    log.SubSystem = 100;
+                    log.SubSystem = (int)SubSystems.PAYROLL_SYS;
                     log.FormId = -1;
                     log.ObjId = pInfo.Id;
                     log.ObjNo = pInfo.Code.ToString();
@@ -339,8 +338,7 @@ namespace PayrollServices.Services.Implementation
 
         private PayStubPassword _GetPayStubPassword(SqlConnection connection, int prsId)
         {
-            IDbConnection payrollConnection = connection;
-            return payrollConnection.QueryFirstOrDefault<PayStubPassword>(string.Format("SELECT HashedPassword, IsChangedPassword FROM __PrsOtherInfo__ WHERE PrsId = {0}", prsId));
+            return connection.QueryFirstOrDefault<PayStubPassword>(string.Format("SELECT HashedPassword, IsChangedPassword FROM __PrsOtherInfo__ WHERE PrsId = {0}", prsId));
         }
 
         public Guid GetNextSessionId(int personnelId, out string exceptionStr)
@@ -363,8 +361,7 @@ namespace PayrollServices.Services.Implementation
             using (SqlConnection payrollConnection = PayrollConnection)
             {
                 payrollConnection.Open();
-                IDbConnection conn = payrollConnection;
-                while (conn.QueryFirstOrDefault<PayrollSession>(string.Format("SELECT * FROM __PayrollSession__ WHERE [PersonnelId] = {0} AND [SessionId] = '{1}'", personnelId, sessionId)) != null)
+                while (payrollConnection.QueryFirstOrDefault<PayrollSession>(string.Format("SELECT * FROM __PayrollSession__ WHERE [PersonnelId] = {0} AND [SessionId] = '{1}'", personnelId, sessionId)) != null)
                 {
                     sessionId = Guid.NewGuid();
                 }
@@ -379,8 +376,7 @@ namespace PayrollServices.Services.Implementation
             {
                 using SqlConnection payrollConnection = PayrollConnection;
                 payrollConnection.Open();
-                IDbConnection conn = payrollConnection;
-                return conn.QueryFirstOrDefault<PayrollSession>(string.Format("SELECT * FROM __PayrollSession__ WHERE [PersonnelId] = {0} AND [SessionId] = '{1}'", personnelId, sessionId));
+                return payrollConnection.QueryFirstOrDefault<PayrollSession>(string.Format("SELECT * FROM __PayrollSession__ WHERE [PersonnelId] = {0} AND [SessionId] = '{1}'", personnelId, sessionId));
             }
             catch (Exception ex)
             {
@@ -424,9 +420,9 @@ namespace PayrollServices.Services.Implementation
             try
             {
                 EventLog log = new EventLog();
-                log.UserId = 1;
+                log.UserId = MASTER_DBA_ID;
                 log.WSId = WorkspaceId;
-                log.SubSystem = 100;
+                log.SubSystem = (int)SubSystems.PAYROLL_SYS;
                 log.FormId = -1;
                 log.ObjId = session.PersonnelId;
                 log.ObjNo = personnelCode;
@@ -464,11 +460,10 @@ namespace PayrollServices.Services.Implementation
             using (SqlConnection payrollConnection = PayrollConnection)
             {
                 payrollConnection.Open();
-                IDbConnection conn = payrollConnection;
                 const string addCmd = "INSERT INTO __PayrollSession__ " +
                         "( PersonnelId, SessionId, IpAddress, AppName, LoginTime, LastRenewal, ValidUntil, Token, Language) " +
                         "VALUES (@PersonnelId, @SessionId, @IpAddress, @AppName, @LoginTime, @LastRenewal, @ValidUntil, @Token, @Language)";
-                conn.Execute(addCmd, session);
+                payrollConnection.Execute(addCmd, session);
                 return session;
             }
         }
@@ -495,15 +490,14 @@ namespace PayrollServices.Services.Implementation
             {
                 payrollConnection.Open();
 
-                bool rs = false;
-                IDbConnection conn = payrollConnection;
-                int prsHType = conn.QueryFirstOrDefault<int>(string.Format(@"SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", prsId));
-                if (prsHType > 0)
+                bool isLinked = false;
+                int ugId = payrollConnection.QueryFirstOrDefault<int>(string.Format(@"SELECT UgId FROM __TSPrsAndUser__ WHERE PrsId={0}", prsId));
+                if (ugId > 0)
                 {
-                    rs = true;
+                    isLinked = true;
                 }
 
-                return rs;
+                return isLinked;
             }
         }
 
@@ -512,8 +506,7 @@ namespace PayrollServices.Services.Implementation
             using (SqlConnection payrollConnection = PayrollConnection)
             {
                 payrollConnection.Open();
-                IDbConnection conn = payrollConnection;
-                int prsHType = conn.QueryFirstOrDefault<int>( @"SELECT TOP 1 HType FROM __PayHokm__ WHERE EjraDate IN (SELECT  Max(EjraDate)" +
+                int prsHType = payrollConnection.QueryFirstOrDefault<int>( @"SELECT TOP 1 HType FROM __PayHokm__ WHERE EjraDate IN (SELECT  Max(EjraDate)" +
                     string.Format(@"FROM __PayHokm__ WHERE PrsId = {0}", prsId)+ 
                     string.Format(@")AND PrsId = {0} ORDER BY SodoorDate DESC", prsId));
 
@@ -540,10 +533,9 @@ namespace PayrollServices.Services.Implementation
                 query += string.Format("TOP {0} ", nLimit);
             }
             query += @"[EDesc] AS [EventDesc], [EventDate] AS [EventDate], CONVERT(varchar, [EventTime], 14) AS [EventTime] FROM [__EventLog__] WHERE " +
-            string.Format("[WSId] = {0} AND [SubSystem] = {1} AND [FormId] = -1 AND ObjNo = @personnelCode", WorkspaceId, 100) +
+            string.Format("[WSId] = {0} AND [SubSystem] = {1} AND [FormId] = -1 AND ObjNo = @personnelCode", WorkspaceId, (int)SubSystems.PAYROLL_SYS) +
             @" ORDER BY [EventDate] DESC, [EventTime] DESC";
-            IDbConnection conn = connection;
-            var events = conn.Query<PaystubEventModel>(query, new { personnelCode }, buffered: true).ToArray();
+            var events = connection.Query<PaystubEventModel>(query, new { personnelCode }, buffered: true).ToArray();
             var pc = new PersianCalendar();
             foreach (var e in events)
             {
@@ -573,9 +565,7 @@ namespace PayrollServices.Services.Implementation
             exceptionStr = "";
             try
             {
-                IDbConnection conn = connection;
-                int data = conn.QueryFirstOrDefault<int>(string.Format("SELECT PrsId FROM __TSPrsAndUser__ WHERE UgId={0}", ugId));
-                return data;
+                return connection.QueryFirstOrDefault<int>(string.Format("SELECT PrsId FROM __TSPrsAndUser__ WHERE UgId={0}", ugId));
             }
             catch (Exception ex)
             {
