@@ -58,15 +58,15 @@ namespace PayrollServices.Services.Implementation
                 {
                     return -1;
                 }
-                var l = fieldNames.Length;
-                if (l != fieldValues.Length)
+                var count = fieldNames.Length;
+                if (count != fieldValues.Length)
                 {
                     return -1;
                 }
 
-                for (int i = 0; i < l; i++)
+                for (int i = 0; i < count; i++)
                 {
-                    if (i == (l - 1))
+                    if (i == (count - 1))
                     {
                         sb.Append(string.Format("({0} = @p{1})", fieldNames[i], i));
                     }
@@ -92,15 +92,15 @@ namespace PayrollServices.Services.Implementation
                 {
                     return -1;
                 }
-                var l = fieldNames.Length;
-                if (l != fieldValues.Length)
+                var count = fieldNames.Length;
+                if (count != fieldValues.Length)
                 {
                     return -1;
                 }
 
-                for (int i = 0; i < l; i++)
+                for (int i = 0; i < count; i++)
                 {
-                    if (i == (l - 1))
+                    if (i == (count - 1))
                     {
                         sb.Append(string.Format("({0} = @p{1})", fieldNames[i], i));
                     }

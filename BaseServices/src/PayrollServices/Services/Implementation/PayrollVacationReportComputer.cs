@@ -19,27 +19,27 @@ namespace PayrollServices.Services.Implementation
         /// </summary>
         public static VacationResult Compute(SqlConnection connection,
                                              int nPrsId,
-                                             DateTime strStartDate,
-                                             DateTime strEndDate)
+                                             DateTime startDate,
+                                             DateTime endDate)
         {
-            double dNesbat = GetMSPrsNesbatRoozToSaat(connection, nPrsId, strStartDate);
+            double dNesbat = GetMSPrsNesbatRoozToSaat(connection, nPrsId, startDate);
             // A zero day-to-hour ratio would divide by zero in the SQL sums below, so it falls
             // back to 7.33 hours per day.
             if (dNesbat == 0)
             {
                 dNesbat = 7.33;
             }
-            double dMorMojavvez = GetMorMojavvezSum(connection, nPrsId, strStartDate, strEndDate, dNesbat);
-            double dMorKarkard = GetMorKarkardSum(connection, nPrsId, strStartDate, strEndDate, dNesbat);
+            double dMorMojavvez = GetMorMojavvezSum(connection, nPrsId, startDate, endDate, dNesbat);
+            double dMorKarkard = GetMorKarkardSum(connection, nPrsId, startDate, endDate, dNesbat);
             // MiladiToShamsi always returns "yyyy-MM-dd", so the first four characters are the
             // Shamsi year.
-            string strCurDate = MiladiToShamsi(strStartDate);
+            string strCurDate = MiladiToShamsi(startDate);
             int nCurYear = int.Parse(strCurDate.Substring(0, 4));
             double dMorMandeh = GetMorMandehSum(connection, nPrsId, nCurYear);
             double dCurMorMandeh = GetCurMorMandeh(connection, nPrsId, nCurYear);
             // Called with bSal and bRep both true, so the carry-over ceiling is read but never
             // applied to the remaining balance.
-            var prsMorItems = GetPrsMorItems(connection, nPrsId, strEndDate, true, true);
+            var prsMorItems = GetPrsMorItems(connection, nPrsId, endDate, true, true);
             return new VacationResult
             {
                 SumMojavvez = dMorMojavvez,
@@ -54,10 +54,10 @@ namespace PayrollServices.Services.Implementation
         }
 
         /// <summary>
-        /// Works from the start of strDate's Shamsi year up to strDate. It returns all zeros when
+        /// Works from the start of date's Shamsi year up to date. It returns all zeros when
         /// no employment type is found.
         /// </summary>
-        private static PrsMorItems GetPrsMorItems(SqlConnection connection, int nPrsId, DateTime strDate, bool bSal, bool bRep)
+        private static PrsMorItems GetPrsMorItems(SqlConnection connection, int nPrsId, DateTime date, bool bSal, bool bRep)
         {
             var prsMorItems = new PrsMorItems { Estehghagh = 0, Bazkharid = 0, Mojaz = 0, Mojavvez = 0, MorMandeh = 0 };
             // Factor ids are looked up by (type, subtype); a missing factor gives 0, and
@@ -66,15 +66,15 @@ namespace PayrollServices.Services.Implementation
             int nFactorId2 = GetFactorIdFromTypeSubType(connection, 3, 13);
             int nFactorId3 = GetFactorIdFromTypeSubType(connection, 3, 14);
             int nFactorId4 = GetFactorIdFromTypeSubType(connection, 3, 15);
-            DateTime strSDate = strDate;
-            DateTime strEDate = strDate;
+            DateTime sDate = date;
+            DateTime eDate = date;
             double dEstehghagh = 0;
             double dBazkharid = 0;
             double dMandehEvel = 0;
             double dMo3rok = 0;
             double dSaghf = 0;
-            strSDate = PayFormatDate(strSDate, PAY_DATE_TYPE.PAY_DATE_YEAR);
-            string strEType = GetPrsEType(connection, nPrsId, strDate);
+            sDate = PayFormatDate(sDate, PAY_DATE_TYPE.PAY_DATE_YEAR);
+            string strEType = GetPrsEType(connection, nPrsId, date);
             // GetPrsEType returns "0" rather than "" when nothing is found, so this early return
             // only runs if a stored type is empty after ToString.
             if (strEType == "")
@@ -84,28 +84,28 @@ namespace PayrollServices.Services.Implementation
             // CalcMojavvez picks how used leave is counted: 0 sums a work-record factor, 1 sums
             // recorded leave for the year, and 2 adds days to hours converted to days. Any other
             // value leaves it at 0.
-            double dCalcMojavvez = GetMSMojavvezCalc(connection, strEType, strSDate);
+            double dCalcMojavvez = GetMSMojavvezCalc(connection, strEType, sDate);
             if (dCalcMojavvez == 0)
             {
-                GetSumFactorValue(connection, nPrsId, nFactorId, strSDate, strEDate, bKarkard: true, bBackPay: false, out dEstehghagh);
+                GetSumFactorValue(connection, nPrsId, nFactorId, sDate, eDate, bKarkard: true, bBackPay: false, out dEstehghagh);
             }
             if (dCalcMojavvez == 1)
             {
-                dEstehghagh = GetPrsMorMojavvez(connection, nPrsId, strEDate, false);
+                dEstehghagh = GetPrsMorMojavvez(connection, nPrsId, eDate, false);
             }
             if (dCalcMojavvez == 2)
             {
                 nFactorId3 = GetFactorIdFromTypeSubType(connection, 3, 14);
                 nFactorId4 = GetFactorIdFromTypeSubType(connection, 3, 15);
-                GetSumFactorValue(connection, nPrsId, nFactorId3, strSDate, strEDate, bKarkard: true, bBackPay: false, out dMo3rok);
-                GetSumFactorValueForMorakhasi(connection, nPrsId, nFactorId4, strSDate, strEDate, out var dSaaat);
-                double dNesbat = GetMSNesbatRoozToSaat(connection, strEType, strEDate);
+                GetSumFactorValue(connection, nPrsId, nFactorId3, sDate, eDate, bKarkard: true, bBackPay: false, out dMo3rok);
+                GetSumFactorValueForMorakhasi(connection, nPrsId, nFactorId4, sDate, eDate, out var dSaat);
+                double dNesbat = GetMSNesbatRoozToSaat(connection, strEType, eDate);
                 double dRooz = 0;
                 // With a zero ratio the hourly part is dropped instead of dividing by zero.
                 // Example: 14.66 hours at 7.33 gives 2 days.
                 if (dNesbat != 0)
                 {
-                    dRooz = dSaaat / dNesbat;
+                    dRooz = dSaat / dNesbat;
                 }
                 // Rounds to two decimals by going through text, for example 3.456 becomes 3.46.
                 // This parse depends on the current culture's decimal separator.
@@ -114,15 +114,14 @@ namespace PayrollServices.Services.Implementation
             dSaghf = 0;
             if (bSal)
             {
-                dSaghf = GetMSSaghfEnteghal(connection, strEType, strSDate);
+                dSaghf = GetMSSaghfEnteghal(connection, strEType, sDate);
             }
-            DateTime strEDate2 = strEDate;
             // Steps back one Shamsi month and clamps the day to that month's length, for example
             // day 31 in month 7 becomes day 30 in month 6. None of these values reach the query
-            // below, which still uses strEDate2.
+            // below, which still uses eDate.
             if (!bSal)
             {
-                string strCurrDate = MiladiToShamsi(strEDate2);
+                string strCurrDate = MiladiToShamsi(eDate);
                 int iCurrDay = int.Parse(strCurrDate.Substring(8, 2));
                 int nCurrYear = int.Parse(strCurrDate.Substring(0, 4));
                 int iCurrMonth = int.Parse(strCurrDate.Substring(5, 2));
@@ -143,9 +142,9 @@ namespace PayrollServices.Services.Implementation
                 }
             }
 
-            GetSumFactorValue(connection, nPrsId, nFactorId2, strSDate, strEDate2, bKarkard: true, bBackPay: false, out dBazkharid);
-            dMandehEvel = GetPrsInitMorMandeh(connection, nPrsId, strDate);
-            double dMorMojaz = GetPrsMojazMor(connection, nPrsId, strDate);
+            GetSumFactorValue(connection, nPrsId, nFactorId2, sDate, eDate, bKarkard: true, bBackPay: false, out dBazkharid);
+            dMandehEvel = GetPrsInitMorMandeh(connection, nPrsId, date);
+            double dMorMojaz = GetPrsMojazMor(connection, nPrsId, date);
             // Remaining = opening balance + allowed for the year − (used + bought back). For
             // example, 5 + 20 − (12 + 3) = 10.
             double dMorMandeh = dMandehEvel + dMorMojaz - (dEstehghagh + dBazkharid);
@@ -158,7 +157,7 @@ namespace PayrollServices.Services.Implementation
             prsMorItems.Estehghagh = dEstehghagh;
             prsMorItems.Bazkharid = dBazkharid;
             prsMorItems.Mojaz = dMorMojaz;
-            prsMorItems.Mojavvez = GetPrsMorMojavvez(connection, nPrsId, strEDate, false);
+            prsMorItems.Mojavvez = GetPrsMorMojavvez(connection, nPrsId, eDate, false);
             prsMorItems.MorMandeh = dMorMandeh;
             return prsMorItems;
         }
@@ -170,13 +169,13 @@ namespace PayrollServices.Services.Implementation
         private static double GetPrsMojazMor(SqlConnection connection, int nPrsId, DateTime dtDate)
         {
             string strDate = MiladiToShamsi(dtDate);
-            string nYear = strDate.Substring(0, 4);
+            string yearText = strDate.Substring(0, 4);
             int iMMonth = int.Parse(strDate.Substring(5, 2));
             string strEType = GetPrsEType(connection, nPrsId, dtDate);
 
             // Values are concatenated straight into the SQL text. EType comes from the employee's
             // own record, and the year comes from the calendar conversion.
-            string strQuery = "SELECT  *  FROM\t [__MorSetting__] WHERE [__MorSetting__].EType= " + strEType + " AND  MYear =  " + nYear;
+            string strQuery = "SELECT  *  FROM\t [__MorSetting__] WHERE [__MorSetting__].EType= " + strEType + " AND  MYear =  " + yearText;
             string sFarvardinEstehghag;
             string sOrdibeheshtEstehghag;
             string sKhordadEstehghag;
@@ -236,38 +235,37 @@ namespace PayrollServices.Services.Implementation
             {
                 iSaatePrsNesbat = lstNesbat[k];
                 iSaatePrsHadde = lstPrsHadde[k];
-                int iM = k;
-                iM++;
+                int iM = k + 1;
                 string PersMon = ((iM < 10) ? ("0" + iM) : $"{iM}");
-                DateTime strDay2 = ShamsiToMiladi($"{nYear}-{PersMon}-01");
-                string strETypeCode = GetPrsEType(connection, nPrsId, strDay2);
+                DateTime day2 = ShamsiToMiladi($"{yearText}-{PersMon}-01");
+                string strETypeCode = GetPrsEType(connection, nPrsId, day2);
                 // Months in which the employee has no employment type earn nothing.
                 if (strETypeCode == "0")
                 {
-                    iSaatePrsNesbat = (iSaatePrsHadde = 0.0);
+                    iSaatePrsNesbat = 0.0;
+                    iSaatePrsHadde = 0.0;
                 }
                 // Month allowance = day ratio + hour allowance ÷ hours per day. For example, 2 +
                 // 7.33 / 7.33 = 3 days.
                 iMonthRatio = iSaatePrsNesbat + iSaatePrsHadde / dCurTashil;
-                int iM2 = k;
-                iM2++;
+                int iM2 = k + 1;
                 string PersMon2 = ((iM2 < 10) ? ("0" + iM2) : $"{iM2}");
-                DateTime strDay = ShamsiToMiladi($"{nYear}-{PersMon2}-01");
-                dMonthRooz = GetRooz(connection, strEType, strDay);
+                DateTime day = ShamsiToMiladi($"{yearText}-{PersMon2}-01");
+                dMonthRooz = GetRooz(connection, strEType, day);
                 // For year type 1, each month is prorated by days worked ÷ calendar days in that
                 // month. Calc type 1 also subtracts the factor summed from subtype 4.
                 if (isalType == 1.0)
                 {
                     // Passes the same date as both start and end, so only a work record dated on
                     // the first of the month is counted.
-                    GetSumFactorValue(connection, nPrsId, nRoozId, strDay, strDay, bKarkard: true, bBackPay: false, out sAbsDay);
+                    GetSumFactorValue(connection, nPrsId, nRoozId, day, day, bKarkard: true, bBackPay: false, out sAbsDay);
                     if (dMonthRooz > 0.0)
                     {
                         dYearRatio = sAbsDay / dMonthRooz;
                         if (dCalcType == 1.0)
                         {
                             int nSaat2 = GetFactorIdFromTypeSubType(connection, 3, 4);
-                            GetSumFactorValue(connection, nPrsId, nSaat2, strDay, strDay, bKarkard: true, bBackPay: false, out dRooz);
+                            GetSumFactorValue(connection, nPrsId, nSaat2, day, day, bKarkard: true, bBackPay: false, out dRooz);
                             dYearRatio = (sAbsDay - dRooz) / dMonthRooz;
                         }
                         iMonthRatio *= dYearRatio;
@@ -294,16 +292,16 @@ namespace PayrollServices.Services.Implementation
         /// Reads the number of days in a month from the payroll calendar row for the Shamsi year.
         /// Month n is at column 5 + (n−1)×3, so month 1 is column 5 and month 12 is column 38.
         /// </summary>
-        private static double GetRooz(SqlConnection connection, string strEmpType, DateTime strDate)
+        private static double GetRooz(SqlConnection connection, string strEmpType, DateTime date)
         {
             double nRooz = 0;
-            int nMonth = GetMonthNumber(strDate);
-            strDate = PayFormatDate(strDate, PAY_DATE_TYPE.PAY_DATE_YEAR);
+            int nMonth = GetMonthNumber(date);
+            date = PayFormatDate(date, PAY_DATE_TYPE.PAY_DATE_YEAR);
             // The single quotes are already in the template, so the date replaced in here ends up
             // quoted.
             string strSql = "SELECT * FROM [__PayCalendar__] WHERE ETypeCode=@pEmpType AND CYear='@pDate'";
             strSql = strSql.Replace("@pEmpType", strEmpType);
-            strSql = strSql.Replace("@pDate", strDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            strSql = strSql.Replace("@pDate", date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             using (DataTable dtCalendar = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtCalendar.Rows.Count > 0)
@@ -315,14 +313,14 @@ namespace PayrollServices.Services.Implementation
         }
 
         /// <summary>
-        /// Opening leave balance for strDate's Shamsi year. It is 0 when there is no row or the
+        /// Opening leave balance for date's Shamsi year. It is 0 when there is no row or the
         /// value is NULL.
         /// </summary>
-        private static double GetPrsInitMorMandeh(SqlConnection connection, int nPrsId, DateTime strDate)
+        private static double GetPrsInitMorMandeh(SqlConnection connection, int nPrsId, DateTime date)
         {
-            string strCurrDate = MiladiToShamsi(strDate);
-            string nCurrYear = strCurrDate.Substring(0, 4);
-            string strQuery = string.Format("SELECT  MandehValue   FROM\t[__MorMandeh__] WHERE PrsId = {0}  AND  MandehYear = {1}", nPrsId, nCurrYear);
+            string strCurrDate = MiladiToShamsi(date);
+            string currYearText = strCurrDate.Substring(0, 4);
+            string strQuery = string.Format("SELECT  MandehValue   FROM\t[__MorMandeh__] WHERE PrsId = {0}  AND  MandehYear = {1}", nPrsId, currYearText);
 
             double dMorMandeh = 0;
             using (DataTable dtResult = DbUtils.GetQueryResults(connection, strQuery))
@@ -338,12 +336,12 @@ namespace PayrollServices.Services.Implementation
         /// <summary>
         /// Carry-over ceiling for the type and year. A result of 0 means no ceiling.
         /// </summary>
-        private static double GetMSSaghfEnteghal(SqlConnection connection, string strETypeCode, DateTime strDate)
+        private static double GetMSSaghfEnteghal(SqlConnection connection, string strETypeCode, DateTime date)
         {
             double nSaghf = 0;
-            string strCurrDate = MiladiToShamsi(strDate);
-            string nCurrYear = strCurrDate.Substring(0, 4);
-            string strQuery = "SELECT   SaghfEnteghal       FROM\t[__MorSetting__]  WHERE [__MorSetting__].EType= " + strETypeCode + " AND  MYear = " + nCurrYear;
+            string strCurrDate = MiladiToShamsi(date);
+            string currYearText = strCurrDate.Substring(0, 4);
+            string strQuery = "SELECT   SaghfEnteghal       FROM\t[__MorSetting__]  WHERE [__MorSetting__].EType= " + strETypeCode + " AND  MYear = " + currYearText;
             using (DataTable dtResult = DbUtils.GetQueryResults(connection, strQuery))
             {
                 if (dtResult.Rows.Count > 0 && dtResult.Rows[0][0] != DBNull.Value)
@@ -358,19 +356,19 @@ namespace PayrollServices.Services.Implementation
         /// Stored values are hours.minutes, and the query turns them into decimal hours. For
         /// example, 2.30 becomes 2 + 30/60 = 2.5.
         /// </summary>
-        private static bool GetSumFactorValueForMorakhasi(SqlConnection connection, int nPrsId, int nFactorId, DateTime strSDate, DateTime strEDate, out double strValue)
+        private static bool GetSumFactorValueForMorakhasi(SqlConnection connection, int nPrsId, int nFactorId, DateTime sDate, DateTime eDate, out double sum)
         {
-            strValue = 0.0;
+            sum = 0.0;
             string strSql = "SELECT SUM(FLOOR(FactorValue)+ ROUND((((FactorValue - FLOOR(FactorValue))) * 100) / 60, 2) ) FROM __PayEmpKarkardDetails__ WHERE((EmpKarkardCode IN (SELECT Code FROM[__PayEmpKarkard__] WHERE  KarkardDate >= @pSDate AND  KarkardDate <= @pEDate AND PrsId = @pPrsId) ) AND FactorId = @pFactorId )";
             strSql = strSql.Replace("@pPrsId", nPrsId.ToString());
             strSql = strSql.Replace("@pFactorId", nFactorId.ToString());
-            strSql = strSql.Replace("@pSDate", "'" + strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
-            strSql = strSql.Replace("@pEDate", "'" + strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
+            strSql = strSql.Replace("@pSDate", "'" + sDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
+            strSql = strSql.Replace("@pEDate", "'" + eDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
             using (DataTable dtFactorValue = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtFactorValue.Rows.Count > 0 && dtFactorValue.Rows[0][0] != DBNull.Value)
                 {
-                    strValue = (double)dtFactorValue.Rows[0][0];
+                    sum = (double)dtFactorValue.Rows[0][0];
                 }
             }
             return true;
@@ -378,26 +376,26 @@ namespace PayrollServices.Services.Implementation
 
         /// <summary>
         /// Adds up recorded leave in days from the start of the month, or from 1 Farvardin when
-        /// bIsMonth is false, to the last day of strDate's month.
+        /// bIsMonth is false, to the last day of date's month.
         /// </summary>
         private static double GetPrsMorMojavvez(SqlConnection connection,
                                                 int nPrsId,
-                                                DateTime strDate,
+                                                DateTime date,
                                                 bool bIsMonth = true)
         {
             double dMojavvezRooz = 0.0;
             double dMojavvezSaat = 0.0;
-            DateTime strSDate, strEDate;
-            strEDate = GetMonthLDayDate(strDate);
-            strSDate = PayFormatDate(strDate, PAY_DATE_TYPE.PAY_DATE_MONTH);
+            DateTime sDate, eDate;
+            eDate = GetMonthLastDayDate(date);
+            sDate = PayFormatDate(date, PAY_DATE_TYPE.PAY_DATE_MONTH);
             if (!bIsMonth)
             {
-                string strCurrDate = MiladiToShamsi(strSDate);
-                string nCurrYear = strCurrDate.Substring(0, 4);
-                strSDate = ShamsiToMiladi(nCurrYear + "-" + "01" + "-" + "01");
+                string strCurrDate = MiladiToShamsi(sDate);
+                string currYearText = strCurrDate.Substring(0, 4);
+                sDate = ShamsiToMiladi(currYearText + "-" + "01" + "-" + "01");
             }
             string strSql = string.Format("SELECT  SUM( TedadRooz ),   SUM( TedadSaat ) FROM\t[__MorMojavvez__]  WHERE\t   PrsId = {0}",
-                                                                                      nPrsId) + " AND  MojavvezDate <= '" + strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'" + " AND  MojavvezDate >= '" + strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'";
+                                                                                      nPrsId) + " AND  MojavvezDate <= '" + eDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'" + " AND  MojavvezDate >= '" + sDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'";
             using (DataTable dtData = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtData.Rows.Count > 0)
@@ -406,7 +404,7 @@ namespace PayrollServices.Services.Implementation
                     dMojavvezSaat = ((dtData.Rows[0][1] == DBNull.Value) ? 0 : ((double)dtData.Rows[0][1]));
                 }
             }
-            double multiplier = GetMSPrsNesbatRoozToSaat(connection, nPrsId, strDate);
+            double multiplier = GetMSPrsNesbatRoozToSaat(connection, nPrsId, date);
             if (multiplier == 0)
             {
                 multiplier = 7.33;
@@ -414,9 +412,9 @@ namespace PayrollServices.Services.Implementation
             // Hours are turned into days using the employee's ratio. For example, 10 days + 14.66
             // h / 7.33 = 12 days.
             dMojavvezRooz = dMojavvezRooz + dMojavvezSaat / multiplier;
-            string strEType = GetPrsEType(connection, nPrsId, strDate);
-            double dMSMaxSaat = GetMSMaxSaat(connection, strEType, strDate);
-            using (DataTable dtSaat = GetPrsMorRoozSaat(connection, nPrsId, strSDate, strEDate))
+            string strEType = GetPrsEType(connection, nPrsId, date);
+            double dMSMaxSaat = GetMSMaxSaat(connection, strEType, date);
+            using (DataTable dtSaat = GetPrsMorRoozSaat(connection, nPrsId, sDate, eDate))
             {
                 int iSaatCount = dtSaat.Rows.Count;
                 double dTempSaat = 0.0;
@@ -441,22 +439,22 @@ namespace PayrollServices.Services.Implementation
             return double.Parse(dMojavvezRooz.ToString("0.##"));
         }
 
-        private static DataTable GetPrsMorRoozSaat(SqlConnection connection, int nPrsId, DateTime strSDate, DateTime strEDate)
+        private static DataTable GetPrsMorRoozSaat(SqlConnection connection, int nPrsId, DateTime sDate, DateTime eDate)
         {
             // The leave-type literal in this query must match the stored text character for
             // character.
             string strSql = "SELECT     SUM(TedadSaat)   FROM         __MorMojavvez__    WHERE     (TedadSaat <> 0)  AND (PrsId = @pPrsId ) AND ( MojavvezDate >= @pSDate  ) AND ( MojavvezDate <= @pEDate )   AND ( MorType = 'استحقاقي ساعتي' )  GROUP BY MojavvezDate ";
             strSql = strSql.Replace("@pPrsId", nPrsId.ToString());
-            strSql = strSql.Replace("@pSDate", "'" + strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
-            strSql = strSql.Replace("@pEDate", "'" + strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
+            strSql = strSql.Replace("@pSDate", "'" + sDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
+            strSql = strSql.Replace("@pEDate", "'" + eDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'");
             return DbUtils.GetQueryResults(connection, strSql);
         }
 
-        private static double GetMSMaxSaat(SqlConnection connection, string strETypeCode, DateTime strDate)
+        private static double GetMSMaxSaat(SqlConnection connection, string strETypeCode, DateTime date)
         {
-            string strCurrDate = MiladiToShamsi(strDate);
-            string nCurrYear = strCurrDate.Substring(0, 4);
-            string strQuery = "SELECT  MaxSaat    FROM   [__MorSetting__]  WHERE [__MorSetting__].EType= " + strETypeCode + " AND  MYear = " + nCurrYear;
+            string strCurrDate = MiladiToShamsi(date);
+            string currYearText = strCurrDate.Substring(0, 4);
+            string strQuery = "SELECT  MaxSaat    FROM   [__MorSetting__]  WHERE [__MorSetting__].EType= " + strETypeCode + " AND  MYear = " + currYearText;
             using (DataTable dtResult = DbUtils.GetQueryResults(connection, strQuery))
             {
                 if (dtResult.Rows.Count > 0)
@@ -468,13 +466,13 @@ namespace PayrollServices.Services.Implementation
         }
 
         /// <summary>
-        /// Builds the Shamsi date for the last day of strDate's month. The day count is always two
+        /// Builds the Shamsi date for the last day of date's month. The day count is always two
         /// digits, 29–31.
         /// </summary>
-        private static DateTime GetMonthLDayDate(DateTime strDate)
+        private static DateTime GetMonthLastDayDate(DateTime date)
         {
-            int nDayCount = GetDayPerMonth(strDate);
-            string strCurrDate = MiladiToShamsi(strDate);
+            int nDayCount = GetDayPerMonth(date);
+            string strCurrDate = MiladiToShamsi(date);
             strCurrDate = strCurrDate.Substring(0, 8);
             strCurrDate += nDayCount.ToString();
             return ShamsiToMiladi(strCurrDate);
@@ -484,33 +482,32 @@ namespace PayrollServices.Services.Implementation
         /// Shamsi month lengths: months 1–6 have 31 days, months 7–11 have 30, and month 12 has 29,
         /// or 30 in a leap year.
         /// </summary>
-        private static int GetDayPerMonth(DateTime strDate)
+        private static int GetDayPerMonth(DateTime date)
         {
-            DateTime dtDate = strDate;
-            string strCurrDate = MiladiToShamsi(dtDate);
+            string strCurrDate = MiladiToShamsi(date);
 
             // PadRight never shortens a string, so a full "yyyy-MM-dd" never equals "12-30" and
             // this branch is not taken.
-            string PADDate = strCurrDate.PadRight(5);
-            if (PADDate == "12-30")
+            string padDate = strCurrDate.PadRight(5);
+            if (padDate == "12-30")
             {
                 return 30;
             }
 
-            int nMonth = GetMonthNumber(strDate);
+            int nMonth = GetMonthNumber(date);
             nMonth -= 1;
             // Index 11 is Shamsi month 12, the only month whose length depends on the leap year.
             if (nMonth == 11)
             {
-                return IsLeapYear(strDate) ? 30 : 29;
+                return IsLeapYear(date) ? 30 : 29;
             }
 
-            int[] Months = new int[12] { 31, 31, 31, 31, 31, 31, 30, 30, 30, 30, 30, 29 };
+            int[] months = new int[12] { 31, 31, 31, 31, 31, 31, 30, 30, 30, 30, 30, 29 };
             if (nMonth >= 0 && nMonth < 12)
             {
-                return Months[nMonth];
+                return months[nMonth];
             }
-            return Months[0];
+            return months[0];
         }
 
         /// <summary>
@@ -522,21 +519,20 @@ namespace PayrollServices.Services.Implementation
             return objPC.IsLeapYear(objPC.GetYear(varDate));
         }
 
-        private static int GetMonthNumber(DateTime strDate)
+        private static int GetMonthNumber(DateTime date)
         {
-            string strCurrDate = MiladiToShamsi(strDate);
-            string nCurrMonth = strCurrDate.Substring(5, 2);
-            int iCurrMonth = int.Parse(nCurrMonth);
-            return iCurrMonth;
+            string strCurrDate = MiladiToShamsi(date);
+            string currMonthText = strCurrDate.Substring(5, 2);
+            return int.Parse(currMonthText);
         }
 
         /// <summary>
         /// The flags choose the source table: bKarkard chooses work records; otherwise bBackPay
         /// chooses back pay over pay. A zero person or factor id returns false with a value of 0.
         /// </summary>
-        private static bool GetSumFactorValue(SqlConnection connection, int nPrsId, int nFactorId, DateTime strSDate, DateTime strEDate, bool bKarkard, bool bBackPay, out double strValue)
+        private static bool GetSumFactorValue(SqlConnection connection, int nPrsId, int nFactorId, DateTime sDate, DateTime eDate, bool bKarkard, bool bBackPay, out double sum)
         {
-            strValue = 0.0;
+            sum = 0.0;
             if (nPrsId == 0 || nFactorId == 0)
             {
                 return false;
@@ -556,23 +552,23 @@ namespace PayrollServices.Services.Implementation
             }
             strSql = strSql.Replace("@pPrsId", nPrsId.ToString());
             strSql = strSql.Replace("@pFactorId", nFactorId.ToString());
-            strSql = strSql.Replace("@pSDate", strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-            strSql = strSql.Replace("@pEDate", strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            strSql = strSql.Replace("@pSDate", sDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            strSql = strSql.Replace("@pEDate", eDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             using (DataTable dtFactorValue = DbUtils.GetQueryResults(connection, strSql))
             {
                 if (dtFactorValue.Rows.Count > 0 && dtFactorValue.Rows[0][0] != DBNull.Value)
                 {
-                    strValue = ((dtFactorValue.Rows[0][0] == DBNull.Value) ? 0.0 : ((double)dtFactorValue.Rows[0][0]));
+                    sum = ((dtFactorValue.Rows[0][0] == DBNull.Value) ? 0.0 : ((double)dtFactorValue.Rows[0][0]));
                 }
             }
             return true;
         }
 
-        private static double GetMSMojavvezCalc(SqlConnection connection, string strETypeCode, DateTime strDate)
+        private static double GetMSMojavvezCalc(SqlConnection connection, string strETypeCode, DateTime date)
         {
-            string strCurrDate = MiladiToShamsi(strDate);
-            string nCurrYear = strCurrDate.Substring(0, 4);
-            string strQuery = "SELECT  CalcMojavvez   FROM\t[__MorSetting__] WHERE [__MorSetting__].EType = " + strETypeCode + " AND  MYear = " + nCurrYear;
+            string strCurrDate = MiladiToShamsi(date);
+            string currYearText = strCurrDate.Substring(0, 4);
+            string strQuery = "SELECT  CalcMojavvez   FROM\t[__MorSetting__] WHERE [__MorSetting__].EType = " + strETypeCode + " AND  MYear = " + currYearText;
             using (DataTable dtResult = DbUtils.GetQueryResults(connection, strQuery))
             {
                 if (dtResult.Rows.Count > 0)
@@ -620,10 +616,10 @@ namespace PayrollServices.Services.Implementation
             return 0.0;
         }
 
-        private static double GetMorKarkardSum(SqlConnection connection, int nPrsId, DateTime strSDate, DateTime strEDate, double dNesbat)
+        private static double GetMorKarkardSum(SqlConnection connection, int nPrsId, DateTime sDate, DateTime eDate, double dNesbat)
         {
-            string strSDateArg = strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            string strEDateArg = strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string strSDateArg = sDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string strEDateArg = eDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             // The ratio is formatted with the invariant culture, so the SQL always gets a dot
             // decimal separator.
             string strSql = string.Format(CultureInfo.InvariantCulture, "SELECT COALESCE( SUM(TedadRooz+TedadSaat/ {0}), 0) {1}", dNesbat, Environment.NewLine) + "FROM [__PayEmpKarkardCardex__] " + Environment.NewLine + string.Format("WHERE  PrsId = {0}  AND (SabtDate >='{1}' {2}", nPrsId, strSDateArg, Environment.NewLine) + "AND  SabtDate <='" + strEDateArg + "')";
@@ -639,10 +635,10 @@ namespace PayrollServices.Services.Implementation
             return 0.0;
         }
 
-        private static double GetMorMojavvezSum(SqlConnection connection, int nPrsId, DateTime strSDate, DateTime strEDate, double dNesbat)
+        private static double GetMorMojavvezSum(SqlConnection connection, int nPrsId, DateTime sDate, DateTime eDate, double dNesbat)
         {
-            string strSDateArg = strSDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            string strEDateArg = strEDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string strSDateArg = sDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string strEDateArg = eDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             string strSql = string.Format(CultureInfo.InvariantCulture, "SELECT COALESCE( SUM(TedadRooz+TedadSaat/ {0}), 0) {1}", dNesbat, Environment.NewLine) + "FROM [__MorMojavvez__] " + Environment.NewLine + string.Format("WHERE  PrsId = {0}  AND (MojavvezDate >='{1}' {2}", nPrsId, strSDateArg, Environment.NewLine) + "AND  MojavvezDate <='" + strEDateArg + "')";
             using (DataTable dtResults = DbUtils.GetQueryResults(connection, strSql))
             {
@@ -657,12 +653,10 @@ namespace PayrollServices.Services.Implementation
 
         private static double GetMSPrsNesbatRoozToSaat(SqlConnection connection,
                                                        int nPrsId,
-                                                       DateTime strDate)
+                                                       DateTime date)
         {
-            double nNesbatRooz2Saat = 0.0;
-            string strEType = GetPrsEType(connection, nPrsId, strDate);
-            nNesbatRooz2Saat = GetMSNesbatRoozToSaat(connection, strEType, strDate);
-            return nNesbatRooz2Saat;
+            string strEType = GetPrsEType(connection, nPrsId, date);
+            return GetMSNesbatRoozToSaat(connection, strEType, date);
         }
 
         /// <summary>
@@ -685,9 +679,9 @@ namespace PayrollServices.Services.Implementation
             return strEType;
         }
 
-        private static DataRow GetPrsOrgInfo(SqlConnection connection, int nPrsId, DateTime lpszDate)
+        private static DataRow GetPrsOrgInfo(SqlConnection connection, int nPrsId, DateTime date)
         {
-            string strSqlDate = lpszDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+            string strSqlDate = date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
             // __PrsEHokmMinQueryI__ selects the record in effect on the given date. EType is
             // column 5.
             string strQuery = "SELECT " + Environment.NewLine + "[__PayEmpHokm__].Vahed, " + Environment.NewLine + "[__PayEmpHokm__].Post, " + Environment.NewLine + "[__PayEmpHokm__].Job, " + Environment.NewLine + "(SELECT Name FROM[__PayEmpLoc__] WHERE Code =[__PayEmpHokm__].EmpLoc), " + Environment.NewLine + "[__PayEmpHokm__].CCenter," + Environment.NewLine + "[__PayEmpHokm__].EType, " + Environment.NewLine + "[__PayEmpHokm__].EShift, " + Environment.NewLine + "[__PayEmpHokm__].BankAcc, " + Environment.NewLine + "(SELECT Name FROM[__PayLoc__] WHERE Code =[__PayEmpHokm__].PayLocation), " + Environment.NewLine + "[__PayEmpHokm__].PayGroup," + Environment.NewLine + "[__PayEmpHokm__].PayBase, " + Environment.NewLine + "[__PayEmpHokm__].BimehShomareh, " + Environment.NewLine + "[__PayEmpHokm__].ShenasKar, " + Environment.NewLine + "[__PayEmpHokm__].LRes1," + Environment.NewLine + "[__PayEmpHokm__].LRes2," + Environment.NewLine + "[__PayEmpHokm__].LRes3," + Environment.NewLine + "[__PayEmpHokm__].LRes4," + Environment.NewLine + "[__PayEmpHokm__].LRes5," + Environment.NewLine + "[__PayEmpHokm__].LRes6," + Environment.NewLine + "[__PayEmpHokm__].LRes7," + Environment.NewLine + "[__PayEmpHokm__].EmpAccId, " + Environment.NewLine + "(SELECT EmpLocNo   FROM[__PayEmpLoc__] WHERE Code =[__PayEmpHokm__].EmpLoc),    " + Environment.NewLine + "[__PayEmpHokm__].LRes8," + Environment.NewLine + "[__PayEmpHokm__].LRes9," + Environment.NewLine + "[__PayEmpHokm__].LRes10," + Environment.NewLine + "[__PayEmpHokm__].TRes1," + Environment.NewLine + "[__PayEmpHokm__].TRes2," + Environment.NewLine + "[__PayEmpHokm__].TRes3," + Environment.NewLine + "[__PayEmpHokm__].TRes4," + Environment.NewLine + "[__PayEmpHokm__].TRes5," + Environment.NewLine + "[__PayEmpHokm__].TRes6,  " + Environment.NewLine + "(SELECT NameOfHoze   FROM[__PayTaxLoc__] WHERE[__PayTaxLoc__].Id=[__PayEmpHokm__].TaxLocId ),    " + Environment.NewLine + "[__PayEmpHokm__].DetCode, " + Environment.NewLine + "[__PayEmpHokm__].FAccId ," + Environment.NewLine + "[__Personnel__].NationalCode  " + Environment.NewLine + "FROM[__Personnel__],[__PayEmpHokm__],__PrsEHokmMinQueryI__('" + strSqlDate + "' ) " + Environment.NewLine + $"WHERE(( [__Personnel__].Id<>0  AND[__Personnel__].Id= {nPrsId} AND {Environment.NewLine}" + "([__Personnel__].Id=[__PayEmpHokm__].PrsId) AND " + Environment.NewLine + "([__PayEmpHokm__].PrsId=[__PrsEHokmMinQueryI__].MPrsId) AND " + Environment.NewLine + "([__PayEmpHokm__].EjraDate=[__PrsEHokmMinQueryI__].MEjraDate) ) )";
@@ -701,14 +695,14 @@ namespace PayrollServices.Services.Implementation
             return null;
         }
 
-        private static double GetMSNesbatRoozToSaat(SqlConnection connection, string strETypeCode, DateTime strDate)
+        private static double GetMSNesbatRoozToSaat(SqlConnection connection, string strETypeCode, DateTime date)
         {
             // Defaults to 8 hours per day only when a setting row is missing or NULL. A stored 0
             // is returned as 0.
             double nPrsNesbat = 8;
-            string strCurrDate = MiladiToShamsi(strDate);
-            string nCurrYear = strCurrDate.Substring(0, 4);
-            string strQuery = "SELECT  Nesbat  FROM\t[__MorSetting__]  WHERE [__MorSetting__].EType= " + strETypeCode + " AND  MYear = " + nCurrYear;
+            string strCurrDate = MiladiToShamsi(date);
+            string currYearText = strCurrDate.Substring(0, 4);
+            string strQuery = "SELECT  Nesbat  FROM\t[__MorSetting__]  WHERE [__MorSetting__].EType= " + strETypeCode + " AND  MYear = " + currYearText;
             using (DataTable dtResult = DbUtils.GetQueryResults(connection, strQuery))
             {
                 if (dtResult.Rows.Count > 0 && dtResult.Rows[0][0] != DBNull.Value)
@@ -722,28 +716,27 @@ namespace PayrollServices.Services.Implementation
         private static string MiladiToShamsi(DateTime dtDate)
         {
             PersianCalendar objPC = new PersianCalendar();
-            string _Year = objPC.GetYear(dtDate).ToString();
-            string _Month = objPC.GetMonth(dtDate).ToString();
-            if (_Month.Length < 2)
+            string year = objPC.GetYear(dtDate).ToString();
+            string month = objPC.GetMonth(dtDate).ToString();
+            if (month.Length < 2)
             {
-                _Month = "0" + _Month;
+                month = "0" + month;
             }
-            string _Day = objPC.GetDayOfMonth(dtDate).ToString();
-            if (_Day.Length < 2)
+            string day = objPC.GetDayOfMonth(dtDate).ToString();
+            if (day.Length < 2)
             {
-                _Day = "0" + _Day;
+                day = "0" + day;
             }
-            return (_Year + "-" + _Month + "-" + _Day);
+            return (year + "-" + month + "-" + day);
         }
 
         private static DateTime ShamsiToMiladi(string strDate)
         {
             PersianCalendar objDate = new PersianCalendar();
-            DateTime dtDate =
+            return
             objDate.ToDateTime((int.Parse(strDate.Substring(0, 4))),
                                 (int.Parse(strDate.Substring(5, 2))),
                                 (int.Parse(strDate.Substring(8, 2))), 0, 0, 0, 0, 0);
-            return dtDate;
         }
 
         /// <summary>
@@ -757,8 +750,7 @@ namespace PayrollServices.Services.Implementation
             {
                 strDate = strDate.Substring(0, 4) + "-01-01";
             }
-            DateTime dtResult = ShamsiToMiladi(strDate);
-            return dtResult;
+            return ShamsiToMiladi(strDate);
         }
 
         private class PrsMorItems
