@@ -6,15 +6,12 @@ using TELRANIX.CPConverter.Internal;
 namespace TELRANIX.CPConverter
 {
     /// <summary>
-    /// A fixed Guid keeps the interface identity stable for COM callers.
+    /// Conversions between the legacy byte encoding, the Arabic code page bytes and Unicode
+    /// strings. A fixed Guid keeps the interface identity stable for COM callers.
     /// </summary>
     [Guid("7766FB99-7BC8-469b-A982-FF95066BC458")]
     public interface ISamanConverter
     {
-        /// <summary>
-        /// Conversions between the legacy byte encoding, the Arabic code page bytes and Unicode
-        /// strings.
-        /// </summary>
         byte[] SamanToArabic(byte[] saman);
         byte[] ArabicToSaman(byte[] arabic);
         byte[] SamanToTadbir1256(byte[] saman);

@@ -21,7 +21,7 @@ namespace TELRANIX.CPConverter
             SamanCodePage.FarsiDigit5, SamanCodePage.FarsiDigit6, SamanCodePage.FarsiDigit7, SamanCodePage.FarsiDigit8, SamanCodePage.FarsiDigit9 };
 
         private static readonly SamanShaping _samanShaping = new SamanShaping();
-        private static readonly Encoding _saman = new SamanEncoding();
+        private static readonly Encoding _sharedSamanEncoding = new SamanEncoding();
 
         /// <summary>
         /// The 1252 and 1256 code pages come from the code page provider on this runtime.
@@ -61,7 +61,7 @@ namespace TELRANIX.CPConverter
         {
             byte[] unshaped = _samanShaping.PerformUnshaping(saman.AsSpan(0, samanSize).ToArray());
             StringBuilder logical = new StringBuilder(unshaped.Length);
-            ReorderString(_saman.GetString(unshaped), logical);
+            ReorderString(_sharedSamanEncoding.GetString(unshaped), logical);
 
             string text = logical.ToString();
             byte[] tadbir = Encoding.GetEncoding(1256).GetBytes(text);
@@ -96,7 +96,7 @@ namespace TELRANIX.CPConverter
             StringBuilder visual = new StringBuilder(arabicSize);
             ReorderString(new string(logical), visual);
 
-            byte[] shaped = _samanShaping.PerformShaping(_saman.GetBytes(visual.ToString()));
+            byte[] shaped = _samanShaping.PerformShaping(_sharedSamanEncoding.GetBytes(visual.ToString()));
             Array.Copy(shaped, saman, Math.Min(shaped.Length, saman.Length));
         }
 
@@ -134,7 +134,7 @@ namespace TELRANIX.CPConverter
         // Digits and the Arabic decimal and thousands separators (U+066B, U+066C) make up a number.
         private static bool IsNumber(char c)
         {
-            return Char.IsDigit(c) || c == '\u066B' || c == '\u066C';
+            return Char.IsDigit(c) || c == UnicodeLetter.FarsiThousandSeparator || c == '\u066C';
         }
 
     }

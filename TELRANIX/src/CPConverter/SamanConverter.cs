@@ -35,8 +35,7 @@ namespace TELRANIX.CPConverter
         public byte[] SamanToArabic(byte[] saman)
         {
             string unicode = SamanToUnicode(saman);
-            byte[] text = UnicodeToArabic(unicode);
-            return text;
+            return UnicodeToArabic(unicode);
         }
 
         /// <summary>
@@ -50,8 +49,7 @@ namespace TELRANIX.CPConverter
             // Decorations are removed here, and UnicodeToSaman removes them again; the repeat has
             // no effect.
             unicode = ArabicDecoration.RemoveAll(unicode);
-            byte[] raw = UnicodeToSaman(unicode);
-            return raw;
+            return UnicodeToSaman(unicode);
         }
 
         /// <summary>
@@ -106,8 +104,7 @@ namespace TELRANIX.CPConverter
         /// <returns>Returns corresponding Farsi TADBIRco #1256 text.</returns>
         public byte[] UnicodeToTadbir1256(string unicode)
         {
-            string text = unicode;
-            text = ArabicDecoration.RemoveAll(text);
+            string text = ArabicDecoration.RemoveAll(unicode);
             byte[] saman = UnicodeToSaman(text);
             return SamanToTadbir1256(saman);
         }
@@ -158,8 +155,7 @@ namespace TELRANIX.CPConverter
         /// <returns>Raw BytesArray stream of Saman text.</returns>
         public byte[] UnicodeToSaman(string unicode)
         {
-            string text = unicode;
-            text = ArabicDecoration.RemoveAll(text);
+            string text = ArabicDecoration.RemoveAll(unicode);
 
             // Invert Arabic glyphs.
             StringBuilder buff = new StringBuilder(Math.Max(256, text.Length + 1));
@@ -167,8 +163,7 @@ namespace TELRANIX.CPConverter
             // visual order.
             ReorderString(text, buff);
             byte[] samanUnshaped = Transform.ToBytes(buff.ToString(), _unicodeEncoding, _samanEncoding);
-            byte[] saman = _shaping.PerformShaping(samanUnshaped);
-            return saman;
+            return _shaping.PerformShaping(samanUnshaped);
         }
 
         /// <summary>
@@ -185,10 +180,9 @@ namespace TELRANIX.CPConverter
             // The code page only carries the raw bytes through a Unicode string, so each char must
             // map back to one byte; farsi text is treated as 1256 and anything else as Saman over
             // 1252.
-            Encoding codePage = (farsi) ? _arabicEncoding : _latinEncoding; ;
+            Encoding codePage = farsi ? _arabicEncoding : _latinEncoding;
             byte[] buffer = codePage.GetBytes(dbUnicode.ToCharArray());
-            string text = (farsi) ? Lanlafen1256ToUnicode(buffer) : SamanToUnicode(buffer);
-            return text;
+            return farsi ? Lanlafen1256ToUnicode(buffer) : SamanToUnicode(buffer);
         }
 
         /// <summary>
@@ -201,11 +195,10 @@ namespace TELRANIX.CPConverter
         {
             if (String.IsNullOrEmpty(unicode)) return String.Empty;
 
-            Encoding codePage = (farsi) ? _arabicEncoding : _latinEncoding; ;
-            byte[] buffer = (farsi) ? UnicodeToTadbir1256(unicode) : UnicodeToSaman(unicode);
+            Encoding codePage = farsi ? _arabicEncoding : _latinEncoding;
+            byte[] buffer = farsi ? UnicodeToTadbir1256(unicode) : UnicodeToSaman(unicode);
             // Uses the same code page as FromDbUnicode, so the two calls round-trip the raw bytes.
-            string text = new string(codePage.GetChars(buffer));
-            return text;
+            return new string(codePage.GetChars(buffer));
         }
 
         /// <summary>
@@ -218,14 +211,12 @@ namespace TELRANIX.CPConverter
             byte[] farsiNumber = (byte[])englishNumber.Clone();
 
             int index = 0;
-            byte current;
 
             foreach (byte b in englishNumber)
             {
-                current = b;
                 // Bytes 48 to 57 are the only ones changed, since Char.IsDigit on a byte value is
                 // true only for ASCII digits.
-                if (Char.IsDigit((char)current)) farsiNumber[index] = ToFarsiDigit(current);
+                if (Char.IsDigit((char)b)) farsiNumber[index] = ToFarsiDigit(b);
                 index++;
             }
 
@@ -242,14 +233,12 @@ namespace TELRANIX.CPConverter
             byte[] englishNumber = (byte[])farsiNumber.Clone();
 
             int index = 0;
-            byte current;
 
-            SamanCodePage p = new SamanCodePage();
+            SamanCodePage codePage = new SamanCodePage();
 
             foreach (byte b in farsiNumber)
             {
-                current = b;
-                if (p.IsSamanDigit(current)) englishNumber[index] = ToEnglishDigit(current);
+                if (codePage.IsSamanDigit(b)) englishNumber[index] = ToEnglishDigit(b);
                 index++;
             }
 
@@ -263,14 +252,18 @@ namespace TELRANIX.CPConverter
         /// <returns>Corresponding Farsi (Persian) numeral.</returns>
         public byte ToFarsiDigit(byte englishDigit)
         {
-            byte[] arabicDigits = new byte[] { 48, 49, 50, 51, 52, 53, 54, 55, 56, 57 };
+            byte[] arabicDigits = new byte[] {
+                ArabicLetter.ArabicDigit0, ArabicLetter.ArabicDigit1, ArabicLetter.ArabicDigit2, ArabicLetter.ArabicDigit3, ArabicLetter.ArabicDigit4,
+                ArabicLetter.ArabicDigit5, ArabicLetter.ArabicDigit6, ArabicLetter.ArabicDigit7, ArabicLetter.ArabicDigit8, ArabicLetter.ArabicDigit9 };
             // The entries line up by index, so ASCII "5" (53) becomes 133.
-            byte[] farsiDigits = new byte[] { 185, 177, 130, 131, 132, 133, 134, 135, 136, 137 };
+            byte[] farsiDigits = new byte[] {
+                SamanCodePage.FarsiDigit0, SamanCodePage.FarsiDigit1, SamanCodePage.FarsiDigit2, SamanCodePage.FarsiDigit3, SamanCodePage.FarsiDigit4,
+                SamanCodePage.FarsiDigit5, SamanCodePage.FarsiDigit6, SamanCodePage.FarsiDigit7, SamanCodePage.FarsiDigit8, SamanCodePage.FarsiDigit9 };
 
-            byte value = englishDigit;
+            byte value;
 
-            List<byte> charsList = new List<byte>(arabicDigits);
-            int index = charsList.IndexOf(englishDigit);
+            List<byte> digitList = new List<byte>(arabicDigits);
+            int index = digitList.IndexOf(englishDigit);
 
             if (index != -1) value = farsiDigits[index];
             else value = englishDigit;
@@ -285,15 +278,20 @@ namespace TELRANIX.CPConverter
         /// <returns>Corresponding English (Latin) numeral.</returns>
         public byte ToEnglishDigit(byte farsiDigit)
         {
-            byte[] arabicDigits = new byte[] { 48, 49, 50, 51, 52, 53, 54, 55, 56, 57 };
+            byte[] arabicDigits = new byte[] {
+                ArabicLetter.ArabicDigit0, ArabicLetter.ArabicDigit1, ArabicLetter.ArabicDigit2, ArabicLetter.ArabicDigit3, ArabicLetter.ArabicDigit4,
+                ArabicLetter.ArabicDigit5, ArabicLetter.ArabicDigit6, ArabicLetter.ArabicDigit7, ArabicLetter.ArabicDigit8, ArabicLetter.ArabicDigit9 };
             // Pairs of entries: 48 and 185 both give "0", 49 and 177 both give "1", and from index
             // 4 on, entry i gives ASCII digit i-2, so 133 at index 7 gives "5".
-            byte[] farsiDigits = new byte[] { 48, 185, 49, 177, 130, 131, 132, 133, 134, 135, 136, 137 };
+            byte[] farsiDigits = new byte[] {
+                ArabicLetter.ArabicDigit0, SamanCodePage.FarsiDigit0, ArabicLetter.ArabicDigit1, SamanCodePage.FarsiDigit1,
+                SamanCodePage.FarsiDigit2, SamanCodePage.FarsiDigit3, SamanCodePage.FarsiDigit4, SamanCodePage.FarsiDigit5,
+                SamanCodePage.FarsiDigit6, SamanCodePage.FarsiDigit7, SamanCodePage.FarsiDigit8, SamanCodePage.FarsiDigit9 };
 
-            byte value = farsiDigit;
+            byte value;
 
-            List<byte> charsList = new List<byte>(farsiDigits);
-            int index = charsList.IndexOf(farsiDigit);
+            List<byte> digitList = new List<byte>(farsiDigits);
+            int index = digitList.IndexOf(farsiDigit);
 
             if (index == -1) value = farsiDigit;
             else if (index == 0 || index == 1) value = arabicDigits[0];
