@@ -25,21 +25,16 @@ namespace TELRANIX.CPConverter.Internal
         public static string RemoveAll(string decorated)
         {
             string temp = decorated;
-            char current;
 
             // The set is fixed once by the static constructor, so every call strips the same nine
             // characters in the same order.
-            char[] chars = _decorationChars;
-
-            foreach (char c in chars)
+            foreach (char c in _decorationChars)
             {
-                current = c;
-
                 // Skipping absent characters avoids building a new string for each of the nine
                 // when the text has none of them.
-                if (temp.IndexOf(current) != -1)
+                if (temp.IndexOf(c) != -1)
                 {
-                    string str = new string(current, 1);
+                    string str = new string(c, 1);
                     // Removing rather than replacing shortens the text, so the output length is
                     // the input length minus the number of marks removed.
                     temp = temp.Replace(str, "");

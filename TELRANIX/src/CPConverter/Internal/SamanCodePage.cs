@@ -15,13 +15,12 @@ namespace TELRANIX.CPConverter.Internal
       /// This table contains the Saman codes of each letter in its initial, medial,
       /// final and isolated forms.
       /// </summary>
-      /// 
 
       public static readonly SamanLetter Hamzeh = new SamanLetter ( 
-         initial  : 0x8e, // 142  0
-         medial   : 0x8e, // 142  1
-         final    : 0x8f, // 143  2
-         isolated : 0x8f // 143  3
+         initial  : 0x8e, // 142
+         medial   : 0x8e, // 142
+         final    : 0x8f, // 143
+         isolated : 0x8f // 143
       );
       public static readonly SamanLetter Alef = new SamanLetter ( 
          initial  : 0xb3, // 179
@@ -151,10 +150,10 @@ namespace TELRANIX.CPConverter.Internal
          isolated : 0xe0  // 224
       );
       public static readonly SamanLetter Ein = new SamanLetter ( 
-         initial  : 0xe4, // 228  0
-         medial   : 0xe3, // 227  1
-         final    : 0xe2, // 226  2
-         isolated : 0xe1  // 225  3
+         initial  : 0xe4, // 228
+         medial   : 0xe3, // 227
+         final    : 0xe2, // 226
+         isolated : 0xe1  // 225
       );
       public static readonly SamanLetter Ghein = new SamanLetter ( 
          initial  : 0xe8, // 232
@@ -269,11 +268,9 @@ namespace TELRANIX.CPConverter.Internal
       }
       public bool IsSamanLetter (byte ch)
       {
-         // The first range runs from 0x8d to 0xb6 and excludes FarsiDigit1 (0xb1). It still
-         // includes FarsiDigit0 (0xb9)? No: 0xb9 lies above 0xb6, so it falls outside. The range
-         // also covers the comma 0x8a? No, that lies below 0x8d. It does include
-         // FarsiQuestionMark? No, 0x8c lies below 0x8d as well. FarsiDash (0xb7) and the thousand
-         // separator (0xb8) lie above 0xb6, so they are not letters.
+         // The first range runs from 0x8d to 0xb6 and excludes FarsiDigit1 (0xb1). The comma
+         // (0x8a) and FarsiQuestionMark (0x8c) lie below it; FarsiDash (0xb7), the thousand
+         // separator (0xb8) and FarsiDigit0 (0xb9) lie above it, so none of them is a letter.
          if (ch >= SamanCodePage.OldAlefWithCap && 
              ch <= SamanCodePage.OldHah &&
              ch != SamanCodePage.FarsiDigit1)
@@ -407,8 +404,7 @@ namespace TELRANIX.CPConverter.Internal
          // An unknown byte is replaced according to the encoder's illegal-character mapping. That
          // replacement is used for all four forms, so shaping cannot alter it further.
          byte samanChar = SamanEncoder.MapIllegalChar(letterByte);
-         SamanLetter letter = new SamanLetter(samanChar, samanChar, samanChar, samanChar);
-         return letter;
+         return new SamanLetter(samanChar, samanChar, samanChar, samanChar);
       }
 
       private Dictionary<byte, SamanLetter> _letterMap;
@@ -441,10 +437,7 @@ namespace TELRANIX.CPConverter.Internal
 
             // The bytes are first re-encoded into the target encoding and then decoded with that
             // same target. The result is the text of the source bytes.
-            string resultingText =
-                new string(target.GetChars(Encoding.Convert(source, target, bytes)));
-
-            return resultingText;
+            return new string(target.GetChars(Encoding.Convert(source, target, bytes)));
         }
 
         /// <summary>
@@ -454,8 +447,7 @@ namespace TELRANIX.CPConverter.Internal
         {
             if ((inputBytes == null) || (inputBytes.Length == 0)) return new byte[] {};
 
-            byte[] resultingText = Encoding.Convert(source, target, inputBytes);
-            return resultingText;
+            return Encoding.Convert(source, target, inputBytes);
         }
 
         /// <summary>
@@ -476,8 +468,7 @@ namespace TELRANIX.CPConverter.Internal
             // With the UTF8 default, any string can be represented before the conversion.
             if ((text == null) || (text.Length == 0)) return new byte[] { };
 
-            byte[] resultingText = Encoding.Convert(source, target, source.GetBytes(text));
-            return resultingText;
+            return Encoding.Convert(source, target, source.GetBytes(text));
         }
 
     }
@@ -534,37 +525,28 @@ namespace TELRANIX.CPConverter
 
       /// <summary>
       /// If <see cref="ConverterSettings.IllegalCharPolicy"/> 
-      /// is <see cref="FallbackCharOptions.UseFallbackChar"/>, this 
+      /// is <see cref="Internal.CharMappingPolicy.Fallback"/>, this 
       /// setting must be set.
       /// 
-      /// The value must be a single character.
+      /// The value is a hexadecimal byte, such as "3F" for '?'.
       /// 
-      /// Example: <code>encoding.Settings[ConverterSettings.FallbackChar] = '?';</code>
+      /// Example, in the appSettings of TELRANIX.CPConverter.dll.config: <code>&lt;add key="FallbackChar" value="3F" /&gt;</code>
       /// 
       /// </summary>
-      public static readonly string FallbackChar;
+      public static readonly string FallbackChar = "FallbackChar";
 
       ///<summary>
       /// Policy to take when an illegal character is found.
       ///
-      /// Allowed values are members of <see cref="FallbackCharOptions"/>.
+      /// Allowed values are the names of the <see cref="Internal.CharMappingPolicy"/> members: Ignore
+      /// keeps the character's (low) byte, Fallback puts <see cref="FallbackChar"/> in its place.
       ///
-      /// Default value is <see cref="FallbackCharOptions.EncodeAsIs"/>
+      /// There is no default value: if the setting is missing or unknown, mapping an illegal character throws.
       ///
-      /// Example: <code>encoding.Settings[ConverterSettings.IllegalCharPolicy] = FallbackCharOptions.UseFallbackChar;
-      /// encoding.Settings[ConverterSettings.FallbackChar] = '?';</code>
+      /// Example, in the appSettings of TELRANIX.CPConverter.dll.config:
+      /// <code>&lt;add key="IllegalCharPolicy" value="Fallback" /&gt;</code>
       /// </summary>
-      public static readonly string IllegalCharPolicy;
-
-      /// <summary>
-      /// The setting names are assigned here, so they can be used as dictionary keys in the
-      /// settings.
-      /// </summary>
-      static ConverterSettings()
-      {
-         FallbackChar = "FallbackChar";
-         IllegalCharPolicy = "IllegalCharPolicy";
-      }
+      public static readonly string IllegalCharPolicy = "IllegalCharPolicy";
    }
 }
 namespace TELRANIX.CPConverter.Internal
@@ -686,32 +668,32 @@ namespace TELRANIX.CPConverter.Internal
 
       byte[] ComposeLaLigature (byte[] samanBytes)
       {
-         byte[] samanLaString = (byte[]) samanBytes.Clone();
+         byte[] composed = (byte[]) samanBytes.Clone();
          int deleted = 0;
          // Example: {0x91, 0xf3, 0x41} becomes {0xf2, 0x41}. The Alef slot takes La, the tail
          // shifts left by one, and the freed last slot is zeroed before the final resize removes
          // it.
-         for (int i = 0; i < samanLaString.Length - 1; i++)
+         for (int i = 0; i < composed.Length - 1; i++)
          {
-            if (samanLaString [i] == SamanCodePage.Alef.Medial && 
-                samanLaString [i + 1] == SamanCodePage.Laam.Initial)
+            if (composed [i] == SamanCodePage.Alef.Medial && 
+                composed [i + 1] == SamanCodePage.Laam.Initial)
             {
-               samanLaString[i] = SamanCodePage.La;
+               composed[i] = SamanCodePage.La;
                // After the shift, i+1 holds the byte that followed the Laam. The next iteration
                // compares that byte again, so two ligatures back to back are still found.
-               for (int j = i + 2; j < samanLaString.Length; j++)
-                  samanLaString[j - 1] = samanLaString [j];
+               for (int j = i + 2; j < composed.Length; j++)
+                  composed[j - 1] = composed [j];
                deleted++;
                // The loop bound still uses the full length, so the zeroed tail slots are scanned
                // too. A zero byte never matches Alef.Medial, which keeps them inert.
-               samanLaString [samanLaString.Length - deleted] = 0;
+               composed [composed.Length - deleted] = 0;
             }
          }
 
          if (deleted > 0)
-            Array.Resize (ref samanLaString, samanLaString.Length - deleted);
+            Array.Resize (ref composed, composed.Length - deleted);
 
-         return samanLaString;
+         return composed;
       }
 
       byte[] DecomposeLaLigature (byte[] samanBytes)
@@ -746,7 +728,7 @@ namespace TELRANIX.CPConverter.Internal
                }
                else
                {
-                  output [outputIndex] = (samanBytes [inputIndex]);
+                  output [outputIndex] = samanBytes [inputIndex];
                   outputIndex++;
                }
                inputIndex++;

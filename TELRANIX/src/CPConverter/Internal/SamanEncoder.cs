@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using TELRANIX.CPConverter.Internal;
 using TELRANIX.Common;
 
 namespace TELRANIX.CPConverter.Internal
@@ -36,18 +35,18 @@ namespace TELRANIX.CPConverter.Internal
         /// <returns>Returns valid S.A.M.A.N. character.</returns>
         public static byte MapIllegalChar(byte illegalChar)
         {
-            byte result = 0;
+            byte result;
 
             // The setting is read from the configuration file on every call; an unknown policy
             // name makes Enum.Parse throw.
-            string tempStr = ConfigManager.GetLibrarySetting(ConverterSettings.IllegalCharPolicy);
-            CharMappingPolicy policy = (CharMappingPolicy)Enum.Parse(typeof(CharMappingPolicy), tempStr, true);
+            string policyName = ConfigManager.GetLibrarySetting(ConverterSettings.IllegalCharPolicy);
+            CharMappingPolicy policy = (CharMappingPolicy)Enum.Parse(typeof(CharMappingPolicy), policyName, true);
 
             if (policy == CharMappingPolicy.Fallback)
             {
-                tempStr = ConfigManager.GetLibrarySetting(ConverterSettings.FallbackChar);
+                string fallbackHex = ConfigManager.GetLibrarySetting(ConverterSettings.FallbackChar);
                 // The fallback character is read as a hexadecimal byte, for example "3F" gives 63.
-                result = Byte.Parse(tempStr, System.Globalization.NumberStyles.AllowHexSpecifier);
+                result = Byte.Parse(fallbackHex, System.Globalization.NumberStyles.AllowHexSpecifier);
             }
             else
                 result = illegalChar;
@@ -221,18 +220,18 @@ namespace TELRANIX.CPConverter.Internal
             _unicodeToSamanMap[UnicodeLetter.FarsiThousandSeparator] = SamanCodePage.FarsiThousandSeparator;
 
             // Saman to Saman map
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit0] = SamanCodePage.FarsiDigit0;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.OldFarsiDigit0] = SamanCodePage.FarsiDigit0;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit1] = SamanCodePage.FarsiDigit1;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.OldFarsiDigit1] = SamanCodePage.FarsiDigit1;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit2] = SamanCodePage.FarsiDigit2;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit3] = SamanCodePage.FarsiDigit3;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit4] = SamanCodePage.FarsiDigit4;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit5] = SamanCodePage.FarsiDigit5;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit6] = SamanCodePage.FarsiDigit6;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit7] = SamanCodePage.FarsiDigit7;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit8] = SamanCodePage.FarsiDigit8;
-            _unicodeToSamanMap[(char)(byte)SamanCodePage.FarsiDigit9] = SamanCodePage.FarsiDigit9;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit0] = SamanCodePage.FarsiDigit0;
+            _unicodeToSamanMap[(char)SamanCodePage.OldFarsiDigit0] = SamanCodePage.FarsiDigit0;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit1] = SamanCodePage.FarsiDigit1;
+            _unicodeToSamanMap[(char)SamanCodePage.OldFarsiDigit1] = SamanCodePage.FarsiDigit1;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit2] = SamanCodePage.FarsiDigit2;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit3] = SamanCodePage.FarsiDigit3;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit4] = SamanCodePage.FarsiDigit4;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit5] = SamanCodePage.FarsiDigit5;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit6] = SamanCodePage.FarsiDigit6;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit7] = SamanCodePage.FarsiDigit7;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit8] = SamanCodePage.FarsiDigit8;
+            _unicodeToSamanMap[(char)SamanCodePage.FarsiDigit9] = SamanCodePage.FarsiDigit9;
         }
 
     }

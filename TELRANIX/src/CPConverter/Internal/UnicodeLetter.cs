@@ -2,7 +2,7 @@ namespace TELRANIX.CPConverter.Internal
 {
 
     /// <summary>
-    /// Simulates a defintion for a set of commonly used Arabic/Farsi characters.
+    /// Code points of the Arabic and Farsi characters the converter handles.
     /// </summary>
     public static class UnicodeLetter
     {
