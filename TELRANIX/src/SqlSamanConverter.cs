@@ -20,8 +20,7 @@ public class SqlSamanConverter
         SamanConverter cnv = new SamanConverter();
         byte[] raw = cnv.SamanToArabic(samanText.GetNonUnicodeBytes());
         // LCID 1025 marks the bytes as 1256 Arabic, and they are read as such.
-        SqlString arabicText = new SqlString(1025, SqlCompareOptions.None, raw, false);
-        return arabicText;
+        return new SqlString(1025, SqlCompareOptions.None, raw, false);
     }
 
     /// <summary>
@@ -35,8 +34,7 @@ public class SqlSamanConverter
         SamanConverter cnv = new SamanConverter();
         byte[] raw = cnv.ArabicToSaman(arabicText.GetNonUnicodeBytes());
         // LCID 1033 gives the result the 1252 code page, which carries the Saman bytes unchanged.
-        SqlString samanText = new SqlString(1033, SqlCompareOptions.None, raw, false);
-        return samanText;
+        return new SqlString(1033, SqlCompareOptions.None, raw, false);
     }
 
     /// <summary>
@@ -53,8 +51,7 @@ public class SqlSamanConverter
         // Reading Value on a SQL NULL argument throws SqlNullValueException.
         string unicode = cnv.FromDbUnicode(samanText.Value, false);
         string lanlafen1256 = cnv.ToDbUnicode(unicode, true);
-        SqlString lanlafen1256Text = new SqlString(lanlafen1256);
-        return lanlafen1256Text;
+        return new SqlString(lanlafen1256);
     }
 
     /// <summary>
@@ -68,8 +65,7 @@ public class SqlSamanConverter
         SamanConverter cnv = new SamanConverter();
         string unicode = cnv.FromDbUnicode(lanlafen1256Text.Value, true);
         string saman = cnv.ToDbUnicode(unicode, false);
-        SqlString samanText = new SqlString(saman);
-        return samanText;
+        return new SqlString(saman);
     }
 
     [SqlFunction(DataAccess = DataAccessKind.None)]
@@ -78,8 +74,7 @@ public class SqlSamanConverter
         SamanConverter cnv = new SamanConverter();
         string unicode = cnv.FromDbUnicode(lanlafen1256Text.Value, true);
 
-        SqlString unicodeText = new SqlString(unicode);
-        return unicodeText;
+        return new SqlString(unicode);
     }
 
     [SqlFunction(DataAccess = DataAccessKind.None)]
@@ -88,8 +83,7 @@ public class SqlSamanConverter
         SamanConverter cnv = new SamanConverter();
         string lanlafen1256 = cnv.ToDbUnicode(unicodeText.Value, true);
 
-        SqlString lanlafen1256Text = new SqlString(lanlafen1256);
-        return lanlafen1256Text;
+        return new SqlString(lanlafen1256);
     }
 
     [SqlFunction(DataAccess = DataAccessKind.None)]
@@ -98,19 +92,16 @@ public class SqlSamanConverter
         SamanConverter cnv = new SamanConverter();
         string unicode = cnv.FromDbUnicode(samanText.Value, false);
 
-        SqlString unicodeText = new SqlString(unicode);
-        return unicodeText;
+        return new SqlString(unicode);
     }
 
     [SqlFunction(DataAccess = DataAccessKind.None)]
     public static SqlString UnicodeToSaman(SqlString unicodeText)
     {
         SamanConverter cnv = new SamanConverter();
-        string unicode = unicodeText.Value;
-        string saman = cnv.ToDbUnicode(unicode, false);
+        string saman = cnv.ToDbUnicode(unicodeText.Value, false);
 
-        SqlString samanText = new SqlString(saman);
-        return samanText;
+        return new SqlString(saman);
     }
 
     [SqlFunction(DataAccess = DataAccessKind.None)]
@@ -121,8 +112,7 @@ public class SqlSamanConverter
 
         // Only the collation LCID is set to 1025; the text itself is the Unicode produced by
         // FromDbUnicode.
-        SqlString arabicText = new SqlString(unicode, 1025);
-        return arabicText;
+        return new SqlString(unicode, 1025);
     }
 
     [SqlFunction(DataAccess = DataAccessKind.None)]
@@ -131,8 +121,7 @@ public class SqlSamanConverter
         SamanConverter cnv = new SamanConverter();
         string lanlafen1256 = cnv.ToDbUnicode(arabicText.Value, true);
 
-        SqlString lanlafen1256Text = new SqlString(lanlafen1256);
-        return lanlafen1256Text;
+        return new SqlString(lanlafen1256);
     }
 
 }

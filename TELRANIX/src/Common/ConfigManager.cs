@@ -37,9 +37,9 @@ namespace TELRANIX.Common
         }
 
         /// <summary>
-        /// Gets the value of the given appSetting from a .Net assembly file (exe or dll).
+        /// Gets the value of the given appSetting from a library's config file (X.dll.config).
         /// </summary>
-        /// <param name="fileName">The assembly file name.</param>
+        /// <param name="fileName">The path of the config file.</param>
         /// <param name="key">The key of the requested Key/Value pair.</param>
         /// <returns>Returns value of the appSetting with the given key.</returns>
         public static string GetLibrarySetting(string fileName, string key)
@@ -49,9 +49,7 @@ namespace TELRANIX.Common
 
             Configuration libConfig = ConfigurationManager.OpenMappedExeConfiguration(cfgMap, ConfigurationUserLevel.None);
             // A missing key makes the indexer return null, and then the value is null too.
-            string value = libConfig.AppSettings.Settings[key]?.Value;
-
-            return value;
+            return libConfig.AppSettings.Settings[key]?.Value;
         }
 
     }
